@@ -1,0 +1,4 @@
+public partial class Admin_Users
+{
+    protected global::controls_admin_users users1;
+}

@@ -1,0 +1,56 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+using framework_library;
+using framework_business;
+using System.Web.SessionState;
+using System.Reflection;
+
+public partial class Admin_Products : System.Web.UI.Page, IRequiresSessionState
+{
+    protected controls_admin_products products1;
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        try
+        {
+            if (!utils.verifySession("admin"))
+            {
+                Response.Redirect("/admin", false);
+                return;
+            }
+            else
+            {
+
+                if (!Page.IsPostBack)
+                {
+                    if (!handler.ValidatePermission(Page.AppRelativeVirtualPath))
+                    {
+                        Response.Redirect("Admin.aspx");
+                    }
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            exception.HandleException("Admin_Products:", MethodBase.GetCurrentMethod().Name, ex.Message, Session["admin"]);
+            Response.Redirect("/error", false);
+            return;
+        }
+    }
+
+    /// <summary>
+    /// Gets the default profile.
+    /// </summary>
+    /// <value>The profile.</value>
+    protected new System.Web.Profile.DefaultProfile Profile
+    { get { return (System.Web.Profile.DefaultProfile)Context.Profile; } }
+    /// <summary>
+    /// Gets the global application.
+    /// </summary>
+    /// <value>The application instance.</value>
+    protected new ASP.global_asax ApplicationInstance
+    { get { return (ASP.global_asax)Context.ApplicationInstance; } }
+}

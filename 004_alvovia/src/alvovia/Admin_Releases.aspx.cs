@@ -1,0 +1,66 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using framework_library;
+using framework_business;
+using System.Web.SessionState;
+using System.Reflection;
+
+public partial class Admin_Releases : System.Web.UI.Page, IRequiresSessionState
+{
+    protected controls_admin_releases releases1;
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        try
+        {
+            if (!utils.verifySession("admin"))
+                Response.Redirect("/admin", false);
+            else
+            {
+                oUser user = (oUser)Session["admin"];
+                oSetup setup = new oSetup(); 
+                foreach (oSetup aSetup in xData.GetTypedCollection("recId", typeof(oSetup), string.Empty, "pal_", false))
+                {
+                    setup = aSetup;
+                    //created localy, should be one
+                    break;
+                }
+
+                //can only be done from source
+                if (setup.code == "FENLENIA-1" && user.isSetup)
+                {
+                    oLicence licence = licenceHandler.GetLicence(setup.licenceKey);
+
+                    if (licence.customerCode != setup.code)
+                    {
+                        Response.Redirect("/admin", false);
+                        return;
+                    }
+                }
+                else
+                    Response.Redirect("/admin", false);
+            }
+        }
+        catch (Exception ex)
+        {
+            exception.HandleException("Admin_Content:", MethodBase.GetCurrentMethod().Name, ex.Message, Session["admin"]);
+            Response.Redirect("/error", false);
+            return;
+        }
+    }
+
+    /// <summary>
+    /// Gets the default profile.
+    /// </summary>
+    /// <value>The profile.</value>
+    protected new System.Web.Profile.DefaultProfile Profile
+    { get { return (System.Web.Profile.DefaultProfile)Context.Profile; } }
+    /// <summary>
+    /// Gets the global application.
+    /// </summary>
+    /// <value>The application instance.</value>
+    protected new ASP.global_asax ApplicationInstance
+    { get { return (ASP.global_asax)Context.ApplicationInstance; } }
+}

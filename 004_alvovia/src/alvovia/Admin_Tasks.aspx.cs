@@ -1,0 +1,32 @@
+using System;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using framework_library;
+using framework_business;
+using System.Web.SessionState;
+
+public partial class Admin_Tasks : System.Web.UI.Page, IRequiresSessionState
+{
+    protected controls_module_task ucTask;
+
+    /// <summary>
+    /// Gets the default profile.
+    /// </summary>
+    /// <value>The profile.</value>
+    protected new System.Web.Profile.DefaultProfile Profile
+    { get { return (System.Web.Profile.DefaultProfile)Context.Profile; } }
+    /// <summary>
+    /// Gets the global application.
+    /// </summary>
+    /// <value>The application instance.</value>
+    protected new ASP.global_asax ApplicationInstance
+    { get { return (ASP.global_asax)Context.ApplicationInstance; } }
+    protected void Page_Load(object sender, EventArgs e)
+    {
+
+    }
+}

@@ -1,0 +1,58 @@
+using System;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using framework_library;
+using framework_business;
+using System.Web.SessionState;
+using System.Reflection;
+
+public partial class Debtors_ICD10 : System.Web.UI.Page, IRequiresSessionState
+{
+    protected controls_debtors_icd10 icd1;
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        try
+        {
+            if (!utils.verifySession("admin"))
+            {
+                Response.Redirect("/admin", false);
+                return;
+            } else
+            {
+
+                //check permission / urls
+                if (!Page.IsPostBack)
+                {
+                    if (!handler.ValidatePermission(Page.AppRelativeVirtualPath))
+                    {
+                        Response.Redirect("Admin.aspx");
+                    }
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            exception.HandleException("Debtors_ICD10:", MethodBase.GetCurrentMethod().Name, ex.Message, Session["admin"]);
+            Response.Redirect("/error", false);
+            return;
+        }
+    }
+
+    /// <summary>
+    /// Gets the default profile.
+    /// </summary>
+    /// <value>The profile.</value>
+    protected new System.Web.Profile.DefaultProfile Profile
+    { get { return (System.Web.Profile.DefaultProfile)Context.Profile; } }
+    /// <summary>
+    /// Gets the global application.
+    /// </summary>
+    /// <value>The application instance.</value>
+    protected new ASP.global_asax ApplicationInstance
+    { get { return (ASP.global_asax)Context.ApplicationInstance; } }
+}
