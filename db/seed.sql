@@ -1,0 +1,28 @@
+-- Palette: only the rows the code relies on by id or name
+
+-- the install itself (no licence key: the licence checks stay closed until the vendor issues one)
+INSERT INTO `pal_Setup` (`recId`, `code`, `customer`, `name`, `surname`, `email`, `tel`, `licenceKey`, `versionNo`, `isActive`) VALUES
+(1, 'PALETTE-1', 'Palette', 'Palette', 'Admin', 'admin@palette.example', '', '', '1.0', 1);
+
+-- the module registry: recId = pNums.Module, control = path under ~/controls/, path = the admin page
+INSERT INTO `pal_Module` (`recId`, `module`, `control`, `path`, `sequence`, `isActive`) VALUES
+(1, 'Content', 'module/content.ascx', 'Admin_Content.aspx', 1, 1),
+(2, 'Surfaces', 'surface/surface.ascx', 'Admin_Surface.aspx', 2, 1),
+(3, 'Tasks', 'module/task.ascx', 'Admin_Tasks.aspx', 3, 1),
+(4, 'Products', 'module/products.ascx', 'Admin_Products.aspx', 4, 1),
+(12, 'Banners', '', 'Admin_Banners.aspx', 12, 1),
+(13, 'Gallery', '', 'Admin_Gallery.aspx', 13, 1),
+(14, 'Pages', '', 'Admin_Canvas.aspx', 14, 1),
+(15, 'Product Brands', '', 'Admin_ProductBrands.aspx', 15, 1),
+(16, 'Product Categories', '', 'Admin_ProductCategories.aspx', 16, 1),
+(17, 'Templates', '', 'Admin_Templates.aspx', 17, 1),
+(18, 'Users', '', 'Admin_Users.aspx', 18, 1),
+(19, 'FAQ', 'module/faq.ascx', 'Admin_FAQ.aspx', 19, 1),
+(20, 'Calendar', 'module/calendar.ascx', 'Admin_Calendar.aspx', 20, 1),
+(21, 'Doctors', '', 'Debtors_Doctors.aspx', 21, 1),
+(22, 'Medical Administrators', '', 'Debtors_MedAdmins.aspx', 22, 1),
+(23, 'Tariffs', '', 'Debtors_Tariffs.aspx', 23, 1),
+(24, 'ICD-10 Codes', '', 'Debtors_ICD10.aspx', 24, 1),
+(25, 'Practices', '', 'Debtors_Practices.aspx', 25, 1),
+(26, 'Procedures', '', 'Debtors_Procedures.aspx', 26, 1),
+(27, 'Medical Schemes', '', 'Debtors_Schemes.aspx', 27, 1);

@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace palette.tests
+{
+    /// <summary>
+    /// posts the site's forms the way a browser does: keeps cookies, the hidden fields and the values of the last page
+    /// </summary>
+    public class Browser
+    {
+        public const string Site = "http://127.0.0.1:8080";
+        private readonly CookieContainer cookies = new CookieContainer();
+        public string Html { get; private set; } = "";
+        public string Url { get; private set; } = "";
+        public int Status { get; private set; }
+
+        public string Get(string path)
+        {
+            return Send(path.StartsWith("http") ? path : Site + path, null);
+        }
+
+        /// <summary>posts the page's form with the given fields set; a button is named by its name, a LinkButton through __EVENTTARGET</summary>
+        public string Post(IDictionary<string, string> fields)
+        {
+            Dictionary<string, string> form = FormValues();
+            foreach (KeyValuePair<string, string> f in fields)
+                form[Name(f.Key)] = f.Value;
+            string body = string.Join("&", form.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value)));
+            Match action = Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"");
+            string target = action.Success ? new Uri(new Uri(Url), WebUtility.HtmlDecode(action.Groups[1].Value)).ToString() : Url;
+            return Send(target, body);
+        }
+
+        public string Click(string button, IDictionary<string, string> fields = null)
+        {
+            Dictionary<string, string> all = new Dictionary<string, string>(fields ?? new Dictionary<string, string>());
+            all[Name(button)] = Value(button);
+            return Post(all);
+        }
+
+        /// <summary>a LinkButton or an AutoPostBack field: __EVENTTARGET with its argument</summary>
+        public string PostBack(string control, string argument = "", IDictionary<string, string> fields = null)
+        {
+            Dictionary<string, string> all = new Dictionary<string, string>(fields ?? new Dictionary<string, string>());
+            Match m = Regex.Match(Html, "__doPostBack\\(&#39;([^&]*" + Regex.Escape(control) + ")&#39;");
+            if (!m.Success) m = Regex.Match(Html, "__doPostBack\\('([^']*" + Regex.Escape(control) + ")'");
+            all["__EVENTTARGET"] = m.Success ? m.Groups[1].Value : Name(control);
+            all["__EVENTARGUMENT"] = argument;
+            return Post(all);
+        }
+
+        /// <summary>the full form name of a control whose id ends with the given id</summary>
+        public string Name(string id)
+        {
+            if (id.StartsWith("__")) return id;
+            Match m = Regex.Match(Html, "name=\"([^\"]*\\$" + Regex.Escape(id) + "|" + Regex.Escape(id) + ")\"");
+            return m.Success ? m.Groups[1].Value : id;
+        }
+
+        public string Value(string id)
+        {
+            Match m = Regex.Match(Html, "<input[^>]*name=\"" + Regex.Escape(Name(id)) + "\"[^>]*>");
+            Match v = Regex.Match(m.Value, "value=\"([^\"]*)\"");
+            return v.Success ? WebUtility.HtmlDecode(v.Groups[1].Value) : "";
+        }
+
+        private Dictionary<string, string> FormValues()
+        {
+            Dictionary<string, string> form = new Dictionary<string, string>();
+            foreach (Match input in Regex.Matches(Html, "<input[^>]*>"))
+            {
+                string tag = input.Value;
+                string name = Attr(tag, "name"), type = Attr(tag, "type").ToLower();
+                if (name == "" || type == "submit" || type == "button" || type == "image" || type == "file") continue;
+                if ((type == "checkbox" || type == "radio") && !tag.Contains("checked")) continue;
+                form[name] = Attr(tag, "value") == "" && type == "checkbox" ? "on" : Attr(tag, "value");
+            }
+            foreach (Match area in Regex.Matches(Html, "<textarea[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
+                form[area.Groups[1].Value] = WebUtility.HtmlDecode(area.Groups[2].Value);
+            foreach (Match select in Regex.Matches(Html, "<select[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
+            {
+                Match option = Regex.Match(select.Groups[2].Value, "<option[^>]*selected[^>]*value=\"([^\"]*)\"|<option selected=\"selected\" value=\"([^\"]*)\"");
+                if (!option.Success) option = Regex.Match(select.Groups[2].Value, "<option[^>]*value=\"([^\"]*)\"");
+                if (option.Success) form[select.Groups[1].Value] = WebUtility.HtmlDecode(option.Groups[1].Value + option.Groups[2].Value);
+            }
+            form.Remove("__EVENTTARGET");
+            form.Remove("__EVENTARGUMENT");
+            return form;
+        }
+
+        private static string Attr(string tag, string name)
+        {
+            Match m = Regex.Match(tag, "\\s" + name + "=\"([^\"]*)\"");
+            return m.Success ? WebUtility.HtmlDecode(m.Groups[1].Value) : "";
+        }
+
+        private string Send(string url, string body)
+        {
+            for (int hop = 0; hop < 10; hop++)
+            {
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+                request.CookieContainer = cookies;
+                request.AllowAutoRedirect = false;
+                if (body != null)
+                {
+                    request.Method = "POST";
+                    request.ContentType = "application/x-www-form-urlencoded";
+                    byte[] data = Encoding.UTF8.GetBytes(body);
+                    using (Stream s = request.GetRequestStream()) s.Write(data, 0, data.Length);
+                }
+                HttpWebResponse response;
+                try { response = (HttpWebResponse)request.GetResponse(); }
+                catch (WebException ex) when (ex.Response != null) { response = (HttpWebResponse)ex.Response; }
+                using (response)
+                {
+                    Status = (int)response.StatusCode;
+                    if (Status >= 300 && Status < 400)
+                    {
+                        url = new Uri(new Uri(url), response.Headers["Location"]).ToString();
+                        body = null;
+                        continue;
+                    }
+                    Url = url;
+                    using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                        Html = reader.ReadToEnd();
+                    return Html;
+                }
+            }
+            throw new InvalidOperationException("too many redirects");
+        }
+    }
+}
