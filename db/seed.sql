@@ -26,3 +26,12 @@ INSERT INTO `pal_Module` (`recId`, `module`, `control`, `path`, `sequence`, `isA
 (25, 'Practices', '', 'Debtors_Practices.aspx', 25, 1),
 (26, 'Procedures', '', 'Debtors_Procedures.aspx', 26, 1),
 (27, 'Medical Schemes', '', 'Debtors_Schemes.aspx', 27, 1);
+
+-- banner types (pNums.BannerType); the name is the upload folder
+INSERT INTO `pal_BannerType` (`recId`, `bannerType`, `width`, `height`) VALUES (1, 'Slider', 1140, 400);
+
+-- the e-mail templates the code finds by type (pNums.TemplateType) and by a word of their name
+INSERT INTO `pal_Template` (`templateTypeId`, `templateName`, `templateContent`) VALUES
+(2, 'User registration', '<p>Dear {name} {surname},</p><p>Thank you for registering. You can now log in with {email}.</p>'),
+(2, 'Password reset', '<p>A password reset was asked for your account.</p><p><a href="{WebAddress}/reset?q={encCode}">Choose a new password</a> (the link holds for 12 hours).</p>'),
+(2, 'Contact us', '<p>Message from {ContactName} ({ContactFromEmail}):</p><p>{ContactMessageBody}</p>');

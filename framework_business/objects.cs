@@ -63,3 +63,153 @@ public class oModule
     public int sequence { get; set; }
     public bool isActive { get; set; }
 }
+
+[Serializable]
+public class oContent
+{
+    public int recId { get; set; }
+    public string title { get; set; } = "";
+    public string contentHTML { get; set; } = "";
+    public int sequence { get; set; }
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oTemplate
+{
+    public int recId { get; set; }
+    public int templateTypeId { get; set; }
+    public string templateName { get; set; } = "";
+    public string templateContent { get; set; } = "";
+}
+
+[Serializable]
+public class oSubscriber
+{
+    public int recId { get; set; }
+    public string email { get; set; } = "";
+    public string name { get; set; } = "";
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oBanner
+{
+    public int recId { get; set; }
+    public int bannerTypeId { get; set; }
+    public string title { get; set; } = "";
+    public string caption { get; set; } = "";
+    public string path { get; set; } = "";
+    public string fileName { get; set; } = "";
+    public int sequence { get; set; }
+    public bool hideTitle { get; set; }
+    public bool hideCaption { get; set; }
+    public DateTime startDate { get; set; }
+    public DateTime endDate { get; set; }
+    public DateTime dateSaved { get; set; }
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oBannerType
+{
+    public int recId { get; set; }
+    public string bannerType { get; set; } = "";
+    public int width { get; set; }
+    public int height { get; set; }
+}
+
+[Serializable]
+public class oGallery
+{
+    public int recId { get; set; }
+    public int pictureTypeId { get; set; }
+    public int catId { get; set; }
+    public string title { get; set; } = "";
+    public string description { get; set; } = "";
+    public string fileName { get; set; } = "";
+    public int sequence { get; set; }
+    public DateTime dateSaved { get; set; }
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oCanvas
+{
+    public int recId { get; set; }
+    public int parentId { get; set; }
+    public string name { get; set; } = "";
+    public string display { get; set; } = "";
+    public string description { get; set; } = "";
+    public string externalPath { get; set; } = "";
+    public string userTypes { get; set; } = "";
+    public string seoTitle { get; set; } = "";
+    public string seoKeywords { get; set; } = "";
+    public string seoDescription { get; set; } = "";
+    public string seoAnalyticsCode { get; set; } = "";
+    public int sequence { get; set; }
+    public bool isActive { get; set; }
+    public bool isVisible { get; set; }
+    public bool isVisibleFooter { get; set; }
+    public bool isAccessible { get; set; }
+    public bool isRestricted { get; set; }
+    public bool isExternal { get; set; }
+    public bool isComposite { get; set; }
+    public bool isPanelShown { get; set; }
+    public bool isDefaultToForm { get; set; }
+    public bool isRightAligned { get; set; }
+    public DateTime dateCreated { get; set; }
+    public DateTime dateUpdated { get; set; }
+}
+
+[Serializable]
+public class oProduct
+{
+    public int recId { get; set; }
+    public int catId { get; set; }
+    public int typeId { get; set; }
+    public int brandId { get; set; }
+    public string name { get; set; } = "";
+    public string display { get; set; } = "";
+    public string description { get; set; } = "";
+    public string specifications { get; set; } = "";
+    public string size { get; set; } = "";
+    public decimal price { get; set; }
+    public string fileName { get; set; } = "";
+    public int sequence { get; set; }
+    public bool isFeatured { get; set; }
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oProductCategory
+{
+    public int recId { get; set; }
+    public int parentId { get; set; }
+    public string name { get; set; } = "";
+    public string category { get; set; } = "";
+    public string caption { get; set; } = "";
+    public int sequence { get; set; }
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oOrder
+{
+    public int recId { get; set; }
+    public int userId { get; set; }
+    public string orderRef { get; set; } = "";
+    public decimal orderTotal { get; set; }
+    public bool orderSent { get; set; }
+    public DateTime dateSent { get; set; }
+}
+
+[Serializable]
+public class oOrderItems
+{
+    public int recId { get; set; }
+    public int orderId { get; set; }
+    public int productId { get; set; }
+    public int qty { get; set; }
+    public decimal unitPrice { get; set; }
+}

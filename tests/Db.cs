@@ -1,4 +1,5 @@
 using System.Configuration;
+using System.Linq;
 using MySqlConnector;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -18,6 +19,41 @@ namespace palette.tests
                 for (int i = 0; i < args.Length; i++) cmd.Parameters.AddWithValue("@" + i, args[i]);
                 return cmd.ExecuteScalar();
             }
+        }
+    }
+}
+
+namespace palette.tests
+{
+    /// <summary>the e-mails the site wrote to its pickup folder</summary>
+    public static class Mail
+    {
+        public static string Folder
+        {
+            get
+            {
+                System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(System.AppDomain.CurrentDomain.BaseDirectory);
+                while (!System.IO.Directory.Exists(System.IO.Path.Combine(dir.FullName, "web"))) dir = dir.Parent;
+                return System.IO.Path.Combine(dir.FullName, "web", "App_Data", "mail");
+            }
+        }
+
+        /// <summary>the text of the newest message to the address, quoted-printable and line folding undone</summary>
+        public static string To(string address)
+        {
+            foreach (System.IO.FileInfo f in new System.IO.DirectoryInfo(Folder).GetFiles("*.eml").OrderByDescending(f => f.LastWriteTimeUtc))
+            {
+                string text = System.IO.File.ReadAllText(f.FullName);
+                if (System.Text.RegularExpressions.Regex.IsMatch(text, "^To: .*" + System.Text.RegularExpressions.Regex.Escape(address), System.Text.RegularExpressions.RegexOptions.Multiline))
+                    return Decode(text);
+            }
+            return null;
+        }
+
+        private static string Decode(string text)
+        {
+            text = text.Replace("=\r\n", "").Replace("=\n", "");
+            return System.Text.RegularExpressions.Regex.Replace(text, "=([0-9A-F]{2})", m => ((char)System.Convert.ToInt32(m.Groups[1].Value, 16)).ToString());
         }
     }
 }

@@ -33,7 +33,7 @@ public partial class Reset : System.Web.UI.Page, IRequiresSessionState
 
                 if(Request.QueryString["q"] != null && Request.QueryString["q"] != string.Empty)
                 {
-                    encryption eKey = new encryption("RESET_KEY_PLACEHOLDER");
+                    encryption eKey = new encryption("<reset-key>");
                     string strReset = string.Empty;
                     try
                     {
@@ -102,7 +102,7 @@ public partial class Reset : System.Web.UI.Page, IRequiresSessionState
             {
                 bool blnUpdated = false;
                 oUser userR = (oUser)Session["userRST"];
-                encryption eKey = new encryption("PASSWORD_KEY_PLACEHOLDER");
+                encryption eKey = new encryption("<encryption-key>");
 
                 userR.password = eKey.encryptValue(txbResetPassword.Text);
                 userR.isReset = false;

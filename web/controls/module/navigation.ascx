@@ -1,0 +1,7 @@
+<%@ Control Language="C#" Inherits="controls_module_navigation" %>
+<ul class="nav navbar-nav">
+    <asp:Repeater ID="rptNavigation" runat="server">
+        <ItemTemplate><li><a href="/pages/<%# Eval("name") %>"><%# Eval("display") %></a></li></ItemTemplate>
+    </asp:Repeater>
+    <li><a href="/my-cart"><span class="glyphicon glyphicon-shopping-cart"></span> Cart <span class="badge"><asp:Label ID="lblCartCount" runat="server" /></span></a></li>
+</ul>
