@@ -5,27 +5,27 @@ INSERT INTO `pal_Setup` (`recId`, `code`, `customer`, `name`, `surname`, `email`
 (1, 'PALETTE-1', 'Palette', 'Palette', 'Admin', 'admin@palette.example', '', '', '1.0', 1);
 
 -- the module registry: recId = pNums.Module, control = path under ~/controls/, path = the admin page
-INSERT INTO `pal_Module` (`recId`, `module`, `control`, `path`, `sequence`, `isActive`) VALUES
-(1, 'Content', 'module/content.ascx', 'Admin_Content.aspx', 1, 1),
-(2, 'Surfaces', 'surface/surface.ascx', 'Admin_Surface.aspx', 2, 1),
-(3, 'Tasks', 'module/task.ascx', 'Admin_Tasks.aspx', 3, 1),
-(4, 'Products', 'module/products.ascx', 'Admin_Products.aspx', 4, 1),
-(12, 'Banners', '', 'Admin_Banners.aspx', 12, 1),
-(13, 'Gallery', '', 'Admin_Gallery.aspx', 13, 1),
-(14, 'Pages', '', 'Admin_Canvas.aspx', 14, 1),
-(15, 'Product Brands', '', 'Admin_ProductBrands.aspx', 15, 1),
-(16, 'Product Categories', '', 'Admin_ProductCategories.aspx', 16, 1),
-(17, 'Templates', '', 'Admin_Templates.aspx', 17, 1),
-(18, 'Users', '', 'Admin_Users.aspx', 18, 1),
-(19, 'FAQ', 'module/faq.ascx', 'Admin_FAQ.aspx', 19, 1),
-(20, 'Calendar', 'module/calendar.ascx', 'Admin_Calendar.aspx', 20, 1),
-(21, 'Doctors', '', 'Debtors_Doctors.aspx', 21, 1),
-(22, 'Medical Administrators', '', 'Debtors_MedAdmins.aspx', 22, 1),
-(23, 'Tariffs', '', 'Debtors_Tariffs.aspx', 23, 1),
-(24, 'ICD-10 Codes', '', 'Debtors_ICD10.aspx', 24, 1),
-(25, 'Practices', '', 'Debtors_Practices.aspx', 25, 1),
-(26, 'Procedures', '', 'Debtors_Procedures.aspx', 26, 1),
-(27, 'Medical Schemes', '', 'Debtors_Schemes.aspx', 27, 1);
+INSERT INTO `pal_Module` (`recId`, `module`, `control`, `path`, `sequence`, `isCanvas`, `isActive`) VALUES
+(1, 'Content', 'module/content.ascx', 'Admin_Content.aspx', 1, 1, 1),
+(2, 'Surfaces', 'surface/surface.ascx', 'Admin_Surface.aspx', 2, 1, 1),
+(3, 'Tasks', 'module/task.ascx', 'Admin_Tasks.aspx', 3, 1, 1),
+(4, 'Products', 'module/products.ascx', 'Admin_Products.aspx', 4, 1, 1),
+(12, 'Banners', '', 'Admin_Banners.aspx', 12, 0, 1),
+(13, 'Gallery', '', 'Admin_Gallery.aspx', 13, 0, 1),
+(14, 'Pages', '', 'Admin_Canvas.aspx', 14, 0, 1),
+(15, 'Product Brands', '', 'Admin_ProductBrands.aspx', 15, 0, 1),
+(16, 'Product Categories', '', 'Admin_ProductCategories.aspx', 16, 0, 1),
+(17, 'Templates', '', 'Admin_Templates.aspx', 17, 0, 1),
+(18, 'Users', '', 'Admin_Users.aspx', 18, 0, 1),
+(19, 'FAQ', 'module/faq.ascx', 'Admin_FAQ.aspx', 19, 1, 1),
+(20, 'Calendar', 'module/calendar.ascx', 'Admin_Calendar.aspx', 20, 1, 1),
+(21, 'Doctors', '', 'Debtors_Doctors.aspx', 21, 0, 1),
+(22, 'Medical Administrators', '', 'Debtors_MedAdmins.aspx', 22, 0, 1),
+(23, 'Tariffs', '', 'Debtors_Tariffs.aspx', 23, 0, 1),
+(24, 'ICD-10 Codes', '', 'Debtors_ICD10.aspx', 24, 0, 1),
+(25, 'Practices', '', 'Debtors_Practices.aspx', 25, 0, 1),
+(26, 'Procedures', '', 'Debtors_Procedures.aspx', 26, 0, 1),
+(27, 'Medical Schemes', '', 'Debtors_Schemes.aspx', 27, 0, 1);
 
 -- banner types (pNums.BannerType); the name is the upload folder
 INSERT INTO `pal_BannerType` (`recId`, `bannerType`, `width`, `height`) VALUES (1, 'Slider', 1140, 400);
@@ -35,3 +35,13 @@ INSERT INTO `pal_Template` (`templateTypeId`, `templateName`, `templateContent`)
 (2, 'User registration', '<p>Dear {name} {surname},</p><p>Thank you for registering. You can now log in with {email}.</p>'),
 (2, 'Password reset', '<p>A password reset was asked for your account.</p><p><a href="{WebAddress}/reset?q={encCode}">Choose a new password</a> (the link holds for 12 hours).</p>'),
 (2, 'Contact us', '<p>Message from {ContactName} ({ContactFromEmail}):</p><p>{ContactMessageBody}</p>');
+
+-- user types (pNums.UserType)
+INSERT INTO `pal_UserType` (`recId`, `userType`, `sequence`, `isActive`) VALUES
+(1, 'Patient', 1, 1), (2, 'Practitioner', 2, 1), (3, 'Practice Collaborator', 3, 1), (4, 'Practice Manager', 4, 1),
+(5, 'Finance Staff', 5, 1), (6, 'Normal', 6, 1), (7, 'Manager', 7, 1), (8, 'Technical', 8, 1), (9, 'Support Staff', 9, 1),
+(10, 'Administrator', 10, 1), (11, 'System Admin', 11, 1), (12, 'System', 12, 1);
+
+-- template types (pNums.TemplateType)
+INSERT INTO `pal_TemplateType` (`recId`, `templateType`, `sequence`, `isActive`) VALUES
+(1, 'Email', 1, 1), (2, 'Contact', 2, 1), (3, 'Admin Defined', 3, 1), (4, 'Task', 4, 1), (5, 'Billing', 5, 1);

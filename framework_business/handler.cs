@@ -38,5 +38,15 @@ namespace framework_business
             }
             return false;
         }
+
+        /// <summary>an active canvas; a restricted one only for a signed-in user whose type is in its list</summary>
+        public static bool validateCanvas(oCanvas canvas)
+        {
+            if (!canvas.isActive) return false;
+            if (!canvas.isRestricted) return true;
+            if (!utils.verifySession("user")) return false;
+            oUser user = (oUser)HttpContext.Current.Session["user"];
+            return canvas.userTypes.Split(',').Any(t => t.Trim() == user.userType.ToString());
+        }
     }
 }

@@ -61,6 +61,7 @@ public class oModule
     public string valueField { get; set; } = "";
     public string displayField { get; set; } = "";
     public int sequence { get; set; }
+    public bool isCanvas { get; set; }
     public bool isActive { get; set; }
 }
 
@@ -212,4 +213,232 @@ public class oOrderItems
     public int productId { get; set; }
     public int qty { get; set; }
     public decimal unitPrice { get; set; }
+}
+
+[Serializable]
+public class oCanvasMetaData
+{
+    public int recId { get; set; }
+    public int canvasId { get; set; }
+    public int moduleId { get; set; }
+    public int entityId { get; set; }
+    public int sequence { get; set; }
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oComposite
+{
+    public int recId { get; set; }
+    public int canvasId { get; set; }
+    public string name { get; set; } = "";
+    public string composite { get; set; } = "";
+    public DateTime dateCreated { get; set; }
+}
+
+[Serializable]
+public class oUserType
+{
+    public int recId { get; set; }
+    public string userType { get; set; } = "";
+    public int sequence { get; set; }
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oFAQ
+{
+    public int recId { get; set; }
+    public string question { get; set; } = "";
+    public string answer { get; set; } = "";
+    public int sequence { get; set; }
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oSurface
+{
+    public int recId { get; set; }
+    public string surface { get; set; } = "";
+    public string name { get; set; } = "";
+    public bool isDefaultToForm { get; set; }
+    public bool isWizzard { get; set; }
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oSurfaceItem
+{
+    public int recId { get; set; }
+    public int surfaceId { get; set; }
+    public int createdBy { get; set; }
+    public int updatedBy { get; set; }
+    public DateTime dateCreated { get; set; }
+    public DateTime dateUpdated { get; set; }
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oTemplateType
+{
+    public int recId { get; set; }
+    public string templateType { get; set; } = "";
+    public int sequence { get; set; }
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oTask
+{
+    public int recId { get; set; }
+    public string customerCode { get; set; } = "";
+    public string projectCode { get; set; } = "";
+    public string taskNumber { get; set; } = "";
+    public string name { get; set; } = "";
+    public string description { get; set; } = "";
+    public int taskCategoryId { get; set; }
+    public int taskTypeId { get; set; }
+    public int taskStatusId { get; set; }
+    public int taskPriorityId { get; set; }
+    public int initiatorUserId { get; set; }
+    public int assigneeUserId { get; set; }
+    public int canvasId { get; set; }
+    public int taskSnapshotId { get; set; }
+    public int taskSnapshotPosX { get; set; }
+    public int taskSnapshotPosY { get; set; }
+    public DateTime createdDate { get; set; }
+    public DateTime updatedDate { get; set; }
+    public DateTime dueDate { get; set; }
+}
+
+/// <summary>a task as it stood after one change</summary>
+[Serializable]
+public class oTaskHistory : oTask
+{
+    public int taskId { get; set; }
+    public int changeNum { get; set; }
+    public string changeType { get; set; } = "";
+    public DateTime changeDate { get; set; }
+    public int userId { get; set; }
+}
+
+[Serializable]
+public class oTaskCategory
+{
+    public int recId { get; set; }
+    public string taskCategory { get; set; } = "";
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oTaskType
+{
+    public int recId { get; set; }
+    public int taskCategoryId { get; set; }
+    public string taskType { get; set; } = "";
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oTaskStatus
+{
+    public int recId { get; set; }
+    public string taskStatus { get; set; } = "";
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oTaskPriority
+{
+    public int recId { get; set; }
+    public string taskPriority { get; set; } = "";
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oTaskNumber
+{
+    public int recId { get; set; }
+    public string custCode { get; set; } = "";
+    public string projCode { get; set; } = "";
+    public string prefix { get; set; } = "";
+    public int lastNumberUsed { get; set; }
+}
+
+[Serializable]
+public class oTaskSnapshot
+{
+    public int recId { get; set; }
+    public int canvasId { get; set; }
+    public string customerCode { get; set; } = "";
+    public int version { get; set; }
+    public string fileName { get; set; } = "";
+    public string sourcePath { get; set; } = "";
+    public int createdByUserId { get; set; }
+    public DateTime dateCreated { get; set; }
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oCustomer
+{
+    public int recId { get; set; }
+    public string code { get; set; } = "";
+    public string customer { get; set; } = "";
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oProject
+{
+    public int recId { get; set; }
+    public string customerCode { get; set; } = "";
+    public string projectCode { get; set; } = "";
+    public string name { get; set; } = "";
+    public DateTime dateCreated { get; set; }
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oProjectNumber
+{
+    public int recId { get; set; }
+    public string custCode { get; set; } = "";
+    public string prefix { get; set; } = "";
+    public int lastNumberUsed { get; set; }
+}
+
+[Serializable]
+public class oAttachment
+{
+    public int recId { get; set; }
+    public int moduleId { get; set; }
+    public int entityId { get; set; }
+    public int typeId { get; set; }
+    public string display { get; set; } = "";
+    public string fileName { get; set; } = "";
+    public string folderName { get; set; } = "";
+    public string sourcePath { get; set; } = "";
+    public int sequence { get; set; }
+    public bool isActive { get; set; }
+    public DateTime dateSaved { get; set; }
+    public DateTime dateUpdated { get; set; }
+    public int userIdSaved { get; set; }
+    public int userIdUpdated { get; set; }
+}
+
+[Serializable]
+public class oNote
+{
+    public int recId { get; set; }
+    public int moduleId { get; set; }
+    public int entityId { get; set; }
+    public int typeId { get; set; }
+    public string title { get; set; } = "";
+    public string caption { get; set; } = "";
+    public bool isActive { get; set; }
+    public DateTime dateSaved { get; set; }
+    public DateTime dateUpdated { get; set; }
+    public int userIdSaved { get; set; }
+    public int userIdUpdated { get; set; }
 }

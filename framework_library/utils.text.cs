@@ -47,5 +47,20 @@ namespace framework_library
             foreach (KeyValuePair<string, string> code in codes)
                 html = Regex.Replace(html, Regex.Escape(code.Key), m => code.Value, RegexOptions.IgnoreCase);
         }
+    
+        /* dates ------------------------ */
+        /// <summary>a date as the site shows it: dd/MM/yyyy HH:mm</summary>
+        public static string fixDate(DateTime date)
+        {
+            return date.ToString("dd/MM/yyyy HH:mm");
+        }
+
+        /// <summary>a dd/MM/yyyy text as a date; an empty or unreadable text gives DateTime.MinValue</summary>
+        public static DateTime formatStringToDate(string text)
+        {
+            DateTime date;
+            string[] formats = { "dd/MM/yyyy", "d/M/yyyy", "dd/MM/yyyy HH:mm", "yyyy-MM-dd", "yyyy/MM/dd" };
+            return DateTime.TryParseExact((text ?? "").Trim(), formats, CultureInfo.InvariantCulture, DateTimeStyles.None, out date) ? date : DateTime.MinValue;
+        }
     }
 }

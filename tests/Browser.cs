@@ -18,6 +18,8 @@ namespace palette.tests
         public string Html { get; private set; } = "";
         public string Url { get; private set; } = "";
         public int Status { get; private set; }
+        /// <summary>every address the last request went through, redirects included</summary>
+        public List<string> Trail { get; } = new List<string>();
 
         public string Get(string path)
         {
@@ -85,7 +87,7 @@ namespace palette.tests
             foreach (Match select in Regex.Matches(Html, "<select[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
             {
                 Match option = Regex.Match(select.Groups[2].Value, "<option[^>]*selected[^>]*value=\"([^\"]*)\"|<option selected=\"selected\" value=\"([^\"]*)\"");
-                if (!option.Success) option = Regex.Match(select.Groups[2].Value, "<option[^>]*value=\"([^\"]*)\"");
+                if (!option.Success && !select.Value.Contains("multiple")) option = Regex.Match(select.Groups[2].Value, "<option[^>]*value=\"([^\"]*)\"");
                 if (option.Success) form[select.Groups[1].Value] = WebUtility.HtmlDecode(option.Groups[1].Value + option.Groups[2].Value);
             }
             form.Remove("__EVENTTARGET");
@@ -101,8 +103,10 @@ namespace palette.tests
 
         private string Send(string url, string body)
         {
+            Trail.Clear();
             for (int hop = 0; hop < 10; hop++)
             {
+                Trail.Add(url);
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                 request.CookieContainer = cookies;
                 request.AllowAutoRedirect = false;

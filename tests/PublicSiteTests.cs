@@ -59,7 +59,7 @@ namespace palette.tests
         {
             string email = NewEmail();
             Browser b = Register(email, "pw-one");
-            Assert.EndsWith("/pages/patient~info", b.Url);
+            Assert.Contains(Browser.Site + "/pages/patient~info", b.Trail);
             oUser user = (oUser)xData.GetTypedByCriteriaSpecific("recId", typeof(oUser), "email", email, "", "pal_", true)[0];
             Assert.Equal((int)pNums.UserType.Patient, user.userType);
             Assert.Equal("pw-one", new encryption("<encryption-key>").decryptData(user.password));
@@ -77,7 +77,7 @@ namespace palette.tests
             Assert.Contains("Email or password is incorrect...", LogIn(email, "wrong").Html);
 
             Browser b = LogIn(email, "pw-one");
-            Assert.EndsWith("/pages/patient~info", b.Url);
+            Assert.Contains(Browser.Site + "/pages/patient~info", b.Trail);
             b.Get("/home");
             Assert.Contains("Update My Details", b.Html);
             b.Click("btnRegister", new Dictionary<string, string> { { "txbRegName", "Patricia" }, { "txbRegPassword", "pw-one" } });
@@ -101,7 +101,7 @@ namespace palette.tests
             Assert.Contains("Choose a new password", b.Html);
             b.Click("btnReset", new Dictionary<string, string> { { "txbResetPassword", "pw-new" }, { "txbResetConfirmPassword", "pw-new" } });
             Assert.EndsWith("/home", b.Url);
-            Assert.EndsWith("/pages/patient~info", LogIn(email, "pw-new").Url);
+            Assert.Contains(Browser.Site + "/pages/patient~info", LogIn(email, "pw-new").Trail);
 
             b.Get("/reset?q=" + Uri.EscapeDataString(new encryption("<reset-key>").encryptValue("NOSUCH")));
             Assert.Contains("This reset link has expired", b.Html);

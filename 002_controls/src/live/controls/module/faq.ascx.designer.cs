@@ -1,0 +1,4 @@
+public partial class controls_module_faq
+{
+    protected global::System.Web.UI.HtmlControls.HtmlGenericControl accordion;
+}

@@ -1,0 +1,2 @@
+<%@ Control Language="C#" Inherits="controls_module_calendar" %>
+<div class="calendar"></div>

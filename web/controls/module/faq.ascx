@@ -1,0 +1,2 @@
+<%@ Control Language="C#" Inherits="controls_module_faq" %>
+<div class="panel-group" id="accordion" runat="server" role="tablist"></div>
