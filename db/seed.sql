@@ -45,3 +45,9 @@ INSERT INTO `pal_UserType` (`recId`, `userType`, `sequence`, `isActive`) VALUES
 -- template types (pNums.TemplateType)
 INSERT INTO `pal_TemplateType` (`recId`, `templateType`, `sequence`, `isActive`) VALUES
 (1, 'Email', 1, 1), (2, 'Contact', 2, 1), (3, 'Admin Defined', 3, 1), (4, 'Task', 4, 1), (5, 'Billing', 5, 1);
+
+-- picture types (pNums.PictureType); the name is the gallery's upload folder
+INSERT INTO `pal_PictureType` (`recId`, `type`) VALUES (1, 'Home'), (2, 'Gallery');
+
+-- the install as a customer of the central database: the users control lists its users under this code
+INSERT INTO `pal_Customer` (`code`, `customer`, `isActive`) VALUES ('PALETTE-1', 'Palette', 1);

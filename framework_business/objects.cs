@@ -442,3 +442,19 @@ public class oNote
     public int userIdSaved { get; set; }
     public int userIdUpdated { get; set; }
 }
+
+[Serializable]
+public class oPictureType
+{
+    public int recId { get; set; }
+    public string type { get; set; } = "";
+}
+
+[Serializable]
+public class oGalleryCategory
+{
+    public int recId { get; set; }
+    public string category { get; set; } = "";
+    public int sequence { get; set; }
+    public bool isActive { get; set; }
+}

@@ -31,7 +31,7 @@ namespace framework_business
 
         public enum BannerType { Slider = 1 }
 
-        public enum PictureType { General = 1 }
+        public enum PictureType { Home = 1, Gallery = 2 }
 
         public enum NoteType { Editable = 1, system = 2, SurfaceItem = 3, SurfaceItemEdited = 4, Task = 5, Account = 6, accountclaim = 7 }
 

@@ -23,19 +23,43 @@ namespace palette.tests
 
         public string Get(string path)
         {
-            return Send(path.StartsWith("http") ? path : Site + path, null);
+            return Send(path.StartsWith("http") ? path : Site + path, null, null);
         }
 
         /// <summary>posts the page's form with the given fields set; a button is named by its name, a LinkButton through __EVENTTARGET</summary>
         public string Post(IDictionary<string, string> fields)
         {
+            return Post(fields, null);
+        }
+
+        /// <summary>posts the form as multipart/form-data when files are given (field id, file name, content)</summary>
+        public string Post(IDictionary<string, string> fields, Tuple<string, string, byte[]> file)
+        {
             Dictionary<string, string> form = FormValues();
             foreach (KeyValuePair<string, string> f in fields)
                 form[Name(f.Key)] = f.Value;
-            string body = string.Join("&", form.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value)));
             Match action = Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"");
             string target = action.Success ? new Uri(new Uri(Url), WebUtility.HtmlDecode(action.Groups[1].Value)).ToString() : Url;
-            return Send(target, body);
+            if (file == null)
+                return Send(target, Encoding.UTF8.GetBytes(string.Join("&", form.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value)))), "application/x-www-form-urlencoded");
+
+            string boundary = "----palette" + Guid.NewGuid().ToString("N");
+            MemoryStream body = new MemoryStream();
+            Action<string> write = text => { byte[] b = Encoding.UTF8.GetBytes(text); body.Write(b, 0, b.Length); };
+            foreach (KeyValuePair<string, string> f in form)
+                write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + f.Key + "\"\r\n\r\n" + f.Value + "\r\n");
+            write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + Name(file.Item1) + "\"; filename=\"" + file.Item2 + "\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+            body.Write(file.Item3, 0, file.Item3.Length);
+            write("\r\n--" + boundary + "--\r\n");
+            return Send(target, body.ToArray(), "multipart/form-data; boundary=" + boundary);
+        }
+
+        /// <summary>clicks a button with a file chosen in a file input</summary>
+        public string Upload(string button, IDictionary<string, string> fields, string fileInput, string fileName, byte[] content)
+        {
+            Dictionary<string, string> all = new Dictionary<string, string>(fields);
+            all[Name(button)] = Value(button);
+            return Post(all, Tuple.Create(fileInput, fileName, content));
         }
 
         public string Click(string button, IDictionary<string, string> fields = null)
@@ -101,7 +125,7 @@ namespace palette.tests
             return m.Success ? WebUtility.HtmlDecode(m.Groups[1].Value) : "";
         }
 
-        private string Send(string url, string body)
+        private string Send(string url, byte[] body, string contentType)
         {
             Trail.Clear();
             for (int hop = 0; hop < 10; hop++)
@@ -113,9 +137,8 @@ namespace palette.tests
                 if (body != null)
                 {
                     request.Method = "POST";
-                    request.ContentType = "application/x-www-form-urlencoded";
-                    byte[] data = Encoding.UTF8.GetBytes(body);
-                    using (Stream s = request.GetRequestStream()) s.Write(data, 0, data.Length);
+                    request.ContentType = contentType;
+                    using (Stream s = request.GetRequestStream()) s.Write(body, 0, body.Length);
                 }
                 HttpWebResponse response;
                 try { response = (HttpWebResponse)request.GetResponse(); }

@@ -103,7 +103,7 @@ public partial class controls_admin_users : System.Web.UI.UserControl {
             txtTel.Value = _User.tel;
             chkActive.Checked = _User.isActive;
             chkTerms.Checked = _User.isTermsAccepted;
-            encryption _Crypt = new encryption("ENCRYPTION_KEY_PLACEHOLDER");
+            encryption _Crypt = new encryption("<encryption-key>");
             if (_User.password != string.Empty)
                 txtPassword.Value = _Crypt.decryptData(_User.password);
             chkActive.Checked = _User.isActive;
@@ -151,7 +151,7 @@ public partial class controls_admin_users : System.Web.UI.UserControl {
             _User.tel = txtTel.Value;
             _User.isActive = chkActive.Checked;
             _User.isTermsAccepted = chkTerms.Checked;
-            encryption _Crypt = new encryption("ENCRYPTION_KEY_PLACEHOLDER");
+            encryption _Crypt = new encryption("<encryption-key>");
             _User.password = _Crypt.encryptValue(txtPassword.Value);
             _User.birthDate = utils.formatStringToDate(txbBirthDate.Text);
             _User.isSetup = chkIsSetup.Checked;
