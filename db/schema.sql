@@ -54,6 +54,7 @@ CREATE TABLE IF NOT EXISTS `pal_Module` (
   `displayField` MEDIUMTEXT NULL,
   `sequence` INT NOT NULL DEFAULT 0,
   `isCanvas` TINYINT(1) NOT NULL DEFAULT 0,
+  `isPicklist` TINYINT(1) NOT NULL DEFAULT 0,
   `isActive` TINYINT(1) NOT NULL DEFAULT 0
 );
 
@@ -196,8 +197,47 @@ CREATE TABLE IF NOT EXISTS `pal_Surface` (
   `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
   `surface` MEDIUMTEXT NULL,
   `name` MEDIUMTEXT NULL,
+  `isModal` TINYINT(1) NOT NULL DEFAULT 0,
+  `isPublished` TINYINT(1) NOT NULL DEFAULT 0,
   `isDefaultToForm` TINYINT(1) NOT NULL DEFAULT 0,
   `isWizzard` TINYINT(1) NOT NULL DEFAULT 0,
+  `isActive` TINYINT(1) NOT NULL DEFAULT 0,
+  `dateCreated` DATETIME NULL
+);
+
+CREATE TABLE IF NOT EXISTS `pal_SurfaceField` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surfaceId` INT NOT NULL DEFAULT 0,
+  `parentId` INT NOT NULL DEFAULT 0,
+  `surfaceFieldTypeId` INT NOT NULL DEFAULT 0,
+  `surfaceFieldDisplay` MEDIUMTEXT NULL,
+  `surfaceFieldName` MEDIUMTEXT NULL,
+  `sequence` INT NOT NULL DEFAULT 0,
+  `colSequence` INT NOT NULL DEFAULT 0,
+  `length` INT NOT NULL DEFAULT 0,
+  `placeholder` MEDIUMTEXT NULL,
+  `lookupCategory` INT NOT NULL DEFAULT 0,
+  `relationalObject` MEDIUMTEXT NULL,
+  `relationalSurface` MEDIUMTEXT NULL,
+  `relationalFields` MEDIUMTEXT NULL,
+  `contentId` INT NOT NULL DEFAULT 0,
+  `controlledValue` MEDIUMTEXT NULL,
+  `controlText` MEDIUMTEXT NULL,
+  `isControlled` TINYINT(1) NOT NULL DEFAULT 0,
+  `defaultToCurrent` TINYINT(1) NOT NULL DEFAULT 0,
+  `required` TINYINT(1) NOT NULL DEFAULT 0,
+  `isUnique` TINYINT(1) NOT NULL DEFAULT 0,
+  `isGrid` TINYINT(1) NOT NULL DEFAULT 0,
+  `isFilter` TINYINT(1) NOT NULL DEFAULT 0,
+  `isHidden` TINYINT(1) NOT NULL DEFAULT 0,
+  `isReadOnly` TINYINT(1) NOT NULL DEFAULT 0,
+  `isAutoPostback` TINYINT(1) NOT NULL DEFAULT 0,
+  `isActive` TINYINT(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_SurfaceFieldType` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surfaceFieldType` MEDIUMTEXT NULL,
   `isActive` TINYINT(1) NOT NULL DEFAULT 0
 );
 
@@ -209,6 +249,69 @@ CREATE TABLE IF NOT EXISTS `pal_SurfaceItem` (
   `dateCreated` DATETIME NULL,
   `dateUpdated` DATETIME NULL,
   `isActive` TINYINT(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_SurfaceFieldData` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surfaceId` INT NOT NULL DEFAULT 0,
+  `surfaceItemId` INT NOT NULL DEFAULT 0,
+  `surfaceFieldID` INT NOT NULL DEFAULT 0,
+  `surfaceFieldValueChar` MEDIUMTEXT NULL,
+  `surfaceFieldValueNum` INT NOT NULL DEFAULT 0,
+  `surfaceFieldValueDecimal` DECIMAL(18,2) NOT NULL DEFAULT 0,
+  `surfaceFieldValueDate` DATETIME NULL,
+  `surfaceFieldValueBool` TINYINT(1) NOT NULL DEFAULT 0,
+  `surfaceFieldLookupID` INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_SurfaceLookupCategory` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `lookupCategory` MEDIUMTEXT NULL,
+  `isActive` TINYINT(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_SurfaceLookup` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `categoryId` INT NOT NULL DEFAULT 0,
+  `display` MEDIUMTEXT NULL,
+  `sequence` INT NOT NULL DEFAULT 0,
+  `wantsReason` TINYINT(1) NOT NULL DEFAULT 0,
+  `isActive` TINYINT(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_SurfaceGridOptions` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surfaceId` INT NOT NULL DEFAULT 0,
+  `surfaceGridEditTypeId` INT NOT NULL DEFAULT 0,
+  `pagingCount` INT NOT NULL DEFAULT 0,
+  `viewIcon` MEDIUMTEXT NULL,
+  `allowAdd` TINYINT(1) NOT NULL DEFAULT 0,
+  `allowEdit` TINYINT(1) NOT NULL DEFAULT 0,
+  `allowRemove` TINYINT(1) NOT NULL DEFAULT 0,
+  `allowView` TINYINT(1) NOT NULL DEFAULT 0,
+  `allowSort` TINYINT(1) NOT NULL DEFAULT 0,
+  `allowFilter` TINYINT(1) NOT NULL DEFAULT 0,
+  `isTabbed` TINYINT(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_SurfaceGridEditType` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `gridEditType` MEDIUMTEXT NULL,
+  `isActive` TINYINT(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_Note` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `moduleId` INT NOT NULL DEFAULT 0,
+  `entityId` INT NOT NULL DEFAULT 0,
+  `typeId` INT NOT NULL DEFAULT 0,
+  `title` MEDIUMTEXT NULL,
+  `caption` MEDIUMTEXT NULL,
+  `isActive` TINYINT(1) NOT NULL DEFAULT 0,
+  `dateSaved` DATETIME NULL,
+  `dateUpdated` DATETIME NULL,
+  `userIdSaved` INT NOT NULL DEFAULT 0,
+  `userIdUpdated` INT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS `pal_Product` (

@@ -10,6 +10,7 @@ INSERT INTO `pal_Module` (`recId`, `module`, `control`, `path`, `sequence`, `isC
 (2, 'Surfaces', 'surface/surface.ascx', 'Admin_Surface.aspx', 2, 1, 1),
 (3, 'Tasks', 'module/task.ascx', 'Admin_Tasks.aspx', 3, 1, 1),
 (4, 'Products', 'module/products.ascx', 'Admin_Products.aspx', 4, 1, 1),
+(8, 'AdminSpaces', 'surface/surface.ascx', '', 8, 0, 0),
 (12, 'Banners', '', 'Admin_Banners.aspx', 12, 0, 1),
 (13, 'Gallery', '', 'Admin_Gallery.aspx', 13, 0, 1),
 (14, 'Pages', '', 'Admin_Canvas.aspx', 14, 0, 1),
@@ -51,3 +52,12 @@ INSERT INTO `pal_PictureType` (`recId`, `type`) VALUES (1, 'Home'), (2, 'Gallery
 
 -- the install as a customer of the central database: the users control lists its users under this code
 INSERT INTO `pal_Customer` (`code`, `customer`, `isActive`) VALUES ('PALETTE-1', 'Palette', 1);
+
+-- surface field types (pNums.FieldType) offered by the designer
+INSERT INTO `pal_SurfaceFieldType` (`recId`, `surfaceFieldType`, `isActive`) VALUES
+(1, 'Tab', 1), (2, 'Group', 1), (3, 'Text', 1), (4, 'Number', 1), (5, 'Decimal', 1), (6, 'Picklist', 1), (7, 'Date', 1),
+(8, 'Checkbox', 1), (9, 'Radio button list', 1), (10, 'Button', 1), (11, 'Grid', 1), (12, 'Attachment', 1), (13, 'Relational field', 1),
+(18, 'Content', 1), (19, 'Placeholder', 1), (20, 'Caption', 1), (21, 'Note', 1), (22, 'Debtors', 1), (23, 'Mediswitch MSV', 1), (24, 'Composite', 1);
+
+-- surface grid edit types (pNums.SurfaceGridEditType)
+INSERT INTO `pal_SurfaceGridEditType` (`recId`, `gridEditType`, `isActive`) VALUES (1, 'Form', 1), (2, 'Row', 1), (3, 'Grid', 1);

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Web.UI;
 
 namespace framework_business
@@ -45,6 +46,16 @@ namespace framework_business
         {
             get { return (string)ViewState["ActiveTabPanel"] ?? ""; }
             set { ViewState["ActiveTabPanel"] = value; }
+        }
+
+        /// <summary>
+        /// the form's save, next and finish buttons: their handler ({button id}_Click) runs only when the page's validators
+        /// pass, as the browser's own check lets the form be sent only then
+        /// </summary>
+        protected void SaveWhenValid(object sender, EventArgs e)
+        {
+            if (Page.IsValid)
+                GetType().GetMethod(((Control)sender).ID + "_Click", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(this, new object[] { sender, e });
         }
     }
 }

@@ -62,6 +62,7 @@ public class oModule
     public string displayField { get; set; } = "";
     public int sequence { get; set; }
     public bool isCanvas { get; set; }
+    public bool isPicklist { get; set; }
     public bool isActive { get; set; }
 }
 
@@ -256,38 +257,6 @@ public class oFAQ
 }
 
 [Serializable]
-public class oSurface
-{
-    public int recId { get; set; }
-    public string surface { get; set; } = "";
-    public string name { get; set; } = "";
-    public bool isDefaultToForm { get; set; }
-    public bool isWizzard { get; set; }
-    public bool isActive { get; set; }
-}
-
-[Serializable]
-public class oSurfaceItem
-{
-    public int recId { get; set; }
-    public int surfaceId { get; set; }
-    public int createdBy { get; set; }
-    public int updatedBy { get; set; }
-    public DateTime dateCreated { get; set; }
-    public DateTime dateUpdated { get; set; }
-    public bool isActive { get; set; }
-}
-
-[Serializable]
-public class oTemplateType
-{
-    public int recId { get; set; }
-    public string templateType { get; set; } = "";
-    public int sequence { get; set; }
-    public bool isActive { get; set; }
-}
-
-[Serializable]
 public class oTask
 {
     public int recId { get; set; }
@@ -455,6 +424,15 @@ public class oGalleryCategory
 {
     public int recId { get; set; }
     public string category { get; set; } = "";
+    public int sequence { get; set; }
+    public bool isActive { get; set; }
+}
+
+[Serializable]
+public class oTemplateType
+{
+    public int recId { get; set; }
+    public string templateType { get; set; } = "";
     public int sequence { get; set; }
     public bool isActive { get; set; }
 }

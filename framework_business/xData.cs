@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
+using framework_library;
 using MySqlConnector;
 
 namespace framework_business
@@ -129,21 +130,7 @@ namespace framework_business
         /// <summary>the rows of a table as objects of the type, members matched to columns by name</summary>
         public static ArrayList ToObjects(DataTable table, Type type)
         {
-            ArrayList list = new ArrayList();
-            List<PropertyInfo> members = Members(type);
-            foreach (DataRow row in table.Rows)
-            {
-                object obj = Activator.CreateInstance(type);
-                foreach (PropertyInfo p in members)
-                {
-                    if (!table.Columns.Contains(p.Name) || row[p.Name] == DBNull.Value) continue;
-                    Type t = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
-                    object value = row[p.Name];
-                    p.SetValue(obj, t.IsEnum ? Enum.ToObject(t, Convert.ToInt32(value)) : Convert.ChangeType(value, t, CultureInfo.InvariantCulture), null);
-                }
-                list.Add(obj);
-            }
-            return list;
+            return utils.ConvertDataTableToList(table, type);
         }
 
         /* reads ------------------------ */
@@ -224,6 +211,7 @@ namespace framework_business
                 return Update(conn, null, keyField, keyValue, type, obj, prefix);
         }
 
+        /// <summary>deletes the rows whose key field holds the value; true once the delete has run, whether or not rows matched</summary>
         public static bool DeleteTyped(string keyField, string keyValue, Type type, string prefix = "pal_", bool central = false)
         {
             using (MySqlConnection conn = OpenConnection(central))
@@ -231,7 +219,8 @@ namespace framework_business
             {
                 cmd.CommandText = "DELETE FROM " + TableName(type, prefix) + " WHERE " + Column(type, keyField) + "=@key";
                 cmd.Parameters.AddWithValue("@key", TypedValue(type, keyField, keyValue));
-                return cmd.ExecuteNonQuery() > 0;
+                cmd.ExecuteNonQuery();
+                return true;
             }
         }
 

@@ -62,7 +62,8 @@ namespace palette.tests
             Assert.Equal(3, xData.GetTypedByCriteriaSpecific("recId", typeof(oUser), "surname,isActive", s + ",1", "", "pal_", true).Count);
 
             Assert.True(xData.DeleteTyped("surname", s, typeof(oUser), "pal_", true));
-            Assert.False(xData.DeleteTyped("recId", id.ToString(), typeof(oUser), "pal_", true));
+            Assert.False(xData.VerifyExists("recId", typeof(oUser), "recId", id.ToString(), "", "pal_", true));
+            Assert.True(xData.DeleteTyped("recId", id.ToString(), typeof(oUser), "pal_", true));
         }
 
         [Fact]

@@ -1,0 +1,27 @@
+<%@ Control Language="C#" Inherits="controls_surface_surface" %>
+<%-- template of the surface "{surface}": surfaceHandler writes ~/controls/surface/{name}.ascx from it with the surface's fields --%>
+<asp:Panel ID="pnlResult" runat="server" Visible="false" CssClass="alert alert-info"><asp:Label ID="lblResult" runat="server" /></asp:Panel>
+<asp:Panel ID="pnlSurfaceGrid" runat="server">
+    <asp:Button ID="btnNew" runat="server" Text="New" CssClass="btn btn-primary" CausesValidation="false" OnClick="btnNew_Click" />
+    [[GridTabs]]
+    [[GridRepeaters]]
+</asp:Panel>
+<asp:Panel ID="pnlSurfaceForm" runat="server" Visible="false">
+    <asp:ValidationSummary ID="valSumSurface" runat="server" CssClass="alert alert-danger" />
+    <ul id="fsurfaceTabs" class="nav nav-tabs">[[FormTabs]]</ul>
+    <div class="tab-content">[[FormFields]]</div>
+    <asp:Panel ID="pnlFormButtons" runat="server">
+        <asp:Button ID="btnSave" runat="server" Text="Save" CssClass="btn btn-primary" OnClick="SaveWhenValid" />
+        <asp:Button ID="btnCancel" runat="server" Text="Cancel" CssClass="btn btn-default" CausesValidation="false" OnClick="btnCancel_Click" />
+    </asp:Panel>
+    <asp:Panel ID="pnlWizzardButtons" runat="server" Visible="false">
+        <asp:Button ID="btnCancelWizzard" runat="server" Text="Cancel" CssClass="btn btn-default" CausesValidation="false" OnClick="btnCancelWizzard_Click" />
+        <asp:Button ID="btnPrevious" runat="server" Text="Previous" CssClass="btn btn-default" CausesValidation="false" OnClick="btnPrevious_Click" />
+        <asp:Button ID="btnNext" runat="server" Text="Next" CssClass="btn btn-primary" OnClick="SaveWhenValid" />
+        <asp:Button ID="btnFinish" runat="server" Text="Finish" CssClass="btn btn-success" Visible="false" OnClick="SaveWhenValid" />
+    </asp:Panel>
+</asp:Panel>
+<asp:Panel ID="pnlSurfaceView" runat="server" Visible="false">
+    [[ViewFields]]
+    <asp:Button ID="btnClose" runat="server" Text="Close" CssClass="btn btn-default" CausesValidation="false" OnClick="btnClose_Click" />
+</asp:Panel>
