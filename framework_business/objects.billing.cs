@@ -35,10 +35,3 @@ public class oAccount
     public DateTime iodDate { get; set; }
 }
 
-[Serializable]
-public class oMedicalScheme
-{
-    public int recId { get; set; }
-    public string code { get; set; } = "";
-    public string name { get; set; } = "";
-}
