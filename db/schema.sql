@@ -243,3 +243,54 @@ CREATE TABLE IF NOT EXISTS `pal_OrderItems` (
   `unitPrice` DECIMAL(18,2) NOT NULL DEFAULT 0
 );
 
+CREATE TABLE IF NOT EXISTS `pal_Customer` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `code` MEDIUMTEXT NULL,
+  `customer` MEDIUMTEXT NULL,
+  `name` MEDIUMTEXT NULL,
+  `surname` MEDIUMTEXT NULL,
+  `email` MEDIUMTEXT NULL,
+  `tel` MEDIUMTEXT NULL,
+  `licenceKey` MEDIUMTEXT NULL,
+  `licenceDate` DATETIME NULL,
+  `versionNo` MEDIUMTEXT NULL,
+  `versionDate` DATETIME NULL,
+  `isPublished` TINYINT(1) NOT NULL DEFAULT 0,
+  `isActive` TINYINT(1) NOT NULL DEFAULT 0,
+  `dateCreated` DATETIME NULL,
+  `dateUpdated` DATETIME NULL
+);
+
+CREATE TABLE IF NOT EXISTS `pal_CustomerCode` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `prefix` MEDIUMTEXT NULL,
+  `lastNumberUsed` INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_Project` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `customerCode` MEDIUMTEXT NULL,
+  `projectCode` MEDIUMTEXT NULL,
+  `name` MEDIUMTEXT NULL,
+  `description` MEDIUMTEXT NULL,
+  `dateCreated` DATETIME NULL,
+  `dateUpdated` DATETIME NULL,
+  `isActive` TINYINT(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_ProjectNumber` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `custCode` MEDIUMTEXT NULL,
+  `prefix` MEDIUMTEXT NULL,
+  `lastNumberUsed` INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_Release` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `versionNo` MEDIUMTEXT NULL,
+  `ReleaseNotes` MEDIUMTEXT NULL,
+  `isAvailable` TINYINT(1) NOT NULL DEFAULT 0,
+  `versionDate` DATETIME NULL,
+  `dateSaved` DATETIME NULL,
+  `dateUpdated` DATETIME NULL
+);

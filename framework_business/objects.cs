@@ -385,7 +385,18 @@ public class oCustomer
     public int recId { get; set; }
     public string code { get; set; } = "";
     public string customer { get; set; } = "";
+    public string name { get; set; } = "";
+    public string surname { get; set; } = "";
+    public string email { get; set; } = "";
+    public string tel { get; set; } = "";
+    public string licenceKey { get; set; } = "";
+    public DateTime licenceDate { get; set; }
+    public string versionNo { get; set; } = "";
+    public DateTime versionDate { get; set; }
+    public bool isPublished { get; set; }
     public bool isActive { get; set; }
+    public DateTime dateCreated { get; set; }
+    public DateTime dateUpdated { get; set; }
 }
 
 [Serializable]
@@ -395,7 +406,9 @@ public class oProject
     public string customerCode { get; set; } = "";
     public string projectCode { get; set; } = "";
     public string name { get; set; } = "";
+    public string description { get; set; } = "";
     public DateTime dateCreated { get; set; }
+    public DateTime dateUpdated { get; set; }
     public bool isActive { get; set; }
 }
 
