@@ -61,3 +61,7 @@ INSERT INTO `pal_SurfaceFieldType` (`recId`, `surfaceFieldType`, `isActive`) VAL
 
 -- surface grid edit types (pNums.SurfaceGridEditType)
 INSERT INTO `pal_SurfaceGridEditType` (`recId`, `gridEditType`, `isActive`) VALUES (1, 'Form', 1), (2, 'Row', 1), (3, 'Grid', 1);
+
+-- the notification the surfaces send when a patient completes a registration surface (found by its name)
+INSERT INTO `pal_Template` (`templateTypeId`, `templateName`, `templateContent`) VALUES
+(1, 'patient registration notification', '<p>{FirstName} {Surname} ({Email}, {ContactNumber}) registered on {RegistrationDate} as patient {PatientNumber}.</p><p><a href="{WebAddress}/admin">Open the site</a></p>');

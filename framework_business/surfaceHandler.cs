@@ -194,10 +194,10 @@ namespace framework_business
                         r.Append("<asp:CheckBox ID=\"" + id + "\" runat=\"server\" CssClass=\"noShow\" />");
                         break;
                     case pNums.FieldType.note:
-                        r.Append("<textarea id=\"" + id + "\" runat=\"server\" class=\"noShow\"></textarea>");
+                        r.Append("<textarea id=\"" + id + "\" runat=\"server\" class=\"noShow\">" + value + "</textarea>");
                         break;
                     default:
-                        r.Append("<asp:TextBox ID=\"" + id + "\" runat=\"server\" CssClass=\"noShow\" />");
+                        r.Append("<asp:TextBox ID=\"" + id + "\" runat=\"server\" CssClass=\"noShow\" Text='" + value + "' />");
                         break;
                 }
                 r.Append("</td>");

@@ -97,5 +97,127 @@ namespace palette.tests
             Assert.Contains("the selected Surface was deleted successfully.", b.Html);
             Assert.False(System.IO.File.Exists(MediaAndUsersTests.WebPath("controls", "surface", "Clients" + t + ".ascx")));
         }
+
+        /// <summary>a surface of a tab, a group and four grid fields on a canvas page, made as the designer stores them</summary>
+        public static string SurfaceCanvas(string t, bool wizard, int editType)
+        {
+            int surface = xData.SaveTyped("recId", typeof(oSurface), new oSurface { surface = "People " + t, name = "People" + t, isActive = true, isWizzard = wizard });
+            Func<oSurfaceField, int> add = f => { f.surfaceId = surface; f.isActive = true; return xData.SaveTyped("recId", typeof(oSurfaceField), f); };
+            int tab = add(new oSurfaceField { surfaceFieldTypeId = 1, surfaceFieldDisplay = "Main", surfaceFieldName = "Main", sequence = 1 });
+            int group = add(new oSurfaceField { surfaceFieldTypeId = 2, parentId = tab, surfaceFieldDisplay = "Who", surfaceFieldName = "Main_Who", sequence = 2 });
+            int category = xData.SaveTyped("recId", typeof(oSurfaceLookupCategory), new oSurfaceLookupCategory { lookupCategory = "Sizes " + t, isActive = true });
+            xData.SaveTyped("recId", typeof(oSurfaceLookup), new oSurfaceLookup { categoryId = category, display = "Small", isActive = true, sequence = 1 });
+            xData.SaveTyped("recId", typeof(oSurfaceLookup), new oSurfaceLookup { categoryId = category, display = "Large", isActive = true, sequence = 2 });
+            add(new oSurfaceField { surfaceFieldTypeId = 3, parentId = group, surfaceFieldDisplay = "Name", surfaceFieldName = "Main_Who_Name", sequence = 3, isGrid = true, required = true, isUnique = true });
+            add(new oSurfaceField { surfaceFieldTypeId = 4, parentId = group, surfaceFieldDisplay = "Age", surfaceFieldName = "Main_Who_Age", sequence = 4, isGrid = true });
+            add(new oSurfaceField { surfaceFieldTypeId = 8, parentId = group, surfaceFieldDisplay = "Member", surfaceFieldName = "Main_Who_Member", sequence = 5, isGrid = true });
+            add(new oSurfaceField { surfaceFieldTypeId = 6, parentId = group, surfaceFieldDisplay = "Size", surfaceFieldName = "Main_Who_Size", sequence = 6, isGrid = true, lookupCategory = category });
+            if (wizard)
+            {
+                int second = add(new oSurfaceField { surfaceFieldTypeId = 1, surfaceFieldDisplay = "More", surfaceFieldName = "More", sequence = 7 });
+                add(new oSurfaceField { surfaceFieldTypeId = 3, parentId = second, surfaceFieldDisplay = "Town", surfaceFieldName = "More__Town", sequence = 8 });
+            }
+            xData.SaveTyped("recId", typeof(oSurfaceGridOptions), new oSurfaceGridOptions { surfaceId = surface, surfaceGridEditTypeId = editType, pagingCount = 10 });
+            int canvas = xData.SaveTyped("recId", typeof(oCanvas), new oCanvas { name = "people~" + t, display = "People " + t, isActive = true, isPanelShown = true });
+            xData.SaveTyped("recId", typeof(oCanvasMetaData), new oCanvasMetaData { canvasId = canvas, moduleId = 2, entityId = surface, isActive = true, sequence = 1 });
+            return "/pages/people~" + t;
+        }
+
+        /// <summary>a staff member signed in on the public site, as the surfaces' audit notes need</summary>
+        public static Browser Staff()
+        {
+            string email = "staff" + Tag() + "@palette.example";
+            xData.SaveTyped("recId", typeof(oUser), new oUser { name = "Sam", surname = "Staff", email = email, customerCode = "PALETTE-1", isActive = true,
+                userType = (int)pNums.UserType.Manager, password = new framework_library.encryption("<encryption-key>").encryptValue("pw") }, "pal_", true);
+            Browser b = new Browser();
+            b.Get("/home");
+            b.Click("btnLogin", new Dictionary<string, string> { { "txbLoginEmail", email }, { "txbLoginPassword", "pw" } });
+            return b;
+        }
+
+        private static string Size(string t, string display)
+        {
+            return Db.Scalar("SELECT l.recId FROM pal_SurfaceLookup l JOIN pal_SurfaceLookupCategory c ON c.recId=l.categoryId WHERE c.lookupCategory=@0 AND l.display=@1", "Sizes " + t, display).ToString();
+        }
+
+        [Fact]
+        public void CanvasSurfaceSavesItemsWithANoteRefusesDuplicatesAndEmptyRequiredFieldsEditsViewsAndDeletes()
+        {
+            string t = Tag();
+            string page = SurfaceCanvas(t, false, 1);
+            Browser b = Staff();
+            b.Get(page);
+            b.Click("btnNew");
+            b.Click("btnSave", new Dictionary<string, string> { { "Main_Who_Name", "Ann " + t }, { "Main_Who_Age", "41" }, { "Main_Who_Member", "on" }, { "Main_Who_Size", Size(t, "Large") } });
+            Assert.Contains("your item was created successfully.", b.Html);
+            object item = Db.Scalar("SELECT i.recId FROM pal_SurfaceItem i JOIN pal_Surface s ON s.recId=i.surfaceId WHERE s.name=@0", "People" + t);
+            Assert.Equal(6L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_SurfaceFieldData WHERE surfaceItemId=@0", item)));
+            Assert.Equal("Surface Item Created", Db.Scalar("SELECT title FROM pal_Note WHERE moduleId=2 AND entityId=@0", item));
+
+            b.Click("btnCancel");
+            Assert.Contains("Ann " + t, b.Html);
+            Assert.Contains(">Large<", b.Html.Replace("Large</option>", ""));
+            b.Click("btnNew");
+            b.Click("btnSave", new Dictionary<string, string> { { "Main_Who_Name", "ann " + t } });
+            Assert.Contains("Name is not unique.", b.Html);
+            b.Click("btnSave", new Dictionary<string, string> { { "Main_Who_Name", "" }, { "Main_Who_Age", "7" } });
+            Assert.Contains("Name is required.", b.Html);
+            Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_SurfaceItem i JOIN pal_Surface s ON s.recId=i.surfaceId WHERE s.name=@0", "People" + t)));
+
+            b.Click("btnCancel");
+            b.PostBack(CanvasTests.RowLink(b, "Ann " + t, "lnkEdit"));
+            Assert.Equal("41", b.Value("Main_Who_Age"));
+            b.Click("btnSave", new Dictionary<string, string> { { "Main_Who_Age", "42" } });
+            Assert.Contains("your item was updated successfully.", b.Html);
+            Assert.Equal(42, Convert.ToInt32(Db.Scalar("SELECT surfaceFieldValueNum FROM pal_SurfaceFieldData d JOIN pal_SurfaceField f ON f.recId=d.surfaceFieldID WHERE d.surfaceItemId=@0 AND f.surfaceFieldName='Main_Who_Age'", item)));
+
+            b.Click("btnCancel");
+            b.PostBack(CanvasTests.RowLink(b, "Ann " + t, "lnkView"));
+            Assert.Matches("lblvMain_Who_Member\">Yes<", b.Html);
+            Assert.Matches("lblvMain_Who_Size\">Large<", b.Html);
+            b.Click("btnClose");
+            b.PostBack(CanvasTests.RowLink(b, "Ann " + t, "lnkRemove"));
+            Assert.Contains("the selected item was deleted successfully.", b.Html);
+            Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_SurfaceFieldData WHERE surfaceItemId=@0", item)));
+        }
+
+        [Theory]
+        [InlineData(2)]
+        [InlineData(3)]
+        public void GridEditTypesSaveRowsInPlace(int editType)
+        {
+            string t = Tag();
+            string page = SurfaceCanvas(t, false, editType);
+            Browser b = Staff();
+            b.Get(page);
+            b.Click("btnNew");
+            b.Click("btnSave", new Dictionary<string, string> { { "Main_Who_Name", "Bob " + t }, { "Main_Who_Age", "30" } });
+            b.Click("btnCancel");
+            b.PostBack(CanvasTests.RowLink(b, "Bob " + t, "lnkEdit"));
+            Assert.Equal("30", b.Value("Main_Who_Age"));
+            b.PostBack(CanvasTests.RowLink(b, "Bob " + t, "lnkSaveRow"), "", new Dictionary<string, string> { { "Main_Who_Age", "31" } });
+            Assert.Equal(31, Convert.ToInt32(Db.Scalar("SELECT d.surfaceFieldValueNum FROM pal_SurfaceFieldData d JOIN pal_SurfaceField f ON f.recId=d.surfaceFieldID JOIN pal_Surface s ON s.recId=f.surfaceId WHERE s.name=@0 AND f.surfaceFieldName='Main_Who_Age'", "People" + t)));
+        }
+
+        [Fact]
+        public void WizardStepsThroughItsTabsAndFinishes()
+        {
+            string t = Tag();
+            string page = SurfaceCanvas(t, true, 1);
+            Browser b = Staff();
+            b.Get(page);
+            b.Click("btnNew");
+            Assert.Contains("btnNext", b.Html);
+            Assert.DoesNotContain("btnFinish", b.Html);
+            b.Click("btnNext", new Dictionary<string, string> { { "Main_Who_Name", "Cy " + t } });
+            Assert.Contains("btnFinish", b.Html);
+            Assert.Contains("btnPrevious", b.Html);
+            b.Click("btnPrevious");
+            Assert.Contains("btnNext", b.Html);
+            b.Click("btnNext");
+            b.Click("btnFinish", new Dictionary<string, string> { { "More__Town", "Durban" } });
+            Assert.Contains("modCompleteReg", b.Html);
+            Assert.Equal("Durban", Db.Scalar("SELECT d.surfaceFieldValueChar FROM pal_SurfaceFieldData d JOIN pal_SurfaceField f ON f.recId=d.surfaceFieldID JOIN pal_Surface s ON s.recId=f.surfaceId WHERE s.name=@0 AND f.surfaceFieldName='More__Town'", "People" + t));
+        }
     }
 }
