@@ -262,3 +262,33 @@ CREATE TABLE IF NOT EXISTS `pal_Customer` (
   `isActive` TINYINT(1) NOT NULL DEFAULT 0
 );
 
+-- the catalogue: product brands; attachments of products (and other modules) with their types
+CREATE TABLE IF NOT EXISTS `pal_ProductBrand` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `brand` MEDIUMTEXT NULL,
+  `sequence` INT NOT NULL DEFAULT 0,
+  `isActive` TINYINT(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_Attachment` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `moduleId` INT NOT NULL DEFAULT 0,
+  `entityId` INT NOT NULL DEFAULT 0,
+  `typeId` INT NOT NULL DEFAULT 0,
+  `display` MEDIUMTEXT NULL,
+  `fileName` MEDIUMTEXT NULL,
+  `folderName` MEDIUMTEXT NULL,
+  `sourcePath` MEDIUMTEXT NULL,
+  `sequence` INT NOT NULL DEFAULT 0,
+  `isActive` TINYINT(1) NOT NULL DEFAULT 0,
+  `dateSaved` DATETIME NULL,
+  `dateUpdated` DATETIME NULL,
+  `userIdSaved` INT NOT NULL DEFAULT 0,
+  `userIdUpdated` INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_AttachmentType` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `attachmentType` MEDIUMTEXT NULL,
+  `isActive` TINYINT(1) NOT NULL DEFAULT 0
+);

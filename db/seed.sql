@@ -51,3 +51,11 @@ INSERT INTO `pal_PictureType` (`recId`, `type`) VALUES (1, 'Home'), (2, 'Gallery
 
 -- the install as a customer of the central database: the users control lists its users under this code
 INSERT INTO `pal_Customer` (`code`, `customer`, `isActive`) VALUES ('PALETTE-1', 'Palette', 1);
+
+-- attachment types (pNums.AttachmentType); pdf is numbered for generated statements but not offered for upload
+INSERT INTO `pal_AttachmentType` (`recId`, `attachmentType`, `isActive`) VALUES (1, 'Image', 1), (2, 'Document', 1), (3, 'PDF', 0);
+
+-- the quote e-mails of the cart: to the admin (type AdminDefined) and to the customer (type Contact), found by "quote" in the name
+INSERT INTO `pal_Template` (`templateTypeId`, `templateName`, `templateContent`) VALUES
+(3, 'Quote request', '<p>Quote request {orderRef} from {name} {surname} ({email}, {tel}):</p>{orderItems}<p>Total: {orderTotal}</p>'),
+(2, 'Quote request received', '<p>Dear {name} {surname},</p><p>Thank you for your quote request {orderRef}. We will be in touch soon.</p>{orderItems}<p>Total: {orderTotal}</p>');

@@ -338,6 +338,7 @@ public partial class controls_admin_productCategories : System.Web.UI.UserContro
                         Session["category"] = _category;
 
                         BindCategoryData();
+                        BindParentCategories(); // the new category can be a parent at once
 
                         pnlResult.Visible = true;
                         lblResult.Text = "your category was created successfully.";

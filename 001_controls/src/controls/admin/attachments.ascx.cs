@@ -641,8 +641,8 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
         oAttachment n = new oAttachment();
         try
         {
-            if (!framework_library.utils.verifySession("user")) throw new Exception("Logged on user could not be determined.");
-            oUser u = (oUser)Session["user"];
+            oUser u = (oUser)(Session["user"] ?? Session["admin"]); // an admin uploads from the admin pages
+            if (u == null) throw new Exception("Logged on user could not be determined.");
 
             if (framework_library.utils.verifySession("entityId") && framework_library.utils.verifySession("moduleId"))
             {
@@ -793,8 +793,8 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
         oAttachment n = new oAttachment();
         try
         {
-            if (!framework_library.utils.verifySession("user")) throw new Exception("Logged on user could not be determined.");
-            oUser u = (oUser)Session["user"];
+            oUser u = (oUser)(Session["user"] ?? Session["admin"]); // an admin uploads from the admin pages
+            if (u == null) throw new Exception("Logged on user could not be determined.");
 
             if (framework_library.utils.verifySession("entityId") && framework_library.utils.verifySession("moduleId"))
             {

@@ -274,6 +274,9 @@ public class controls_module_products : System.Web.UI.UserControl
 
                 //determines if product has been clicked on and routed to this page from the home page
                 HandleProductDisplay();   
+                //bound once: on postbacks the items come back from ViewState, their links wired on ItemCreated,
+                //so the item clicked in a filtered list is the one that acts
+                BindProducts(false);
             }
             else
             {
@@ -284,7 +287,6 @@ public class controls_module_products : System.Web.UI.UserControl
                     PopulateProductValues(prod);
                 }
             }
-            BindProducts(false);
         }
         catch (Exception ex)
         {
