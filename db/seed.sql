@@ -65,3 +65,11 @@ INSERT INTO `pal_SurfaceGridEditType` (`recId`, `gridEditType`, `isActive`) VALU
 -- the notification the surfaces send when a patient completes a registration surface (found by its name)
 INSERT INTO `pal_Template` (`templateTypeId`, `templateName`, `templateContent`) VALUES
 (1, 'patient registration notification', '<p>{FirstName} {Surname} ({Email}, {ContactNumber}) registered on {RegistrationDate} as patient {PatientNumber}.</p><p><a href="{WebAddress}/admin">Open the site</a></p>');
+
+-- attachment types (pNums.AttachmentType); pdf is numbered for generated statements but not offered for upload
+INSERT INTO `pal_AttachmentType` (`recId`, `attachmentType`, `isActive`) VALUES (1, 'Image', 1), (2, 'Document', 1), (3, 'PDF', 0);
+
+-- the quote e-mails of the cart: to the admin (type AdminDefined) and to the customer (type Contact), found by "quote" in the name
+INSERT INTO `pal_Template` (`templateTypeId`, `templateName`, `templateContent`) VALUES
+(3, 'Quote request', '<p>Quote request {orderRef} from {name} {surname} ({email}, {tel}):</p>{orderItems}<p>Total: {orderTotal}</p>'),
+(2, 'Quote request received', '<p>Dear {name} {surname},</p><p>Thank you for your quote request {orderRef}. We will be in touch soon.</p>{orderItems}<p>Total: {orderTotal}</p>');

@@ -31,13 +31,6 @@ namespace framework_library
             return list;
         }
 
-        /// <summary>a number as the site shows an amount: two decimals, with the currency when asked</summary>
-        public static string returnFormattedDecimal(string value, bool currency = false)
-        {
-            decimal amount = DecimalParse(value);
-            return (currency ? "R " : "") + amount.ToString("0.00", CultureInfo.InvariantCulture);
-        }
-
         /// <summary>a text or value as a decimal; empty or unreadable gives 0</summary>
         public static decimal DecimalParse(object value)
         {
