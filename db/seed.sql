@@ -73,3 +73,7 @@ INSERT INTO `pal_AttachmentType` (`recId`, `attachmentType`, `isActive`) VALUES 
 INSERT INTO `pal_Template` (`templateTypeId`, `templateName`, `templateContent`) VALUES
 (3, 'Quote request', '<p>Quote request {orderRef} from {name} {surname} ({email}, {tel}):</p>{orderItems}<p>Total: {orderTotal}</p>'),
 (2, 'Quote request received', '<p>Dear {name} {surname},</p><p>Thank you for your quote request {orderRef}. We will be in touch soon.</p>{orderItems}<p>Total: {orderTotal}</p>');
+
+-- note types (pNums.NoteType); only editable notes are offered when adding a note
+INSERT INTO `pal_NoteType` (`recId`, `noteType`, `isActive`) VALUES
+(1, 'Editable', 1), (2, 'System', 0), (3, 'Surface item', 0), (4, 'Surface item edited', 0), (5, 'Task', 0), (6, 'Account', 0), (7, 'Account claim', 0);

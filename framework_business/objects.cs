@@ -449,3 +449,11 @@ public class oTemplateType
     public int sequence { get; set; }
     public bool isActive { get; set; }
 }
+
+[Serializable]
+public class oNoteType
+{
+    public int recId { get; set; }
+    public string noteType { get; set; } = "";
+    public bool isActive { get; set; }
+}

@@ -18,6 +18,8 @@ namespace palette.tests
         public string Html { get; private set; } = "";
         public string Url { get; private set; } = "";
         public int Status { get; private set; }
+        public byte[] Body { get; private set; } = new byte[0];
+        public string ContentType { get; private set; } = "";
         /// <summary>every address the last request went through, redirects included</summary>
         public List<string> Trail { get; } = new List<string>();
 
@@ -73,11 +75,17 @@ namespace palette.tests
         public string PostBack(string control, string argument = "", IDictionary<string, string> fields = null)
         {
             Dictionary<string, string> all = new Dictionary<string, string>(fields ?? new Dictionary<string, string>());
-            Match m = Regex.Match(Html, "__doPostBack\\(&#39;([^&]*" + Regex.Escape(control) + ")&#39;");
-            if (!m.Success) m = Regex.Match(Html, "__doPostBack\\('([^']*" + Regex.Escape(control) + ")'");
-            all["__EVENTTARGET"] = m.Success ? m.Groups[1].Value : Name(control);
+            all["__EVENTTARGET"] = Target(control);
             all["__EVENTARGUMENT"] = argument;
             return Post(all);
+        }
+
+        /// <summary>the postback target of a LinkButton or AutoPostBack field whose id ends with the given id</summary>
+        public string Target(string control)
+        {
+            Match m = Regex.Match(Html, "__doPostBack\\(&#39;([^&]*" + Regex.Escape(control) + ")&#39;");
+            if (!m.Success) m = Regex.Match(Html, "__doPostBack\\('([^']*" + Regex.Escape(control) + ")'");
+            return m.Success ? m.Groups[1].Value : Name(control);
         }
 
         /// <summary>the full form name of a control whose id ends with the given id</summary>
@@ -153,8 +161,13 @@ namespace palette.tests
                         continue;
                     }
                     Url = url;
-                    using (StreamReader reader = new StreamReader(response.GetResponseStream()))
-                        Html = reader.ReadToEnd();
+                    ContentType = response.ContentType ?? "";
+                    using (MemoryStream bytes = new MemoryStream())
+                    {
+                        response.GetResponseStream().CopyTo(bytes);
+                        Body = bytes.ToArray();
+                    }
+                    Html = Encoding.UTF8.GetString(Body);
                     return Html;
                 }
             }

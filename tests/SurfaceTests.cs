@@ -219,5 +219,77 @@ namespace palette.tests
             Assert.Contains("modCompleteReg", b.Html);
             Assert.Equal("Durban", Db.Scalar("SELECT d.surfaceFieldValueChar FROM pal_SurfaceFieldData d JOIN pal_SurfaceField f ON f.recId=d.surfaceFieldID JOIN pal_Surface s ON s.recId=f.surfaceId WHERE s.name=@0 AND f.surfaceFieldName='More__Town'", "People" + t));
         }
+
+        [Fact]
+        public void NotesOnAnItemAreAddedWithAFileEditedAndDeleted()
+        {
+            string t = Tag();
+            string page = SurfaceCanvas(t, false, 1);
+            Browser b = Staff();
+            b.Get(page);
+            b.Click("btnNew");
+            b.Click("btnSave", new Dictionary<string, string> { { "Main_Who_Name", "Di " + t } });
+            object item = Db.Scalar("SELECT i.recId FROM pal_SurfaceItem i JOIN pal_Surface s ON s.recId=i.surfaceId WHERE s.name=@0", "People" + t);
+            b.Click("btnCancel");
+            b.PostBack(CanvasTests.RowLink(b, "Di " + t, "btnNotes"));
+            Assert.Contains("Surface Item Created", b.Html);
+
+            b.PostBack("btnNewNote");
+            b.Upload("notes$btnSave", new Dictionary<string, string> { { "notes$txtTitle", "Call " + t }, { "notes$txtCaption", "Phoned the client." }, { "notes$ddNoteType", "1" }, { "notes$chkActive", "on" } },
+                "radUploadNotes", "letter.txt", System.Text.Encoding.UTF8.GetBytes("Dear client"));
+            object note = Db.Scalar("SELECT recId FROM pal_Note WHERE moduleId=2 AND entityId=@0 AND title=@1", item, "Call " + t);
+            Assert.NotNull(note);
+            Assert.Equal("letter", Db.Scalar("SELECT display FROM pal_Attachment WHERE moduleId=5 AND entityId=@0", note));
+
+            b.PostBack(CanvasTests.RowLink(b, "Call " + t, "lnkEdit"));
+            b.Click("notes$btnSave", new Dictionary<string, string> { { "notes$txtCaption", "Phoned twice." } });
+            Assert.Equal("Phoned twice.", Db.Scalar("SELECT caption FROM pal_Note WHERE recId=@0", note));
+
+            b.PostBack(CanvasTests.RowLink(b, "Call " + t, "lnkRemove"));
+            Assert.Null(Db.Scalar("SELECT recId FROM pal_Note WHERE recId=@0", note));
+        }
+
+        [Fact]
+        public void DesignerExportsDataAndATemplateAndImportsRowsAsItems()
+        {
+            string t = Tag();
+            string page = SurfaceCanvas(t, false, 1);
+            Browser staff = Staff();
+            staff.Get(page);
+            staff.Click("btnNew");
+            staff.Click("btnSave", new Dictionary<string, string> { { "Main_Who_Name", "Eve " + t }, { "Main_Who_Age", "50" }, { "Main_Who_Member", "on" }, { "Main_Who_Size", Size(t, "Small") } });
+
+            Browser b = AdminSignInTests.SetupAdmin();
+            b.Get("/Admin_Surface.aspx");
+            b.PostBack(CanvasTests.RowLink(b, "People " + t, "lnkEdit"));
+            b.PostBack("lnkExport");
+            Assert.StartsWith("Application/vnd.openxmlformats", b.ContentType, StringComparison.OrdinalIgnoreCase);
+            string file = System.IO.Path.GetTempFileName() + ".xlsx";
+            System.IO.File.WriteAllBytes(file, b.Body);
+            System.Data.DataTable data = framework_library.utils.getDataTableFromExcel(file);
+            Assert.Equal("Eve " + t, data.Rows[0]["Main-:-Who-:-Name"]);
+            Assert.Equal("1", data.Rows[0]["Main-:-Who-:-Member"]);
+            Assert.Equal("Small", data.Rows[0]["Main-:-Who-:-Size"]);
+
+            data.Rows[0]["Main-:-Who-:-Name"] = "Fay " + t;
+            data.Rows[0]["Main-:-Who-:-Size"] = "Large";
+            System.IO.File.Delete(file);
+            framework_library.utils.ExportDataTabletoExcel(data, file);
+            b = AdminSignInTests.SetupAdmin();
+            b.Get("/Admin_Surface.aspx");
+            b.PostBack(CanvasTests.RowLink(b, "People " + t, "lnkEdit"));
+            b.PostBack("lnkExportTemplate");
+            System.IO.File.WriteAllBytes(file + ".t.xlsx", b.Body);
+            Assert.Equal(0, framework_library.utils.getDataTableFromExcel(file + ".t.xlsx").Rows.Count);
+
+            b = AdminSignInTests.SetupAdmin();
+            b.Get("/Admin_Surface.aspx");
+            b.PostBack(CanvasTests.RowLink(b, "People " + t, "lnkEdit"));
+            b.Post(new Dictionary<string, string> { { "__EVENTTARGET", b.Target("lnkUpload") } }, Tuple.Create("radDataUpload", "people.xlsx", System.IO.File.ReadAllBytes(file)));
+            Assert.Contains("Data imported sucessfully.", b.Html);
+            staff.Get(page);
+            Assert.Contains("Fay " + t, staff.Html);
+            Assert.Contains(">Large<", staff.Html.Replace("Large</option>", ""));
+        }
     }
 }

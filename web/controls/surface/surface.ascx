@@ -1,4 +1,6 @@
 <%@ Control Language="C#" Inherits="controls_surface_surface" %>
+<%@ Register Src="~/controls/admin/notes.ascx" TagName="notes" TagPrefix="uc" %>
+<%@ Register Src="~/controls/admin/attachments.ascx" TagName="attachments" TagPrefix="uc" %>
 <%-- template of the surface "{surface}": surfaceHandler writes ~/controls/surface/{name}.ascx from it with the surface's fields --%>
 <asp:Panel ID="pnlResult" runat="server" Visible="false" CssClass="alert alert-info"><asp:Label ID="lblResult" runat="server" /></asp:Panel>
 <asp:Panel ID="pnlSurfaceGrid" runat="server">
@@ -25,3 +27,12 @@
     [[ViewFields]]
     <asp:Button ID="btnClose" runat="server" Text="Close" CssClass="btn btn-default" CausesValidation="false" OnClick="btnClose_Click" />
 </asp:Panel>
+<div class="modal fade" id="modNotes" tabindex="-1" role="dialog"><div class="modal-dialog modal-lg"><div class="modal-content"><div class="modal-body">
+    <uc:notes ID="notes" runat="server" />
+</div></div></div></div>
+<div class="modal fade" id="modAttachments" tabindex="-1" role="dialog"><div class="modal-dialog modal-lg"><div class="modal-content"><div class="modal-body">
+    <uc:attachments ID="attachments" runat="server" />
+</div></div></div></div>
+<div class="modal fade" id="modCompleteReg" tabindex="-1" role="dialog"><div class="modal-dialog"><div class="modal-content"><div class="modal-body">
+    <p>Thank you, your details were saved.</p>
+</div></div></div></div>
