@@ -518,3 +518,151 @@ CREATE TABLE IF NOT EXISTS `pal_AttachmentType` (
   `isActive` TINYINT(1) NOT NULL DEFAULT 0
 );
 
+
+CREATE TABLE IF NOT EXISTS `pal_Task` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `customerCode` MEDIUMTEXT NULL,
+  `projectCode` MEDIUMTEXT NULL,
+  `taskNumber` MEDIUMTEXT NULL,
+  `name` MEDIUMTEXT NULL,
+  `description` MEDIUMTEXT NULL,
+  `taskCategoryId` INT NOT NULL DEFAULT 0,
+  `taskTypeId` INT NOT NULL DEFAULT 0,
+  `taskStatusId` INT NOT NULL DEFAULT 0,
+  `taskPriorityId` INT NOT NULL DEFAULT 0,
+  `initiatorUserId` INT NOT NULL DEFAULT 0,
+  `assigneeUserId` INT NOT NULL DEFAULT 0,
+  `canvasId` INT NOT NULL DEFAULT 0,
+  `taskSnapshotId` INT NOT NULL DEFAULT 0,
+  `taskSnapshotPosX` INT NOT NULL DEFAULT 0,
+  `taskSnapshotPosY` INT NOT NULL DEFAULT 0,
+  `createdDate` DATETIME NULL,
+  `updatedDate` DATETIME NULL,
+  `dueDate` DATETIME NULL
+);
+
+CREATE TABLE IF NOT EXISTS `pal_TaskHistory` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `taskId` INT NOT NULL DEFAULT 0,
+  `changeNum` INT NOT NULL DEFAULT 0,
+  `changeType` MEDIUMTEXT NULL,
+  `changeDate` DATETIME NULL,
+  `userId` INT NOT NULL DEFAULT 0,
+  `customerCode` MEDIUMTEXT NULL,
+  `projectCode` MEDIUMTEXT NULL,
+  `taskNumber` MEDIUMTEXT NULL,
+  `name` MEDIUMTEXT NULL,
+  `description` MEDIUMTEXT NULL,
+  `taskCategoryId` INT NOT NULL DEFAULT 0,
+  `taskTypeId` INT NOT NULL DEFAULT 0,
+  `taskStatusId` INT NOT NULL DEFAULT 0,
+  `taskPriorityId` INT NOT NULL DEFAULT 0,
+  `initiatorUserId` INT NOT NULL DEFAULT 0,
+  `assigneeUserId` INT NOT NULL DEFAULT 0,
+  `canvasId` INT NOT NULL DEFAULT 0,
+  `taskSnapshotId` INT NOT NULL DEFAULT 0,
+  `taskSnapshotPosX` INT NOT NULL DEFAULT 0,
+  `taskSnapshotPosY` INT NOT NULL DEFAULT 0,
+  `createdDate` DATETIME NULL,
+  `updatedDate` DATETIME NULL,
+  `dueDate` DATETIME NULL
+);
+
+CREATE TABLE IF NOT EXISTS `pal_TaskCategory` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `taskCategory` MEDIUMTEXT NULL,
+  `isActive` TINYINT(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_TaskType` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `taskCategoryId` INT NOT NULL DEFAULT 0,
+  `taskType` MEDIUMTEXT NULL,
+  `isActive` TINYINT(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_TaskStatus` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `taskStatus` MEDIUMTEXT NULL,
+  `isActive` TINYINT(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_TaskPriority` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `taskPriority` MEDIUMTEXT NULL,
+  `isActive` TINYINT(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_TaskNumber` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `custCode` MEDIUMTEXT NULL,
+  `projCode` MEDIUMTEXT NULL,
+  `prefix` MEDIUMTEXT NULL,
+  `lastNumberUsed` INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_TaskSnapshot` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `canvasId` INT NOT NULL DEFAULT 0,
+  `customerCode` MEDIUMTEXT NULL,
+  `version` INT NOT NULL DEFAULT 0,
+  `fileName` MEDIUMTEXT NULL,
+  `sourcePath` MEDIUMTEXT NULL,
+  `createdByUserId` INT NOT NULL DEFAULT 0,
+  `dateCreated` DATETIME NULL,
+  `isActive` TINYINT(1) NOT NULL DEFAULT 0
+);
+
+-- views and procedures
+DELIMITER //
+
+-- the task list of a customer's project, with the names the list shows and filters on
+CREATE OR REPLACE PROCEDURE `sp_Tasks`(IN `CustomerCode` VARCHAR(255), IN `ProjectCode` VARCHAR(255))
+BEGIN
+  SELECT t.*, p.`name` AS `Project`, c.`taskCategory` AS `Category`, ty.`taskType` AS `Type`, s.`taskStatus` AS `Status`,
+         pr.`taskPriority` AS `Priority`, ui.`name` AS `Initiator`, ua.`name` AS `Assignee`
+  FROM `pal_Task` t
+  LEFT JOIN `pal_Project` p ON p.`projectCode` = t.`projectCode` AND p.`customerCode` = t.`customerCode`
+  LEFT JOIN `pal_TaskCategory` c ON c.`recId` = t.`taskCategoryId`
+  LEFT JOIN `pal_TaskType` ty ON ty.`recId` = t.`taskTypeId`
+  LEFT JOIN `pal_TaskStatus` s ON s.`recId` = t.`taskStatusId`
+  LEFT JOIN `pal_TaskPriority` pr ON pr.`recId` = t.`taskPriorityId`
+  LEFT JOIN `pal_User` ui ON ui.`recId` = t.`initiatorUserId`
+  LEFT JOIN `pal_User` ua ON ua.`recId` = t.`assigneeUserId`
+  WHERE t.`customerCode` = `CustomerCode` AND (IFNULL(`ProjectCode`, '') IN ('', '0') OR t.`projectCode` = `ProjectCode`)
+  ORDER BY t.`recId` DESC;
+END //
+
+-- a task's history rows, newest change first, with who made each change and the names of what it held
+CREATE OR REPLACE PROCEDURE `sp_TaskActivityLog`(IN `taskId` INT)
+BEGIN
+  SELECT h.*, uc.`name` AS `ChangedBy`, s.`taskStatus` AS `Status`, ty.`taskType` AS `Type`, pr.`taskPriority` AS `Priority`,
+         ui.`name` AS `Initiator`, ua.`name` AS `Assignee`
+  FROM `pal_TaskHistory` h
+  LEFT JOIN `pal_User` uc ON uc.`recId` = h.`userId`
+  LEFT JOIN `pal_TaskStatus` s ON s.`recId` = h.`taskStatusId`
+  LEFT JOIN `pal_TaskType` ty ON ty.`recId` = h.`taskTypeId`
+  LEFT JOIN `pal_TaskPriority` pr ON pr.`recId` = h.`taskPriorityId`
+  LEFT JOIN `pal_User` ui ON ui.`recId` = h.`initiatorUserId`
+  LEFT JOIN `pal_User` ua ON ua.`recId` = h.`assigneeUserId`
+  WHERE h.`taskId` = `taskId`
+  ORDER BY h.`changeNum` DESC, h.`recId` DESC;
+END //
+
+-- the notes filed under a module against any history row of the task
+CREATE OR REPLACE PROCEDURE `sp_TaskNotes`(IN `moduleId` INT, IN `taskId` INT)
+BEGIN
+  SELECT n.* FROM `pal_Note` n JOIN `pal_TaskHistory` h ON h.`recId` = n.`entityId`
+  WHERE n.`moduleId` = `moduleId` AND h.`taskId` = `taskId`
+  ORDER BY n.`dateSaved` DESC;
+END //
+
+-- the attachments filed under a module against any history row of the task
+CREATE OR REPLACE PROCEDURE `sp_TaskAttachments`(IN `moduleId` INT, IN `taskId` INT)
+BEGIN
+  SELECT a.* FROM `pal_Attachment` a JOIN `pal_TaskHistory` h ON h.`recId` = a.`entityId`
+  WHERE a.`moduleId` = `moduleId` AND h.`taskId` = `taskId`
+  ORDER BY a.`sequence`, a.`dateSaved` DESC;
+END //
+
+DELIMITER ;

@@ -77,3 +77,21 @@ INSERT INTO `pal_Template` (`templateTypeId`, `templateName`, `templateContent`)
 -- note types (pNums.NoteType); only editable notes are offered when adding a note
 INSERT INTO `pal_NoteType` (`recId`, `noteType`, `isActive`) VALUES
 (1, 'Editable', 1), (2, 'System', 0), (3, 'Surface item', 0), (4, 'Surface item edited', 0), (5, 'Task', 0), (6, 'Account', 0), (7, 'Account claim', 0);
+
+-- task categories and types (pNums.TaskCategory, pNums.TaskType): the type filter lists a type as "<category> <type>"
+INSERT INTO `pal_TaskCategory` (`recId`, `taskCategory`, `isActive`) VALUES (1, 'Query', 1), (2, 'Feature', 1);
+INSERT INTO `pal_TaskType` (`recId`, `taskCategoryId`, `taskType`, `isActive`) VALUES (1, 1, 'General', 1), (2, 2, 'Development', 1);
+
+-- task priorities (pNums.TaskPriority); a new task defaults to Normal
+INSERT INTO `pal_TaskPriority` (`recId`, `taskPriority`, `isActive`) VALUES (1, 'Urgent', 1), (2, 'High', 1), (3, 'Normal', 1), (4, 'Low', 1);
+
+-- task statuses (pNums.TaskStatus): the list colours a status whose name, less its spaces, is an enum name; a new task is Open.
+-- RESOLVED (11) and CLOSED (14) match the rows Resolved and Closed by name, so they have no rows of their own
+INSERT INTO `pal_TaskStatus` (`recId`, `taskStatus`, `isActive`) VALUES
+(1, 'Open', 1), (2, 'New', 1), (3, 'Assigned', 1), (4, 'In Progress', 1), (5, 'In_Progress', 1), (6, 'On Hold', 1), (7, 'Blocked', 1),
+(8, 'In Testing', 1), (9, 'Review', 1), (10, 'Resolved', 1), (12, 'Re_Opened', 1), (13, 'Closed', 1);
+
+-- the task notification, found by "task" in the name: the support desk reads it as type Task, the task module as type Email
+INSERT INTO `pal_Template` (`templateTypeId`, `templateName`, `templateContent`) VALUES
+(4, 'Task', '<p>Task {TaskNumber} ({Project}): {Subject}</p><p>Initiator: {Initiator}<br/>Assignee: {Assignee}<br/>Status: {Status}</p><p><a href="{WebAddress}/admin">Open the site</a></p>'),
+(1, 'Task', '<p>Task {TaskNumber} ({Project}): {Subject}</p><p>Initiator: {Initiator}<br/>Assignee: {Assignee}<br/>Status: {Status}</p><p><a href="{WebAddress}/admin">Open the site</a></p>');

@@ -39,11 +39,11 @@ namespace framework_business
 
         public enum SurfaceGridEditType { ToForm = 1, ToRow = 2, ToGrid = 3 }
 
-        public enum TaskCategory { Query = 1 }
+        public enum TaskCategory { Query = 1, Feature = 2 }
 
-        public enum TaskType { QueryGeneral = 1 }
+        public enum TaskType { QueryGeneral = 1, FeatureDevelopment = 2 }
 
-        public enum TaskPriority { Normal = 1 }
+        public enum TaskPriority { Urgent = 1, High = 2, Normal = 3, Low = 4 }
 
         public enum TaskStatus
         {

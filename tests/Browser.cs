@@ -50,10 +50,17 @@ namespace palette.tests
             Action<string> write = text => { byte[] b = Encoding.UTF8.GetBytes(text); body.Write(b, 0, b.Length); };
             foreach (KeyValuePair<string, string> f in form)
                 write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + f.Key + "\"\r\n\r\n" + f.Value + "\r\n");
-            write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + Name(file.Item1) + "\"; filename=\"" + file.Item2 + "\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+            write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + Name(file.Item1) + "\"; filename=\"" + file.Item2 + "\"\r\nContent-Type: " + FileType(file.Item2) + "\r\n\r\n");
             body.Write(file.Item3, 0, file.Item3.Length);
             write("\r\n--" + boundary + "--\r\n");
             return Send(target, body.ToArray(), "multipart/form-data; boundary=" + boundary);
+        }
+
+        /// <summary>the type a browser sends with a file: an image's by its extension, anything else as bytes</summary>
+        private static string FileType(string fileName)
+        {
+            string ext = Path.GetExtension(fileName).ToLower().TrimStart('.');
+            return ext == "png" || ext == "gif" ? "image/" + ext : ext == "jpg" || ext == "jpeg" ? "image/jpeg" : "application/octet-stream";
         }
 
         /// <summary>clicks a button with a file chosen in a file input</summary>

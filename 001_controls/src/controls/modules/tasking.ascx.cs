@@ -696,7 +696,7 @@ public class controls_module_tasking : System.Web.UI.UserControl
         {
             string filePath = string.Empty;
             if (fileLocation.Contains("http"))
-                filePath = fileLocation;
+                return imgLink; // an address: the document icon, as on .NET (Mono's ExtractAssociatedIcon throws for it)
             else
                 filePath = Server.MapPath("~" + fileLocation);
             var icn = System.Drawing.Icon.ExtractAssociatedIcon(filePath);

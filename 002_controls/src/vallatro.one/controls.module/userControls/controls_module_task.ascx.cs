@@ -541,7 +541,7 @@ public partial class controls_module_task : System.Web.UI.UserControl
         {
             string path = string.Empty;
             if (fileLocation.Contains("http"))
-                path = fileLocation;
+                return image; // an address: the document icon, as on .NET (Mono's ExtractAssociatedIcon throws for it)
             else
                 path = Server.MapPath("~" + fileLocation);
 

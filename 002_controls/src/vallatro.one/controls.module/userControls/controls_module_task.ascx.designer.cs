@@ -6,7 +6,7 @@ public partial class controls_module_task
     protected global::System.Web.UI.WebControls.Panel pnlTaskHistory;
     protected global::System.Web.UI.WebControls.DropDownList ddTaskProject;
     protected global::System.Web.UI.WebControls.DropDownList ddTaskStatus;
-    protected global::System.Web.UI.WebControls.Image imgOverlay;
+    protected global::System.Web.UI.WebControls.ImageButton imgOverlay;
     protected global::System.Web.UI.HtmlControls.HtmlGenericControl divOverlayColour;
     protected global::System.Web.UI.HtmlControls.HtmlGenericControl divOverlayWrapper;
     protected global::System.Web.UI.HtmlControls.HtmlGenericControl divOverlayImg;
