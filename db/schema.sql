@@ -518,3 +518,113 @@ CREATE TABLE IF NOT EXISTS `pal_AttachmentType` (
   `isActive` TINYINT(1) NOT NULL DEFAULT 0
 );
 
+
+-- patient billing: the account ledger, its number series and the lookups of its payment and billing forms
+CREATE TABLE IF NOT EXISTS `pal_Account` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surfaceItemId` INT NOT NULL DEFAULT 0,
+  `userId` INT NOT NULL DEFAULT 0,
+  `title` MEDIUMTEXT NULL,
+  `name` MEDIUMTEXT NULL,
+  `surname` MEDIUMTEXT NULL,
+  `initials` MEDIUMTEXT NULL,
+  `idNumber` MEDIUMTEXT NULL,
+  `gender` MEDIUMTEXT NULL,
+  `postalAddress` MEDIUMTEXT NULL,
+  `email` MEDIUMTEXT NULL,
+  `birthDate` DATETIME NULL,
+  `patientNumber` INT NOT NULL DEFAULT 0,
+  `patientTitle` MEDIUMTEXT NULL,
+  `patientName` MEDIUMTEXT NULL,
+  `patientSurname` MEDIUMTEXT NULL,
+  `patientInitials` MEDIUMTEXT NULL,
+  `patientCode` MEDIUMTEXT NULL,
+  `medAidNumber` MEDIUMTEXT NULL,
+  `medCode` MEDIUMTEXT NULL,
+  `medAidName` MEDIUMTEXT NULL,
+  `isIOD` TINYINT(1) NOT NULL DEFAULT 0,
+  `iodEmployerName` MEDIUMTEXT NULL,
+  `iodEmployerRegNo` MEDIUMTEXT NULL,
+  `iodEmployeeNo` MEDIUMTEXT NULL,
+  `iodRefNo` MEDIUMTEXT NULL,
+  `iodDate` DATETIME NULL,
+  `sequence` INT NOT NULL DEFAULT 0,
+  `dateOfService` DATETIME NULL,
+  `dateOfCapture` DATETIME NULL,
+  `invoiceNo` INT NOT NULL DEFAULT 0,
+  `receiptNo` INT NOT NULL DEFAULT 0,
+  `procedureType` MEDIUMTEXT NULL,
+  `procedureCode` MEDIUMTEXT NULL,
+  `procedureDescription` MEDIUMTEXT NULL,
+  `procedureNAPPI` MEDIUMTEXT NULL,
+  `consumableCode` MEDIUMTEXT NULL,
+  `icd1` MEDIUMTEXT NULL,
+  `icd2` MEDIUMTEXT NULL,
+  `icd3` MEDIUMTEXT NULL,
+  `icd4` MEDIUMTEXT NULL,
+  `icd5` MEDIUMTEXT NULL,
+  `externalCause` MEDIUMTEXT NULL,
+  `modifier1` MEDIUMTEXT NULL,
+  `modifier2` MEDIUMTEXT NULL,
+  `modifier3` MEDIUMTEXT NULL,
+  `modifier4` MEDIUMTEXT NULL,
+  `qty` DECIMAL(18,2) NOT NULL DEFAULT 0,
+  `unitFee` DECIMAL(18,2) NOT NULL DEFAULT 0,
+  `amount` DECIMAL(18,2) NOT NULL DEFAULT 0,
+  `runningBal` DECIMAL(18,2) NOT NULL DEFAULT 0,
+  `liableMed` DECIMAL(18,2) NOT NULL DEFAULT 0,
+  `liablePat` DECIMAL(18,2) NOT NULL DEFAULT 0,
+  `allocated` DECIMAL(18,2) NOT NULL DEFAULT 0,
+  `allocatedReference` MEDIUMTEXT NULL,
+  `allocatedAssist` DECIMAL(18,2) NOT NULL DEFAULT 0,
+  `allocatedAssistReference` MEDIUMTEXT NULL,
+  `isVisible` TINYINT(1) NOT NULL DEFAULT 0,
+  `claimSend` TINYINT(1) NOT NULL DEFAULT 0,
+  `claimSent` TINYINT(1) NOT NULL DEFAULT 0,
+  `planCode` MEDIUMTEXT NULL,
+  `placeOfService` INT NOT NULL DEFAULT 0,
+  `vatRate` DECIMAL(18,2) NOT NULL DEFAULT 0,
+  `serviceType` MEDIUMTEXT NULL,
+  `inHospital` TINYINT(1) NOT NULL DEFAULT 0,
+  `category` INT NOT NULL DEFAULT 0,
+  `authorisationNo` MEDIUMTEXT NULL,
+  `referringDocNo` MEDIUMTEXT NULL,
+  `referringDoctor` MEDIUMTEXT NULL,
+  `doctor` MEDIUMTEXT NULL,
+  `doctorNo` INT NOT NULL DEFAULT 0,
+  `practiceNo` INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_AccountNumber` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `numberType` MEDIUMTEXT NULL,
+  `lastNumberUsed` INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_PlaceOfService` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `indicator` MEDIUMTEXT NULL,
+  `display` MEDIUMTEXT NULL,
+  `rateType` MEDIUMTEXT NULL,
+  `isActive` TINYINT(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_TransactionType` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `transactionType` MEDIUMTEXT NULL
+);
+
+CREATE TABLE IF NOT EXISTS `pal_PaymentType` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `transactionTypeId` INT NOT NULL DEFAULT 0,
+  `paymentType` MEDIUMTEXT NULL,
+  `paymentCode` MEDIUMTEXT NULL,
+  `allowAllocations` TINYINT(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_UserAccess` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `userId` INT NOT NULL DEFAULT 0,
+  `allowCredit` TINYINT(1) NOT NULL DEFAULT 0
+);
+

@@ -77,3 +77,30 @@ INSERT INTO `pal_Template` (`templateTypeId`, `templateName`, `templateContent`)
 -- note types (pNums.NoteType); only editable notes are offered when adding a note
 INSERT INTO `pal_NoteType` (`recId`, `noteType`, `isActive`) VALUES
 (1, 'Editable', 1), (2, 'System', 0), (3, 'Surface item', 0), (4, 'Surface item edited', 0), (5, 'Task', 0), (6, 'Account', 0), (7, 'Account claim', 0);
+
+-- patient billing: the account enquiry module (pNums.Module.Debtors) and the canvas the surfaces' Debtors button opens by name
+INSERT INTO `pal_Module` (`recId`, `module`, `control`, `path`, `sequence`, `isCanvas`, `isActive`) VALUES
+(7, 'Debtors', 'module/enquiry.ascx', '', 7, 1, 1);
+INSERT INTO `pal_Canvas` (`name`, `display`, `userTypes`, `isActive`, `isVisible`, `isAccessible`, `isRestricted`, `isPanelShown`) VALUES
+('enquiry', 'Account enquiry', '2,3,4,5,6,7,8,9,10,11,12', 1, 0, 1, 1, 1);
+INSERT INTO `pal_CanvasMetaData` (`canvasId`, `moduleId`, `entityId`, `sequence`, `isActive`)
+SELECT `recId`, 7, 0, 1, 1 FROM `pal_Canvas` WHERE `name` = 'enquiry';
+
+-- the ledger's number series, by name: invoice (bills and debit journals) and receipt (payments and credit journals)
+INSERT INTO `pal_AccountNumber` (`numberType`, `lastNumberUsed`) VALUES ('invoice', 0), ('receipt', 0);
+
+-- transaction types and their payment methods (found by the names Payment and Journal; CRED and DEB post journals)
+INSERT INTO `pal_TransactionType` (`recId`, `transactionType`) VALUES (1, 'Payment'), (2, 'Journal');
+INSERT INTO `pal_PaymentType` (`transactionTypeId`, `paymentType`, `paymentCode`, `allowAllocations`) VALUES
+(1, 'Cash', 'CASH', 1), (1, 'EFT', 'EFT', 1), (1, 'Cheque', 'CHQ', 1), (1, 'Card', 'CARD', 1),
+(2, 'Credit journal', 'CRED', 1), (2, 'Debit journal', 'DEB', 0);
+
+-- places of service (claim indicators; 11, consulting rooms, is the default the forms select); IH/OH picks the tariff rate
+INSERT INTO `pal_PlaceOfService` (`indicator`, `display`, `rateType`, `isActive`) VALUES
+('11', 'Consulting rooms', 'OH', 1), ('21', 'Inpatient hospital', 'IH', 1), ('22', 'Outpatient hospital', 'IH', 1), ('24', 'Day clinic', 'IH', 1);
+
+-- the statement's templates (type Billing), found by a word of their name: invoice header and body, and the e-mail
+INSERT INTO `pal_Template` (`templateTypeId`, `templateName`, `templateContent`) VALUES
+(5, 'Invoice header', '<h2>{Heading}</h2><p>Date: {Date}</p><p>{Account.title} {Account.initials} {Account.surname}<br/>{Account.postalAddress}</p><p>Patient: {Account.patientTitle} {Account.patientName} {Account.patientSurname}, medical aid {Account.medAidName} {Account.medAidNumber}</p><p>VAT no. {Practice.vatNum}</p>'),
+(5, 'Invoice body', '{PatientMessage}{AccountLines}<p><strong>Balance due: {Balance}</strong></p>'),
+(5, 'Email statement', '<p>Dear {Account.title} {Account.surname},</p><p>Your statement of {Date} is attached.</p><p>{Message}</p>');

@@ -157,6 +157,7 @@ public class oAccountsClaimable
     public DateTime dateOfService { get; set; }
     public string icd1 { get; set; } = "";
     public decimal amount { get; set; }
+    public string claimResponse { get; set; } = "";
 }
 
 /// <summary>a claim sent for an account (view v_AccountClaimHistory)</summary>

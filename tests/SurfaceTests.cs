@@ -124,11 +124,11 @@ namespace palette.tests
         }
 
         /// <summary>a staff member signed in on the public site, as the surfaces' audit notes need</summary>
-        public static Browser Staff()
+        public static Browser Staff(int userType = (int)pNums.UserType.Manager)
         {
             string email = "staff" + Tag() + "@palette.example";
             xData.SaveTyped("recId", typeof(oUser), new oUser { name = "Sam", surname = "Staff", email = email, customerCode = "PALETTE-1", isActive = true,
-                userType = (int)pNums.UserType.Manager, password = new framework_library.encryption("<encryption-key>").encryptValue("pw") }, "pal_", true);
+                userType = userType, password = new framework_library.encryption("<encryption-key>").encryptValue("pw") }, "pal_", true);
             Browser b = new Browser();
             b.Get("/home");
             b.Click("btnLogin", new Dictionary<string, string> { { "txbLoginEmail", email }, { "txbLoginPassword", "pw" } });

@@ -1,7 +1,9 @@
 <%@ Control Language="C#" Inherits="controls_surface_surface" %>
 <%@ Register Src="~/controls/admin/notes.ascx" TagName="notes" TagPrefix="uc" %>
 <%@ Register Src="~/controls/admin/attachments.ascx" TagName="attachments" TagPrefix="uc" %>
-<%-- template of the surface "{surface}": surfaceHandler writes ~/controls/surface/{name}.ascx from it with the surface's fields --%>
+<%@ Register Src="~/controls/module/enquiry.ascx" TagName="enquiry" TagPrefix="uc" %>
+<%-- template of the surface "{surface}": surfaceHandler writes ~/controls/surface/{name}.ascx from it with the surface's fields;
+     [[Debtors]] becomes the patient's account (<uc:enquiry ID="enquiryUC" runat="server" />) when the surface has a Debtors field --%>
 <asp:Panel ID="pnlResult" runat="server" Visible="false" CssClass="alert alert-info"><asp:Label ID="lblResult" runat="server" /></asp:Panel>
 <asp:Panel ID="pnlSurfaceGrid" runat="server">
     <asp:Button ID="btnNew" runat="server" Text="New" CssClass="btn btn-primary" CausesValidation="false" OnClick="btnNew_Click" />
@@ -25,6 +27,7 @@
 </asp:Panel>
 <asp:Panel ID="pnlSurfaceView" runat="server" Visible="false">
     [[ViewFields]]
+    [[Debtors]]
     <asp:Button ID="btnClose" runat="server" Text="Close" CssClass="btn btn-default" CausesValidation="false" OnClick="btnClose_Click" />
 </asp:Panel>
 <div class="modal fade" id="modNotes" tabindex="-1" role="dialog"><div class="modal-dialog modal-lg"><div class="modal-content"><div class="modal-body">

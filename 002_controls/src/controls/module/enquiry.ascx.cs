@@ -507,6 +507,7 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
             ddPaymentMethod.DataTextField = "paymentType";
             ddPaymentMethod.DataValueField = "paymentCode";
             ddPaymentMethod.DataBind();
+            ddPaymentMethod_SelectedIndexChanged(ddPaymentMethod, EventArgs.Empty);
         }
         catch (Exception ex)
         {
