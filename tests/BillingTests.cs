@@ -321,6 +321,12 @@ namespace palette.tests
             Assert.DoesNotContain("TI line A" + p.t, b.Html);
             b.PostBack("lnkAccountHistory");
             Assert.Contains("TI line A" + p.t, b.Html);
+
+            // the same account embedded in the patient's view on the surface
+            b.Get("/pages/patients~" + p.t);
+            b.PostBack(CanvasTests.RowLink(b, "Nkosi" + p.t, "lnkView"));
+            Assert.Contains("TI line A" + p.t, b.Html);
+            Assert.Equal("260.00", b.Value("txtAccBalance"));
         }
     }
 }
