@@ -720,6 +720,55 @@ CREATE TABLE IF NOT EXISTS `pal_UserAccess` (
   `allowCredit` TINYINT(1) NOT NULL DEFAULT 0
 );
 
+CREATE TABLE IF NOT EXISTS `pal_MSClaimLog` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `surfaceItemId` INT NOT NULL DEFAULT 0,
+  `invoiceNo` INT NOT NULL DEFAULT 0,
+  `transactionType` MEDIUMTEXT NULL,
+  `claimResponse` MEDIUMTEXT NULL,
+  `isQueued` TINYINT(1) NOT NULL DEFAULT 0,
+  `requestText` MEDIUMTEXT NULL,
+  `responseText` MEDIUMTEXT NULL,
+  `dateSent` DATETIME NULL,
+  `userId` INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_MSClaimResponse` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `claimLogId` INT NOT NULL DEFAULT 0,
+  `claimRefNo` MEDIUMTEXT NULL,
+  `respondingParty` MEDIUMTEXT NULL,
+  `msDeliveryTypeInd` MEDIUMTEXT NULL,
+  `responseResultCode` MEDIUMTEXT NULL,
+  `reversalAllowed` TINYINT(1) NOT NULL DEFAULT 0,
+  `dateReceived` DATETIME NULL
+);
+
+CREATE TABLE IF NOT EXISTS `pal_MSClaimResponseDetail` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `responseId` INT NOT NULL DEFAULT 0,
+  `accountId` INT NOT NULL DEFAULT 0,
+  `treatmentClaimedAmount` DECIMAL(18,2) NOT NULL DEFAULT 0,
+  `authAmountToProvider` DECIMAL(18,2) NOT NULL DEFAULT 0,
+  `patientLiableAmount` DECIMAL(18,2) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS `pal_MSClaimResponseError` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `detailId` INT NOT NULL DEFAULT 0,
+  `errorCode` MEDIUMTEXT NULL,
+  `errorDescription` MEDIUMTEXT NULL
+);
+
+CREATE TABLE IF NOT EXISTS `pal_MSVLog` (
+  `recId` INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `destinationCode` MEDIUMTEXT NULL,
+  `memberNo` MEDIUMTEXT NULL,
+  `isFound` TINYINT(1) NOT NULL DEFAULT 0,
+  `responseText` MEDIUMTEXT NULL,
+  `dateSent` DATETIME NULL
+);
+
 -- views and procedures
 DELIMITER //
 
@@ -770,6 +819,53 @@ BEGIN
   SELECT a.* FROM `pal_Attachment` a JOIN `pal_TaskHistory` h ON h.`recId` = a.`entityId`
   WHERE a.`moduleId` = `moduleId` AND h.`taskId` = `taskId`
   ORDER BY a.`sequence`, a.`dateSaved` DESC;
+END //
+
+DELIMITER ;
+
+-- the medical-aid claims (MediSwitch): what can be claimed, what was claimed and what the switch answered
+CREATE OR REPLACE VIEW `v_AccountsClaimable` AS
+  SELECT MIN(`recId`) AS `recId`, `surfaceItemId`, `invoiceNo`, MIN(`dateOfService`) AS `dateOfService`, MIN(`icd1`) AS `icd1`,
+         SUM(`amount`) AS `amount`, '' AS `claimResponse`
+  FROM `pal_Account` WHERE `procedureType` = 'TI' AND `isVisible` = 1 AND `claimSend` = 1 AND `claimSent` = 0 AND `invoiceNo` > 0
+  GROUP BY `surfaceItemId`, `invoiceNo`;
+
+CREATE OR REPLACE VIEW `v_AccountClaimHistory` AS
+  SELECT l.`surfaceItemId`, l.`recId` AS `claimLogId`, l.`invoiceNo`,
+         (SELECT MIN(a.`dateOfService`) FROM `pal_Account` a WHERE a.`invoiceNo` = l.`invoiceNo` AND a.`procedureType` = 'TI') AS `dateOfService`,
+         (SELECT MIN(a.`icd1`) FROM `pal_Account` a WHERE a.`invoiceNo` = l.`invoiceNo` AND a.`procedureType` = 'TI') AS `icd1`,
+         l.`claimResponse`, r.`responseResultCode`, r.`respondingParty`, COALESCE(r.`reversalAllowed`, 0) AS `reversalAllowed`
+  FROM `pal_MSClaimLog` l
+  LEFT JOIN `pal_MSClaimResponse` r ON r.`recId` = (SELECT MAX(x.`recId`) FROM `pal_MSClaimResponse` x WHERE x.`claimLogId` = l.`recId`);
+
+CREATE OR REPLACE VIEW `v_AccountsVerifiedMSV` AS
+  SELECT DISTINCT a.`surfaceItemId` FROM `pal_Account` a JOIN `pal_MSVLog` m ON m.`memberNo` = a.`medAidNumber` AND m.`isFound` = 1;
+
+CREATE OR REPLACE VIEW `v_AccountClaimResponseHeader` AS
+  SELECT `recId`, `claimLogId`, `recId` AS `responseId` FROM `pal_MSClaimResponse`;
+
+CREATE OR REPLACE VIEW `v_AccountClaimResponseDetail` AS
+  SELECT `recId`, `responseId`, `treatmentClaimedAmount`, `authAmountToProvider`, `patientLiableAmount` FROM `pal_MSClaimResponseDetail`;
+
+-- an error is found by the id of its response line
+CREATE OR REPLACE VIEW `v_AccountClaimResponseErrors` AS
+  SELECT `detailId` AS `recId`, `errorDescription` FROM `pal_MSClaimResponseError`;
+
+CREATE OR REPLACE VIEW `v_AccountClaimHistoryLog` AS
+  SELECT `recId` AS `claimLogId`, `invoiceNo`, CONCAT(DATE_FORMAT(`dateSent`, '%d/%m/%Y %H:%i'), ' ', `transactionType`, ': ', `claimResponse`) AS `claimResponse`
+  FROM `pal_MSClaimLog`;
+
+DELIMITER //
+
+-- the lines of a claimed invoice with what the switch last answered for each
+CREATE OR REPLACE PROCEDURE `sp_GetClaimResultDetails`(IN `invoiceNo` INT)
+BEGIN
+  SELECT a.`recId`, a.`surfaceItemId`, a.`invoiceNo`, a.`dateOfService`, a.`icd1`, a.`amount`,
+         COALESCE(CONCAT(a.`procedureCode`, ': ', FORMAT(d.`authAmountToProvider`, 2), ' to the provider, ', FORMAT(d.`patientLiableAmount`, 2), ' by the patient'), '') AS `claimResponse`
+  FROM `pal_Account` a
+  LEFT JOIN `pal_MSClaimResponseDetail` d ON d.`recId` = (SELECT MAX(y.`recId`) FROM `pal_MSClaimResponseDetail` y WHERE y.`accountId` = a.`recId`)
+  WHERE a.`invoiceNo` = `invoiceNo` AND a.`procedureType` = 'TI' AND a.`isVisible` = 1
+  ORDER BY a.`sequence`;
 END //
 
 DELIMITER ;

@@ -133,18 +133,71 @@ public class oUserAccess
     public bool allowCredit { get; set; }
 }
 
-/* the claims switch's records, which the medical-aid claims (issue 11) write; the billing code reads them to lock lines
-   that have a final response */
+/* the claims switch's records, which the MediSwitch client keeps; the billing code reads them to lock lines that have a
+   final response */
 
-/// <summary>a response of the claims switch to a claim (claimRefNo = the invoice number)</summary>
+/// <summary>a claim or reversal sent to the switch, with the request, the answer and what it came to</summary>
+[Serializable]
+public class oMSClaimLog
+{
+    public int recId { get; set; }
+    public int surfaceItemId { get; set; }
+    public int invoiceNo { get; set; }
+    public string transactionType { get; set; } = "";
+    public string claimResponse { get; set; } = "";
+    public bool isQueued { get; set; }
+    public string requestText { get; set; } = "";
+    public string responseText { get; set; } = "";
+    public DateTime dateSent { get; set; }
+    public int userId { get; set; }
+}
+
+/// <summary>a response of the claims switch to a claim (claimRefNo = the invoice number); its recId is the responseId</summary>
 [Serializable]
 public class oMSClaimResponse
 {
     public int recId { get; set; }
+    public int claimLogId { get; set; }
     public string claimRefNo { get; set; } = "";
     public string respondingParty { get; set; } = "";
     public string msDeliveryTypeInd { get; set; } = "";
     public string responseResultCode { get; set; } = "";
+    public bool reversalAllowed { get; set; }
+    public DateTime dateReceived { get; set; }
+}
+
+/// <summary>a line of a claim's response: what was claimed for a ledger line and who pays it</summary>
+[Serializable]
+public class oMSClaimResponseDetail
+{
+    public int recId { get; set; }
+    public int responseId { get; set; }
+    public int accountId { get; set; }
+    public decimal treatmentClaimedAmount { get; set; }
+    public decimal authAmountToProvider { get; set; }
+    public decimal patientLiableAmount { get; set; }
+}
+
+/// <summary>an error the switch gave for a line of a claim</summary>
+[Serializable]
+public class oMSClaimResponseError
+{
+    public int recId { get; set; }
+    public int detailId { get; set; }
+    public string errorCode { get; set; } = "";
+    public string errorDescription { get; set; } = "";
+}
+
+/// <summary>a membership verification (MSV) asked of the switch</summary>
+[Serializable]
+public class oMSVLog
+{
+    public int recId { get; set; }
+    public string destinationCode { get; set; } = "";
+    public string memberNo { get; set; } = "";
+    public bool isFound { get; set; }
+    public string responseText { get; set; } = "";
+    public DateTime dateSent { get; set; }
 }
 
 /// <summary>a claimable invoice of an account (view v_AccountsClaimable; also the rows of sp_GetClaimResultDetails)</summary>

@@ -59,7 +59,8 @@ namespace framework_business
             string markup = File.ReadAllText(HostingEnvironment.MapPath(template))
                 .Replace("[[GridTabs]]", gridTabs.ToString()).Replace("[[GridRepeaters]]", grids.ToString())
                 .Replace("[[FormTabs]]", formTabs.ToString()).Replace("[[FormFields]]", form.ToString()).Replace("[[ViewFields]]", view.ToString())
-                .Replace("[[Debtors]]", fields.Any(f => f.surfaceFieldTypeId == (int)pNums.FieldType.debtors) ? "<uc:enquiry ID=\"enquiryUC\" runat=\"server\" />" : "");
+                .Replace("[[Debtors]]", fields.Any(f => f.surfaceFieldTypeId == (int)pNums.FieldType.debtors) ? "<uc:enquiry ID=\"enquiryUC\" runat=\"server\" />" : "")
+                .Replace("[[MediSwitch]]", fields.Any(f => f.surfaceFieldTypeId == (int)pNums.FieldType.mediswitch_msv) ? "<uc:mediswitchMSV ID=\"mediswitchMSV1\" runat=\"server\" />" : "");
             return compositeHandler.WriteTemplate(surface, markup, folder + surface.name + ".ascx", overwrite);
         }
 

@@ -2,14 +2,17 @@
 <%@ Register Src="~/controls/admin/notes.ascx" TagName="notes" TagPrefix="uc" %>
 <%@ Register Src="~/controls/admin/attachments.ascx" TagName="attachments" TagPrefix="uc" %>
 <%@ Register Src="~/controls/module/enquiry.ascx" TagName="enquiry" TagPrefix="uc" %>
+<%@ Register Src="~/controls/module/mediswitchMSV.ascx" TagName="mediswitchMSV" TagPrefix="uc" %>
 <%-- template of the surface "{surface}": surfaceHandler writes ~/controls/surface/{name}.ascx from it with the surface's fields;
-     [[Debtors]] becomes the patient's account (<uc:enquiry ID="enquiryUC" runat="server" />) when the surface has a Debtors field --%>
+     [[Debtors]] becomes the patient's account (<uc:enquiry ID="enquiryUC" runat="server" />) when the surface has a Debtors field,
+     and the marker of MediSwitch the membership check when it has a Mediswitch MSV field --%>
 <asp:Panel ID="pnlResult" runat="server" Visible="false" CssClass="alert alert-info"><asp:Label ID="lblResult" runat="server" /></asp:Panel>
 <asp:Panel ID="pnlSurfaceGrid" runat="server">
     <asp:Button ID="btnNew" runat="server" Text="New" CssClass="btn btn-primary" CausesValidation="false" OnClick="btnNew_Click" />
     [[GridTabs]]
     [[GridRepeaters]]
 </asp:Panel>
+<asp:UpdatePanel ID="upSurface" runat="server" UpdateMode="Conditional"><ContentTemplate>
 <asp:Panel ID="pnlSurfaceForm" runat="server" Visible="false">
     <asp:ValidationSummary ID="valSumSurface" runat="server" CssClass="alert alert-danger" />
     <ul id="fsurfaceTabs" class="nav nav-tabs">[[FormTabs]]</ul>
@@ -25,6 +28,7 @@
         <asp:Button ID="btnFinish" runat="server" Text="Finish" CssClass="btn btn-success" Visible="false" OnClick="SaveWhenValid" />
     </asp:Panel>
 </asp:Panel>
+</ContentTemplate></asp:UpdatePanel>
 <asp:Panel ID="pnlSurfaceView" runat="server" Visible="false">
     [[ViewFields]]
     [[Debtors]]
@@ -38,4 +42,7 @@
 </div></div></div></div>
 <div class="modal fade" id="modCompleteReg" tabindex="-1" role="dialog"><div class="modal-dialog"><div class="modal-content"><div class="modal-body">
     <p>Thank you, your details were saved.</p>
+</div></div></div></div>
+<div class="modal fade" id="modMediSwitchMSV" tabindex="-1" role="dialog"><div class="modal-dialog modal-lg"><div class="modal-content"><div class="modal-body">
+    [[MediSwitch]]
 </div></div></div></div>

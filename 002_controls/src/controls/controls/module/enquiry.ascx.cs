@@ -620,16 +620,18 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
             // do not update a line where NAPPI/Diag has already been verified
             if (act.claimSent)
             {
+                bool verified = false;
                 foreach (oMSClaimResponse rsp in xData.GetTypedByCriteriaSpecific("recId", typeof(oMSClaimResponse), "claimRefNo", act.invoiceNo.ToString(), "recId DESC", "pal_", false))
                 {
                     if (rsp.respondingParty == "02"
                         || rsp.msDeliveryTypeInd == "03")
                     {
-                        return;
+                        verified = true;
 
                     }
                     break;
                 }
+                if (verified) continue;
             }
             act.title = acc.title;
             act.name = acc.name;
