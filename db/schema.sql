@@ -772,4 +772,86 @@ BEGIN
   ORDER BY a.`sequence`, a.`dateSaved` DESC;
 END //
 
+-- the debtors reports. Each line is dated by its dateOfService, as the ledger orders its lines (a credit note or a reversal
+-- carries the date of the line it cancels, so both fall in one period), and amounts keep the ledger's signs (bills and debit
+-- notes positive; payments, credit journals and credit notes negative). reportType is the line's procedureType, except that the
+-- reversal of a credit journal (a PM line whose allocatedReference is the journal's recId) is reported with the journal (CJ)
+CREATE OR REPLACE VIEW `v_AccountReportLine` AS
+  SELECT a.*, CASE WHEN a.`procedureType` = 'PM' AND a.`amount` > 0 AND EXISTS (SELECT 1 FROM `pal_Account` o
+                   WHERE o.`procedureType` = 'CJ' AND CONCAT(o.`recId`) = a.`allocatedReference`) THEN 'CJ'
+              ELSE COALESCE(a.`procedureType`, '') END AS `reportType`
+  FROM `pal_Account` a //
+
+-- an invoice: the bill lines (TI) of an account's invoice number; Credited = its lines cancelled by a credit note
+CREATE OR REPLACE VIEW `v_InvoiceListing` AS
+  SELECT `invoiceNo` AS `InvoiceNumber`, MIN(`dateOfService`) AS `InvoiceDate`, `surfaceItemId` AS `AccountId`, MAX(`patientNumber`) AS `PatientNumber`,
+         MAX(`patientName`) AS `PatientName`, MAX(`patientSurname`) AS `PatientSurname`, MAX(`medAidName`) AS `MedicalAid`,
+         MAX(`medAidNumber`) AS `MedicalAidNo`, MAX(`doctor`) AS `Doctor`, COUNT(*) AS `Lines`, SUM(`amount`) AS `Amount`,
+         SUM(CASE WHEN `isVisible` = 0 THEN `amount` ELSE 0 END) AS `Credited`
+  FROM `pal_Account` WHERE `procedureType` = 'TI'
+  GROUP BY `surfaceItemId`, `invoiceNo` //
+
+-- a receipt: a payment (PM) or a payment's reversal, by its receipt number
+CREATE OR REPLACE VIEW `v_ReceiptListing` AS
+  SELECT `receiptNo` AS `ReceiptNumber`, `dateOfService` AS `ReceiptDate`, `surfaceItemId` AS `AccountId`, `patientNumber` AS `PatientNumber`,
+         `patientName` AS `PatientName`, `patientSurname` AS `PatientSurname`, `medAidName` AS `MedicalAid`, `procedureCode` AS `Method`,
+         `procedureDescription` AS `Description`, `doctor` AS `Doctor`, `amount` AS `Amount`
+  FROM `v_AccountReportLine` WHERE `reportType` = 'PM' //
+
+-- a debit note: a debit journal (DJ), numbered from the invoice series
+CREATE OR REPLACE VIEW `v_DebitListing` AS
+  SELECT `invoiceNo` AS `DebitNoteNumber`, `dateOfService` AS `DebitDate`, `surfaceItemId` AS `AccountId`, `patientNumber` AS `PatientNumber`,
+         `patientName` AS `PatientName`, `patientSurname` AS `PatientSurname`, `medAidName` AS `MedicalAid`,
+         `procedureDescription` AS `Description`, `doctor` AS `Doctor`, `amount` AS `Amount`
+  FROM `pal_Account` WHERE `procedureType` = 'DJ' //
+
+-- a credit: a credit note on a bill or debit line (CN, numbered by its invoiceNo; InvoiceNumber = the credited line's invoice),
+-- or a credit journal or its reversal (CJ, numbered by its receiptNo)
+CREATE OR REPLACE VIEW `v_CreditListing` AS
+  SELECT CASE WHEN a.`reportType` = 'CN' THEN a.`invoiceNo` ELSE a.`receiptNo` END AS `CreditNoteNumber`, a.`dateOfService` AS `CreditDate`,
+         a.`reportType` AS `CreditType`, a.`surfaceItemId` AS `AccountId`, a.`patientNumber` AS `PatientNumber`, a.`patientName` AS `PatientName`,
+         a.`patientSurname` AS `PatientSurname`, a.`medAidName` AS `MedicalAid`, a.`procedureDescription` AS `Description`, a.`doctor` AS `Doctor`,
+         COALESCE(o.`invoiceNo`, 0) AS `InvoiceNumber`, a.`amount` AS `Amount`
+  FROM `v_AccountReportLine` a
+  LEFT JOIN `pal_Account` o ON a.`reportType` = 'CN' AND CONCAT(o.`recId`) = a.`allocatedReference`
+  WHERE a.`reportType` IN ('CN', 'CJ') //
+
+CREATE OR REPLACE PROCEDURE `sp_InvoiceListingByDate`(IN `dateFrom` DATETIME, IN `dateTo` DATETIME)
+BEGIN
+  SELECT * FROM `v_InvoiceListing` WHERE DATE(`InvoiceDate`) BETWEEN DATE(`dateFrom`) AND DATE(`dateTo`) ORDER BY `InvoiceDate`, `InvoiceNumber`;
+END //
+
+CREATE OR REPLACE PROCEDURE `sp_ReceiptListingByDate`(IN `dateFrom` DATETIME, IN `dateTo` DATETIME)
+BEGIN
+  SELECT * FROM `v_ReceiptListing` WHERE DATE(`ReceiptDate`) BETWEEN DATE(`dateFrom`) AND DATE(`dateTo`) ORDER BY `ReceiptDate`, `ReceiptNumber`;
+END //
+
+CREATE OR REPLACE PROCEDURE `sp_DebitListingByDate`(IN `dateFrom` DATETIME, IN `dateTo` DATETIME)
+BEGIN
+  SELECT * FROM `v_DebitListing` WHERE DATE(`DebitDate`) BETWEEN DATE(`dateFrom`) AND DATE(`dateTo`) ORDER BY `DebitDate`, `DebitNoteNumber`;
+END //
+
+CREATE OR REPLACE PROCEDURE `sp_CreditListingByDate`(IN `dateFrom` DATETIME, IN `dateTo` DATETIME)
+BEGIN
+  SELECT * FROM `v_CreditListing` WHERE DATE(`CreditDate`) BETWEEN DATE(`dateFrom`) AND DATE(`dateTo`) ORDER BY `CreditDate`, `CreditNoteNumber`;
+END //
+
+-- the ledger by fiscal period (month), all periods: what each kind of document moved, and the balances the periods open and
+-- close with; the assistants' lines (PA, CA) are left out as the account balance leaves them, so the last Closing is the sum of
+-- the accounts' balances
+CREATE OR REPLACE PROCEDURE `sp_ReconByFiscalPeriod`()
+BEGIN
+  SELECT `FiscalPeriod`, SUM(`Movement`) OVER (ORDER BY `FiscalPeriod`) - `Movement` AS `Opening`, `Invoices`, `DebitNotes`, `CreditNotes`,
+         `Receipts`, `Movement`, SUM(`Movement`) OVER (ORDER BY `FiscalPeriod`) AS `Closing`
+  FROM (SELECT DATE_FORMAT(`dateOfService`, '%Y-%m') AS `FiscalPeriod`,
+               SUM(CASE WHEN `reportType` = 'TI' THEN `amount` ELSE 0 END) AS `Invoices`,
+               SUM(CASE WHEN `reportType` = 'DJ' THEN `amount` ELSE 0 END) AS `DebitNotes`,
+               SUM(CASE WHEN `reportType` IN ('CN', 'CJ') THEN `amount` ELSE 0 END) AS `CreditNotes`,
+               SUM(CASE WHEN `reportType` = 'PM' THEN `amount` ELSE 0 END) AS `Receipts`,
+               SUM(`amount`) AS `Movement`
+        FROM `v_AccountReportLine` WHERE `reportType` NOT IN ('PA', 'CA')
+        GROUP BY DATE_FORMAT(`dateOfService`, '%Y-%m')) p
+  ORDER BY `FiscalPeriod`;
+END //
+
 DELIMITER ;

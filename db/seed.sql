@@ -122,3 +122,7 @@ INSERT INTO `pal_Template` (`templateTypeId`, `templateName`, `templateContent`)
 (5, 'Invoice header', '<h2>{Heading}</h2><p>Date: {Date}</p><p>{Account.title} {Account.initials} {Account.surname}<br/>{Account.postalAddress}</p><p>Patient: {Account.patientTitle} {Account.patientName} {Account.patientSurname}, medical aid {Account.medAidName} {Account.medAidNumber}</p><p>VAT no. {Practice.vatNum}</p>'),
 (5, 'Invoice body', '{PatientMessage}{AccountLines}<p><strong>Balance due: {Balance}</strong></p>'),
 (5, 'Email statement', '<p>Dear {Account.title} {Account.surname},</p><p>Your statement of {Date} is attached.</p><p>{Message}</p>');
+
+-- the debtors reports, a module an admin puts on a canvas page
+INSERT INTO `pal_Module` (`recId`, `module`, `control`, `path`, `sequence`, `isCanvas`, `isActive`) VALUES
+(28, 'Debtors Reports', 'module/debtorsReports.ascx', '', 28, 1, 1);

@@ -61,7 +61,10 @@ namespace framework_library
         }
 
         /* spreadsheets ------------------------ */
-        /// <summary>writes the table to an .xlsx file: a header row of the column names, then a row a record</summary>
+        /// <summary>
+        /// writes the table to an .xlsx file: a header row of the column names, then a row a record, each value as its type
+        /// (numbers and dates as such, text as text, so that a period "2024-03" or a number "0012" is not read as a date or number)
+        /// </summary>
         public static void ExportDataTabletoExcel(DataTable table, string path)
         {
             using (XLWorkbook book = new XLWorkbook())
@@ -71,7 +74,8 @@ namespace framework_library
                     sheet.Cell(1, c + 1).Value = table.Columns[c].ColumnName;
                 for (int r = 0; r < table.Rows.Count; r++)
                     for (int c = 0; c < table.Columns.Count; c++)
-                        sheet.Cell(r + 2, c + 1).Value = Convert.ToString(table.Rows[r][c], CultureInfo.InvariantCulture);
+                        if (table.Rows[r][c] != DBNull.Value)
+                            sheet.Cell(r + 2, c + 1).SetValue<object>(table.Rows[r][c]);
                 book.SaveAs(path);
             }
         }

@@ -11,14 +11,14 @@ namespace palette.tests
     public class BillingTests
     {
         /// <summary>a patient with the reference data of a bill, and a staff member on the patient's account page</summary>
-        private class Patient
+        internal class Patient
         {
             public string t, plan;
             public int item, doctor, assistant;
             public Browser b;
         }
 
-        private static Dictionary<string, string> F(params string[] pairs)
+        internal static Dictionary<string, string> F(params string[] pairs)
         {
             Dictionary<string, string> d = new Dictionary<string, string>();
             for (int i = 0; i < pairs.Length; i += 2) d[pairs[i]] = pairs[i + 1];
@@ -28,7 +28,7 @@ namespace palette.tests
         private static object Q(string sql, params object[] args) { return Db.Scalar(sql, args); }
 
         /// <summary>procedures A (surgical, default ICD Y), B and C priced by the plan (out of / in hospital), the modifiers, ICD-10 codes X (external cause) and Y</summary>
-        private static Patient Open()
+        internal static Patient Open()
         {
             Patient p = new Patient { t = Guid.NewGuid().ToString("N").Substring(0, 8) };
             string t = p.t;

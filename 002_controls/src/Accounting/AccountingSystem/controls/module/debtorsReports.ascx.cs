@@ -479,21 +479,22 @@ public partial class controls_module_debtorsReports : System.Web.UI.UserControl
             resultTable.Columns.Add("CurrentBalance");
             resultTable.Columns.Add("MedicalAid");
             resultTable.Columns.Add("MedicalAidNo");
-            var directory = new DirectoryInfo(HttpContext.Current.Server.MapPath("~") + @"\upload\documents\");
+            var directory = new DirectoryInfo(fileName);
 
             var fileInfos = directory.GetFiles("Statement_*");
 
             foreach (var fileInfo in fileInfos)
             {
-                var patientNumber = fileInfo.Name.Substring(fileInfo.Name.IndexOf("_") + 1, 4);
+                var patientNumber = fileInfo.Name.Split('_')[1];
                 decimal currentBal = 0;
                 string patientName = string.Empty;
                 string patientSurname = string.Empty;
                 string MedicalAid = string.Empty;
                 string MedicalAidNo = string.Empty;
-                ArrayList lstAccounts = xData.GetTypedByCriteriaSpecific("recId", typeof(oAccount), "patientNumber", patientNumber, "DateOfService,sequence", "pal_", false);
+                ArrayList lstAccounts = xData.GetTypedByCriteriaSpecific("recId", typeof(oAccount), "surfaceItemId", patientNumber, "DateOfService,sequence", "pal_", false);
                 foreach (oAccount oAccount in lstAccounts)
                 {
+                    if (oAccount.procedureType == "PA" || oAccount.procedureType == "CA") continue;
                     currentBal += oAccount.amount;
                     if (oAccount.procedureType == "TI")
                     {
