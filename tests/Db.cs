@@ -39,12 +39,13 @@ namespace palette.tests
         }
 
         /// <summary>the text of the newest message to the address, quoted-printable and line folding undone</summary>
-        public static string To(string address)
+        public static string To(string address, string containing = "")
         {
             foreach (System.IO.FileInfo f in new System.IO.DirectoryInfo(Folder).GetFiles("*.eml").OrderByDescending(f => f.LastWriteTimeUtc))
             {
                 string text = System.IO.File.ReadAllText(f.FullName);
-                if (System.Text.RegularExpressions.Regex.IsMatch(text, "^To: .*" + System.Text.RegularExpressions.Regex.Escape(address), System.Text.RegularExpressions.RegexOptions.Multiline))
+                if (System.Text.RegularExpressions.Regex.IsMatch(text, "^To: .*" + System.Text.RegularExpressions.Regex.Escape(address), System.Text.RegularExpressions.RegexOptions.Multiline)
+                    && Decode(text).Contains(containing))
                     return Decode(text);
             }
             return null;

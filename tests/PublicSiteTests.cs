@@ -63,7 +63,7 @@ namespace palette.tests
             oUser user = (oUser)xData.GetTypedByCriteriaSpecific("recId", typeof(oUser), "email", email, "", "pal_", true)[0];
             Assert.Equal((int)pNums.UserType.Patient, user.userType);
             Assert.Equal("pw-one", new encryption("<encryption-key>").decryptData(user.password));
-            Assert.Contains("User registration", Mail.To(email));
+            Assert.NotNull(Mail.To(email, "User registration"));
 
             b = Register(email, "pw-two");
             Assert.Contains("A user already exists with this email address", b.Html);
@@ -95,7 +95,7 @@ namespace palette.tests
             b.Click("btnReset", new Dictionary<string, string> { { "txbResetEmail", email } });
             Assert.Contains("Success, we have sent you further instructions.", b.Html);
 
-            string link = Regex.Match(Mail.To(email), "http://127.0.0.1:8080/reset\\?q=[^\"\\s]+").Value;
+            string link = Regex.Match(Mail.To(email, "/reset?q="), "http://127.0.0.1:8080/reset\\?q=[^\"\\s]+").Value;
             b = new Browser();
             b.Get(link);
             Assert.Contains("Choose a new password", b.Html);
@@ -120,7 +120,7 @@ namespace palette.tests
 
             string tag = Guid.NewGuid().ToString("N");
             b.Click("btnSendContact", new Dictionary<string, string> { { "txtContactName", "Carl" }, { "txtContactFromEmail", email }, { "txtContactMessage", "Hello " + tag } });
-            Assert.Contains("Hello " + tag, Mail.To("support@palette.example"));
+            Assert.NotNull(Mail.To("support@palette.example", "Hello " + tag));
         }
     }
 }

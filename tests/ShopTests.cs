@@ -209,8 +209,8 @@ namespace palette.tests
             b.PostBack("chkTerms", "", form);
             b.Click("btnSubmit", form);
             Assert.Contains("your quote request was sent", b.Html);
-            Assert.Contains("Tape roll " + t, Mail.To(email));
-            Assert.Contains("Quinn Uote" + t, Mail.To("admin@palette.example"));
+            Assert.NotNull(Mail.To(email, "Tape roll " + t));
+            Assert.NotNull(Mail.To("admin@palette.example", "Quinn Uote" + t));
             Assert.Equal(1, Id("SELECT o.orderSent FROM pal_Order o JOIN pal_User u ON u.recId=o.userId WHERE u.email=@0", email));
             Assert.Equal(30m, Convert.ToDecimal(Db.Scalar("SELECT o.orderTotal FROM pal_Order o JOIN pal_User u ON u.recId=o.userId WHERE u.email=@0", email)));
         }

@@ -60,8 +60,8 @@ namespace palette.tests
             AddTask(b, alpha, "Printer " + t, other);
             string number = "Pal-X" + t.Substring(0, 2) + "-";
             Assert.Equal(number + "1", b.Value("txtTaskNumber"));
-            Assert.Contains("Printer " + t, Mail.To(other.email));
-            Assert.Contains(number + "1", Mail.To(me.email));
+            Assert.NotNull(Mail.To(other.email, "Printer " + t));
+            Assert.NotNull(Mail.To(me.email, number + "1"));
             b.Click("btnCancelTask");
             AddTask(b, alpha, "Scanner " + t, me);
             Assert.Equal(number + "2", b.Value("txtTaskNumber"));
@@ -90,7 +90,7 @@ namespace palette.tests
             b.Click("btnEditTaskView");
             b.Click("btnSaveTask", Form("txtTaskName", "Printer jam " + t, "ddTaskStatus", ((int)pNums.TaskStatus.InProgress).ToString()));
             Assert.Contains("The task has been saved.", b.Html);
-            Assert.Contains("In Progress", Mail.To(other.email));
+            Assert.NotNull(Mail.To(other.email, "In Progress"));
             int task = Convert.ToInt32(Db.Scalar("SELECT recId FROM pal_Task WHERE name=@0", "Printer jam " + t));
             Assert.Equal("ADD,CHANGE", Db.Scalar("SELECT GROUP_CONCAT(changeType ORDER BY changeNum) FROM pal_TaskHistory WHERE taskId=@0", task));
 
@@ -124,7 +124,7 @@ namespace palette.tests
             b.Upload("btnSaveNote", Form("txtNewNote", "Plumber booked " + t), "radUploadNotes", "quote" + t + ".png", MediaAndUsersTests.Png(400, 300));
             Assert.Contains("Plumber booked " + t, b.Html);
             Assert.Contains(">quote" + t + "</a>", b.Html);
-            Assert.Contains("Leak " + t, Mail.To(me.email));
+            Assert.NotNull(Mail.To(me.email, "Leak " + t));
 
             b.Get("/Admin_Support.aspx");
             b.PostBack("ddFilterProject", "", Filter(project));
