@@ -117,7 +117,7 @@ namespace palette.tests
             b.PostBack("btnvAddFile");
             b.Upload("btnCloseFileModal", new Dictionary<string, string>(), "radUpload", "pipe" + t + ".png", MediaAndUsersTests.Png(800, 600));
             Assert.Contains(">pipe" + t + "</a>", b.Html);
-            string file = Db.Scalar("SELECT CONCAT(a.folderName,'/image/',a.fileName) FROM pal_Attachment a JOIN pal_TaskHistory h ON h.recId=a.entityId WHERE h.taskId=@0", task).ToString();
+            string file = Db.Scalar("SELECT CONCAT(a.folderName,'/image/',a.fileName) FROM pal_Attachment a JOIN pal_TaskHistory h ON h.recId=a.entityId WHERE a.moduleId=19 AND h.taskId=@0", task).ToString();
             Assert.True(System.IO.File.Exists(MediaAndUsersTests.WebPath("upload", file)));
 
             b.PostBack("btnvAddNotes");
