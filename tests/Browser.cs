@@ -15,6 +15,8 @@ namespace palette.tests
     {
         public const string Site = "http://127.0.0.1:8080";
         private readonly CookieContainer cookies = new CookieContainer();
+        private bool asyncPost;
+        private string page = "";
         public string Html { get; private set; } = "";
         public string Url { get; private set; } = "";
         public int Status { get; private set; }
@@ -69,6 +71,54 @@ namespace palette.tests
             Dictionary<string, string> all = new Dictionary<string, string>(fields);
             all[Name(button)] = Value(button);
             return Post(all, Tuple.Create(fileInput, fileName, content));
+        }
+
+        /// <summary>the client ids of the panels that the last partial postback returned, and its answer as sent</summary>
+        public List<string> Panels { get; } = new List<string>();
+        public string Delta { get; private set; } = "";
+
+        /// <summary>a partial postback as the page's script sends it: the ScriptManager field naming the panel and the control
+        /// (a button by its name, else through __EVENTTARGET), __ASYNCPOST and the Delta header; the panels and hidden fields
+        /// of the answer are put into the page, and a redirect is followed</summary>
+        public string Async(string panel, string control, IDictionary<string, string> fields = null)
+        {
+            Dictionary<string, string> all = new Dictionary<string, string>(fields ?? new Dictionary<string, string>());
+            string target = Target(control);
+            if (!Html.Contains("id=\"" + target.Replace('$', '_') + "\""))
+                throw new InvalidOperationException("no element with the id of " + target + ": the page's script posts it back in full");
+            if (Regex.IsMatch(Html, "<input[^>]*type=\"submit\"[^>]*name=\"" + Regex.Escape(target) + "\"")) all[target] = Value(target);
+            else { all["__EVENTTARGET"] = target; all["__EVENTARGUMENT"] = ""; }
+            string manager = Regex.Match(Html, "PageRequestManager._initialize\\('([^']*)'").Groups[1].Value;
+            all[manager] = Regex.Match(Html, "'[tf]([^']*" + Regex.Escape(panel) + ")'").Groups[1].Value + "|" + target;
+            all["__ASYNCPOST"] = "true";
+            asyncPost = true;
+            try { Delta = Post(all); }
+            finally { asyncPost = false; }
+            Html = page;
+            Panels.Clear();
+            for (int i = 0; i < Delta.Length;)
+            {
+                string[] head = Delta.Substring(i).Split(new[] { '|' }, 4);
+                int length = int.Parse(head[0]);
+                string content = head[3].Substring(0, length);
+                i += head[0].Length + head[1].Length + head[2].Length + 3 + length + 1;
+                if (head[1] == "updatePanel") { Panels.Add(head[2]); Html = Replace(Html, head[2], content); }
+                else if (head[1] == "hiddenField") Html = Regex.Replace(Html, "(<input[^>]*name=\"" + Regex.Escape(head[2]) + "\"[^>]*value=\")[^\"]*", m => m.Groups[1].Value + WebUtility.HtmlEncode(content));
+                else if (head[1] == "pageRedirect") return Get(WebUtility.UrlDecode(content));
+            }
+            return Html;
+        }
+
+        /// <summary>the page with the inner HTML of the element of the given id replaced</summary>
+        private static string Replace(string html, string id, string content)
+        {
+            Match open = Regex.Match(html, "<div[^>]*\\sid=\"" + Regex.Escape(id) + "\"[^>]*>");
+            if (!open.Success) throw new InvalidOperationException("Could not find UpdatePanel with ID '" + id + "'");
+            int start = open.Index + open.Length, depth = 1;
+            Match tag = Regex.Match(html.Substring(start), "<div[\\s>]|</div>");
+            for (; tag.Success; tag = tag.NextMatch())
+                if ((depth += tag.Value == "</div>" ? -1 : 1) == 0) break;
+            return html.Substring(0, start) + content + html.Substring(start + tag.Index);
         }
 
         public string Click(string button, IDictionary<string, string> fields = null)
@@ -149,6 +199,7 @@ namespace palette.tests
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                 request.CookieContainer = cookies;
                 request.AllowAutoRedirect = false;
+                if (asyncPost) request.Headers["X-MicrosoftAjax"] = "Delta=true";
                 if (body != null)
                 {
                     request.Method = "POST";
@@ -174,6 +225,7 @@ namespace palette.tests
                         response.GetResponseStream().CopyTo(bytes);
                         Body = bytes.ToArray();
                     }
+                    page = Html;
                     Html = Encoding.UTF8.GetString(Body);
                     return Html;
                 }

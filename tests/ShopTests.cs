@@ -47,7 +47,9 @@ namespace palette.tests
             Assert.Contains("your Brand was created successfully.", b.Html);
 
             b.Click("btnCancel");
-            b.PostBack(CanvasTests.RowLink(b, "Acme " + t, "lnkEdit"));
+            b.Async("upProductBrand", CanvasTests.RowLink(b, "Acme " + t, "lnkEdit"));
+            Assert.Equal(new[] { "ctl00_cphMain_productBrands1_upProductBrand" }, b.Panels);
+            Assert.DoesNotContain("|error|", b.Delta);
             b.Click("btnSave", new Dictionary<string, string> { { "txtBrand", "Acme Pro " + t } });
             Assert.Contains("your changes were updated successfully.", b.Html);
             Assert.Equal(3, Id("SELECT sequence FROM pal_ProductBrand WHERE brand=@0", "Acme Pro " + t));
