@@ -111,14 +111,23 @@ namespace palette.tests
             b.Get("/pages/register~" + t);
             b.Click("btnNew");
             Assert.Contains("color:Green", b.Html);
-            b.Click("mediswitchMSV1$btnSearch", BillingTests.F("mediswitchMSV1$ddMedicalAids", "DISC01", "mediswitchMSV1$txtMemberNo", "1234567"));
+            // as the browser posts them: a picklist and the window's steps refresh their own panels, never the one around the window
+            string female = System.Text.RegularExpressions.Regex.Match(b.Html, "<option value=\"(\\d+)\">Female<").Groups[1].Value;
+            b.Async("upPatientInformation_PatientDetails", "PatientInformation_PatientDetails_Gender", BillingTests.F("PatientInformation_PatientDetails_Gender", female));
+            Assert.DoesNotContain("|error|", b.Delta);
+            b.Async("upPatientInformation_MedicalAidIfapplicable", "btnMediswitch");
+            Assert.Contains("$('#modMediSwitchMSV').modal();", b.Delta);
+            b.Async("upMediSwitchMSV", "mediswitchMSV1$btnSearch", BillingTests.F("mediswitchMSV1$ddMedicalAids", "DISC01", "mediswitchMSV1$txtMemberNo", "1234567"));
+            Assert.Contains(b.Panels, p => p.EndsWith("_upMediSwitchMSV"));
+            Assert.DoesNotContain(b.Panels, p => p.EndsWith("_upCanvasSurface"));
             string ravi = System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Match(b.Html, "<option value=\"(P\\|01[^\"]*)\"").Groups[1].Value);
             Assert.StartsWith("P|01|Naidoo|R|Ravi", ravi);
-            b.PostBack("ddPatientDetails", "", BillingTests.F("mediswitchMSV1$ddPatientDetails", ravi, "PatientInformation_PatientDetails_Surname", "Naidu"));
+            b.Async("upMediSwitchMSV", "ddPatientDetails", BillingTests.F("mediswitchMSV1$ddPatientDetails", ravi, "PatientInformation_PatientDetails_Surname", "Naidu"));
             Assert.Contains(">Naidu<", b.Html);
             Assert.Contains(">03/06/2010<", b.Html);
-            b.Click("mediswitchMSV1$btnImport", BillingTests.F("mediswitchMSV1$chkSurname", "on", "mediswitchMSV1$chkFullName", "on", "mediswitchMSV1$chkDoB", "on",
+            b.Async("upMediSwitchMSV", "mediswitchMSV1$btnImport", BillingTests.F("mediswitchMSV1$chkSurname", "on", "mediswitchMSV1$chkFullName", "on", "mediswitchMSV1$chkDoB", "on",
                 "mediswitchMSV1$chkDependantCode", "on", "mediswitchMSV1$chkMedAidNo", "on", "mediswitchMSV1$chkGender", "on"));
+            Assert.DoesNotContain("|error|", b.Delta);
             Assert.Equal("Naidoo", b.Value("PatientInformation_PatientDetails_Surname"));
             Assert.Equal("Ravi", b.Value("PatientInformation_PatientDetails_FirstNames"));
             Assert.Equal("03/06/2010", b.Value("PatientInformation_PatientDetails_DateofBirth"));

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text.RegularExpressions;
 using framework_business;
 using Xunit;
@@ -208,7 +207,7 @@ namespace palette.tests
             b.Get(page);
             b.Click("btnNew");
             Assert.Contains("btnNext", b.Html);
-            Assert.DoesNotContain("btnFinish", b.Html);
+            Assert.DoesNotContain("btnFinish\"", b.Html);
             b.Click("btnNext", new Dictionary<string, string> { { "Main_Who_Name", "Cy " + t } });
             Assert.Contains("btnFinish", b.Html);
             Assert.Contains("btnPrevious", b.Html);
@@ -231,21 +230,31 @@ namespace palette.tests
             b.Click("btnSave", new Dictionary<string, string> { { "Main_Who_Name", "Di " + t } });
             object item = Db.Scalar("SELECT i.recId FROM pal_SurfaceItem i JOIN pal_Surface s ON s.recId=i.surfaceId WHERE s.name=@0", "People" + t);
             b.Click("btnCancel");
-            b.PostBack(CanvasTests.RowLink(b, "Di " + t, "btnNotes"));
+            // as the browser posts them: the item's form and the notes refresh inside their panels, never the one around the window
+            b.Async("upSurfaceApp", CanvasTests.RowLink(b, "Di " + t, "lnkEdit"));
+            Assert.Equal("Di " + t, b.Value("Main_Who_Name"));
+            b.Async("upSurfaceApp", "btnCancel");
+            b.Async("upSurfaceApp", CanvasTests.RowLink(b, "Di " + t, "btnNotes"));
+            Assert.Contains("$('#modNotes').modal();", b.Delta);
             Assert.Contains("Surface Item Created", b.Html);
+            Assert.DoesNotContain(b.Panels, p => p.EndsWith("_upCanvasSurface"));
 
-            b.PostBack("btnNewNote");
+            b.Async("upNotes", "btnNewNote");
+            // Save posts the whole page for its file: the window opens again, and the page's start-up scripts run one after another
             b.Upload("notes$btnSave", new Dictionary<string, string> { { "notes$txtTitle", "Call " + t }, { "notes$txtCaption", "Phoned the client." }, { "notes$ddNoteType", "1" }, { "notes$chkActive", "on" } },
                 "radUploadNotes", "letter.txt", System.Text.Encoding.UTF8.GetBytes("Dear client"));
+            Assert.Matches("\\$\\('#[^']*upNotes'\\).closest\\('.modal'\\).modal\\('show'\\)", b.Html);
+            Assert.Contains(".tab('show');", b.Html);
             object note = Db.Scalar("SELECT recId FROM pal_Note WHERE moduleId=2 AND entityId=@0 AND title=@1", item, "Call " + t);
             Assert.NotNull(note);
             Assert.Equal("letter", Db.Scalar("SELECT display FROM pal_Attachment WHERE moduleId=5 AND entityId=@0", note));
 
-            b.PostBack(CanvasTests.RowLink(b, "Call " + t, "lnkEdit"));
+            b.Async("upNotes", CanvasTests.RowLink(b, "Call " + t, "lnkEdit"));
             b.Click("notes$btnSave", new Dictionary<string, string> { { "notes$txtCaption", "Phoned twice." } });
             Assert.Equal("Phoned twice.", Db.Scalar("SELECT caption FROM pal_Note WHERE recId=@0", note));
 
-            b.PostBack(CanvasTests.RowLink(b, "Call " + t, "lnkRemove"));
+            b.Async("upNotes", CanvasTests.RowLink(b, "Call " + t, "lnkRemove"));
+            Assert.DoesNotContain(b.Panels, p => p.EndsWith("_upCanvasSurface"));
             Assert.Null(Db.Scalar("SELECT recId FROM pal_Note WHERE recId=@0", note));
         }
 

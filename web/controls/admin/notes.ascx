@@ -39,3 +39,6 @@
     <asp:Button ID="btnClose" runat="server" Text="Close" CssClass="btn btn-default" CausesValidation="false" OnClick="btnClose_Click" />
 </asp:Panel>
 </ContentTemplate><Triggers><asp:PostBackTrigger ControlID="btnSave" /></Triggers></asp:UpdatePanel>
+<%-- Save posts the whole page for its files (the upload's stand-in cannot send them in the background): the window that the
+     notes sit in opens again, as it stays open with the real upload --%>
+<% if (Request.Form[btnSave.UniqueID] != null) { %><script>$(function () { $('#<%= upNotes.ClientID %>').closest('.modal').modal('show'); });</script><% } %>

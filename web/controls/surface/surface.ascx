@@ -6,6 +6,9 @@
 <%-- template of the surface "{surface}": surfaceHandler writes ~/controls/surface/{name}.ascx from it with the surface's fields;
      [[Debtors]] becomes the patient's account (<uc:enquiry ID="enquiryUC" runat="server" />) when the surface has a Debtors field,
      and the marker of MediSwitch the membership check when it has a Mediswitch MSV field --%>
+<%-- the surface's result, grid, form and view refresh together, on their own postbacks and the form's buttons; its windows
+     refresh inside their bodies, so that an open window stays open --%>
+<asp:UpdatePanel ID="upSurfaceApp" runat="server" UpdateMode="Conditional"><ContentTemplate>
 <asp:Panel ID="pnlResult" runat="server" Visible="false" CssClass="alert alert-info"><asp:Label ID="lblResult" runat="server" /></asp:Panel>
 <asp:Panel ID="pnlSurfaceGrid" runat="server">
     <asp:Button ID="btnNew" runat="server" Text="New" CssClass="btn btn-primary" CausesValidation="false" OnClick="btnNew_Click" />
@@ -34,8 +37,12 @@
     [[Debtors]]
     <asp:Button ID="btnClose" runat="server" Text="Close" CssClass="btn btn-default" CausesValidation="false" OnClick="btnClose_Click" />
 </asp:Panel>
+</ContentTemplate><Triggers>
+    <asp:AsyncPostBackTrigger ControlID="btnSave" /><asp:AsyncPostBackTrigger ControlID="btnCancel" /><asp:AsyncPostBackTrigger ControlID="btnCancelWizzard" />
+    <asp:AsyncPostBackTrigger ControlID="btnPrevious" /><asp:AsyncPostBackTrigger ControlID="btnNext" /><asp:AsyncPostBackTrigger ControlID="btnFinish" />
+</Triggers></asp:UpdatePanel>
 <div class="modal fade" id="modNotes" tabindex="-1" role="dialog"><div class="modal-dialog modal-lg"><div class="modal-content"><div class="modal-body">
-    <uc:notes ID="notes" runat="server" />
+    <asp:UpdatePanel ID="upNotesWindow" runat="server"><ContentTemplate><uc:notes ID="notes" runat="server" /></ContentTemplate></asp:UpdatePanel>
 </div></div></div></div>
 <div class="modal fade" id="modAttachments" tabindex="-1" role="dialog"><div class="modal-dialog modal-lg"><div class="modal-content"><div class="modal-body">
     <uc:attachments ID="attachments" runat="server" />
@@ -44,5 +51,5 @@
     <p>Thank you, your details were saved.</p>
 </div></div></div></div>
 <div class="modal fade" id="modMediSwitchMSV" tabindex="-1" role="dialog"><div class="modal-dialog modal-lg"><div class="modal-content"><div class="modal-body">
-    [[MediSwitch]]
+    <asp:UpdatePanel ID="upMediSwitchMSV" runat="server"><ContentTemplate>[[MediSwitch]]</ContentTemplate></asp:UpdatePanel>
 </div></div></div></div>

@@ -1837,7 +1837,7 @@ public partial class controls_surface_surface : framework_business.ISurfaceBase
                         tabNo++;
                         if (field.recId == eId)
                         {
-                            string scriptClick = "$('#gSurfaceTabs li:eq(" + (tabNo - 1) + ") a').tab('show')";
+                            string scriptClick = "$('#gSurfaceTabs li:eq(" + (tabNo - 1) + ") a').tab('show');";
                             ScriptManager.RegisterStartupScript(this.Page, this.Page.GetType(), "ClickGridTab", scriptClick, true);
                             break;
                         }
@@ -1979,7 +1979,7 @@ public partial class controls_surface_surface : framework_business.ISurfaceBase
                                 {
                                     tab.Attributes.Remove("style");
 
-                                    string scriptClick = "$('#fsurfaceTabs li:eq(" + (tabNo - 1) + ") a').tab('show')";
+                                    string scriptClick = "$('#fsurfaceTabs li:eq(" + (tabNo - 1) + ") a').tab('show');";
                                     ScriptManager.RegisterStartupScript(this.Page, this.Page.GetType(), "clickDefaultTrigger", scriptClick, true);
 
                                     btnPrevious.Visible = false;
@@ -2680,7 +2680,7 @@ public partial class controls_surface_surface : framework_business.ISurfaceBase
                             currentTab.Attributes.Remove("style");
                             ActiveTabPanel = currentTab.ClientID;
 
-                            string scriptClick = "$('#fsurfaceTabs li:eq(" + (tabNo - 1) + ") a').tab('show')";
+                            string scriptClick = "$('#fsurfaceTabs li:eq(" + (tabNo - 1) + ") a').tab('show');";
                             ScriptManager.RegisterStartupScript(this.Page, this.Page.GetType(), "clickNextTabTrigger", scriptClick, true);
 
                             //if this is the last button in the sequence of buttons
@@ -2743,7 +2743,7 @@ public partial class controls_surface_surface : framework_business.ISurfaceBase
                     {
                         currentTab.Attributes.Remove("style");
                         
-                        string scriptClick = "$('#fsurfaceTabs li:eq(" + tabNo + ") a').tab('show')";
+                        string scriptClick = "$('#fsurfaceTabs li:eq(" + tabNo + ") a').tab('show');";
                         ScriptManager.RegisterStartupScript(this.Page, this.Page.GetType(), "clickPreviousTabTrigger", scriptClick, true);
 
                         btnFinish.Visible = false;
