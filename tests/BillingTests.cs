@@ -124,11 +124,15 @@ namespace palette.tests
             Browser b = p.b;
             string t = p.t;
             Assert.Contains("Nkosi" + t, b.Html);
-            b.Click("btnNewBilling");
-
-            b.PostBack("txtBillingCode", "", F("txtBillingCode", "C" + t));
+            // as the browser posts them: the account and its billing window refresh their own panels, never the canvas around the windows
+            b.Async("upAccounts", "btnNewBilling");
+            Assert.Contains("$('#modBilling').modal", b.Delta);
+            b.Async("upBilling", "txtBillingCode", F("txtBillingCode", "C" + t));
             Assert.Equal("80.00", b.Value("txtBillingUnitPrice"));
-            b.Click("btnPost");
+            b.Async("upBilling", "btnPost");
+            Assert.Contains(b.Panels, id => id.EndsWith("_upBilling"));
+            Assert.DoesNotContain(b.Panels, id => id.EndsWith("_upCanvas"));
+            Assert.DoesNotContain("|error|", b.Delta);
 
             b.PostBack("txtBillingCode", "", F("txtBillingCode", "A" + t));
             Assert.Equal("100.00", b.Value("txtBillingUnitPrice"));

@@ -78,18 +78,22 @@ namespace palette.tests
         public string Delta { get; private set; } = "";
 
         /// <summary>a partial postback as the page's script sends it: the ScriptManager field naming the panel and the control
-        /// (a button by its name, else through __EVENTTARGET), __ASYNCPOST and the Delta header; the panels and hidden fields
-        /// of the answer are put into the page, and a redirect is followed</summary>
+        /// (a button by its name, else through __EVENTTARGET), __ASYNCPOST and the Delta header; the panels, hidden fields and
+        /// control lists of the answer are put into the page, and a redirect is followed. A control that the page posts in full
+        /// is posted in full</summary>
         public string Async(string panel, string control, IDictionary<string, string> fields = null)
         {
             Dictionary<string, string> all = new Dictionary<string, string>(fields ?? new Dictionary<string, string>());
             string target = Target(control);
+            bool button = Regex.IsMatch(Html, "<input[^>]*type=\"submit\"[^>]*name=\"" + Regex.Escape(target) + "\"");
+            if (Controls().Groups[3].Value.Contains("'" + target + "'"))
+                return button ? Click(target, fields) : PostBack(target, "", fields);
             if (!Html.Contains("id=\"" + target.Replace('$', '_') + "\""))
                 throw new InvalidOperationException("no element with the id of " + target + ": the page's script posts it back in full");
-            if (Regex.IsMatch(Html, "<input[^>]*type=\"submit\"[^>]*name=\"" + Regex.Escape(target) + "\"")) all[target] = Value(target);
+            if (button) all[target] = Value(target);
             else { all["__EVENTTARGET"] = target; all["__EVENTARGUMENT"] = ""; }
             string manager = Regex.Match(Html, "PageRequestManager._initialize\\('([^']*)'").Groups[1].Value;
-            all[manager] = Regex.Match(Html, "'[tf]([^']*" + Regex.Escape(panel) + ")'").Groups[1].Value + "|" + target;
+            all[manager] = Regex.Match(Controls().Groups[1].Value, "'[tf]([^']*" + Regex.Escape(panel) + ")'").Groups[1].Value + "|" + target;
             all["__ASYNCPOST"] = "true";
             asyncPost = true;
             try { Delta = Post(all); }
@@ -104,10 +108,22 @@ namespace palette.tests
                 i += head[0].Length + head[1].Length + head[2].Length + 3 + length + 1;
                 if (head[1] == "updatePanel") { Panels.Add(head[2]); Html = Replace(Html, head[2], content); }
                 else if (head[1] == "hiddenField") Html = Regex.Replace(Html, "(<input[^>]*name=\"" + Regex.Escape(head[2]) + "\"[^>]*value=\")[^\"]*", m => m.Groups[1].Value + WebUtility.HtmlEncode(content));
-                else if (head[1] == "updatePanelIDs") Html = Regex.Replace(Html, "_updateControls\\(\\[[^\\]]*\\]", m => "_updateControls([" + string.Join(",", content.Split(',').Select(id => "'" + id + "'")) + "]");
+                else if (Lists.Contains(head[1]))
+                {
+                    Group list = Controls().Groups[Array.IndexOf(Lists, head[1]) + 1];
+                    Html = Html.Substring(0, list.Index) + string.Join(",", content.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(id => "'" + id + "'")) + Html.Substring(list.Index + list.Length);
+                }
                 else if (head[1] == "pageRedirect") return Get(WebUtility.UrlDecode(content));
             }
             return Html;
+        }
+
+        /// <summary>the lists that the page's script keeps: update panels, controls that post back in part, and in full</summary>
+        private static readonly string[] Lists = { "updatePanelIDs", "asyncPostBackControlIDs", "postBackControlIDs" };
+
+        private Match Controls()
+        {
+            return Regex.Match(Html, "_updateControls\\(\\[([^\\]]*)\\], \\[([^\\]]*)\\], \\[([^\\]]*)\\]");
         }
 
         /// <summary>the page with the inner HTML of the element of the given id replaced</summary>

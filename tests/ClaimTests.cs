@@ -51,7 +51,8 @@ namespace palette.tests
             Assert.Contains("Fully paid", b.Html);
             Assert.Contains(">200.00<", b.Html);
             Assert.True(Convert.ToBoolean(Db.Scalar("SELECT MIN(claimSent) FROM pal_Account WHERE invoiceNo=@0", paid)));
-            b.PostBack("btnClaimReverse");
+            b.Async("upClaim", "btnClaimReverse");
+            Assert.DoesNotContain(b.Panels, id => id.EndsWith("_upCanvas"));
             Assert.Equal("Reversed", Answer(paid));
             Assert.False(Convert.ToBoolean(Db.Scalar("SELECT MAX(claimSent) FROM pal_Account WHERE invoiceNo=@0", paid)));
 

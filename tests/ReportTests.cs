@@ -84,7 +84,7 @@ namespace palette.tests
         /// <summary>the shown report exported: the .xlsx it downloads, as a table</summary>
         private static DataTable Export(Browser b, Dictionary<string, string> dates = null)
         {
-            b.PostBack("lnkExportToExcel", "", dates);
+            b.Async("upReports", "lnkExportToExcel", dates);
             Assert.Equal("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", b.ContentType.ToLower());
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xlsx");
             File.WriteAllBytes(file, b.Body);

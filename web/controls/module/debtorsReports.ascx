@@ -1,6 +1,8 @@
 <%@ Control Language="C#" Inherits="controls_module_debtorsReports" %>
 <%-- the debtors reports: age and assisted reports, listings of the ledger's documents between two dates and the recon by fiscal
      period, on screen or as .xlsx, and the history of the statements made (.xlsx only) --%>
+<%-- Excel answers with the .xlsx file itself, so it posts the whole page --%>
+<asp:UpdatePanel ID="upReports" runat="server"><ContentTemplate>
 <div class="row">
     <div class="col-sm-4"><label>Report</label>
         <asp:DropDownList ID="ddReportType" runat="server" CssClass="form-control" AutoPostBack="true" OnSelectedIndexChanged="ddReportType_SelectedIndexChanged">
@@ -96,3 +98,4 @@
         <td><%# Eval("Movement", "{0:0.00}") %></td><td><%# Eval("Closing", "{0:0.00}") %></td></tr></ItemTemplate>
     <FooterTemplate></table></FooterTemplate>
 </asp:Repeater>
+</ContentTemplate><Triggers><asp:PostBackTrigger ControlID="lnkExportToExcel" /></Triggers></asp:UpdatePanel>
