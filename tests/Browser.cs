@@ -45,7 +45,7 @@ namespace palette.tests
             Match action = Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"");
             string target = action.Success ? new Uri(new Uri(Url), WebUtility.HtmlDecode(action.Groups[1].Value)).ToString() : Url;
             if (file == null)
-                return Send(target, Encoding.UTF8.GetBytes(string.Join("&", form.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value)))), "application/x-www-form-urlencoded");
+                return Send(target, Encoding.UTF8.GetBytes(string.Join("&", form.Select(f => WebUtility.UrlEncode(f.Key) + "=" + WebUtility.UrlEncode(f.Value)))), "application/x-www-form-urlencoded");
 
             string boundary = "----palette" + Guid.NewGuid().ToString("N");
             MemoryStream body = new MemoryStream();
