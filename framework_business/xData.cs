@@ -71,7 +71,8 @@ namespace framework_business
             if (value == "") return DBNull.Value;
             if (t == typeof(DateTime)) return DateTime.Parse(value, CultureInfo.InvariantCulture);
             if (t.IsEnum) return int.Parse(value);
-            return Convert.ChangeType(value, t, CultureInfo.InvariantCulture);
+            try { return Convert.ChangeType(value, t, CultureInfo.InvariantCulture); }
+            catch (FormatException) { return DBNull.Value; } // a text that is no number finds no row, as the database would say
         }
 
         /* criteria: "f1,f2" matched by position with "v1,v2"; "~<>" not equal, "~>" greater than; begins uses LIKE 'v%' */
@@ -124,6 +125,7 @@ namespace framework_business
             DataTable table = new DataTable();
             using (MySqlDataReader reader = cmd.ExecuteReader())
                 table.Load(reader);
+            foreach (DataColumn c in table.Columns) c.AllowDBNull = true; // the NOT NULL rules stay in the database: a caller may add rows
             return table;
         }
 

@@ -41,6 +41,12 @@ namespace palette.tests
         }
 
         [Fact]
+        public void CriteriaTextThatIsNoNumberFindsNoRowOfANumericMember()
+        {
+            Assert.Empty(xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceLookup), "recId", "DH01", "", "pal_", false));
+        }
+
+        [Fact]
         public void SaveReturnsTheKeyAndUpdateDeleteAndCollectionsWrite()
         {
             string s = "keys" + Guid.NewGuid().ToString("N").Substring(0, 8);
