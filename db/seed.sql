@@ -25,8 +25,10 @@ INSERT INTO `pal_Module` (`recId`, `module`, `control`, `path`, `sequence`, `isC
 (23, 'Tariffs', '', 'Debtors_Tariffs.aspx', 23, 0, 1),
 (24, 'ICD-10 Codes', '', 'Debtors_ICD10.aspx', 24, 0, 1),
 (25, 'Practices', '', 'Debtors_Practices.aspx', 25, 0, 1),
-(26, 'Procedures', '', 'Debtors_Procedures.aspx', 26, 0, 1),
-(27, 'Medical Schemes', '', 'Debtors_Schemes.aspx', 27, 0, 1);
+(26, 'Procedures', '', 'Debtors_Procedures.aspx', 26, 0, 1);
+-- Medical Schemes is also the picklist a surface field binds to (objectName, valueField, displayField): the MSV import fills it by code
+INSERT INTO `pal_Module` (`recId`, `module`, `control`, `path`, `objectName`, `valueField`, `displayField`, `sequence`, `isCanvas`, `isPicklist`, `isActive`) VALUES
+(27, 'Medical Schemes', '', 'Debtors_Schemes.aspx', 'oMedicalScheme', 'code', 'name', 27, 0, 1, 1);
 
 -- banner types (pNums.BannerType); the name is the upload folder
 INSERT INTO `pal_BannerType` (`recId`, `bannerType`, `width`, `height`) VALUES (1, 'Slider', 1140, 400);

@@ -191,12 +191,35 @@ namespace palette.tests
             Browser b = Staff();
             b.Get(page);
             b.Click("btnNew");
-            b.Click("btnSave", new Dictionary<string, string> { { "Main_Who_Name", "Bob " + t }, { "Main_Who_Age", "30" } });
+            b.Click("btnSave", new Dictionary<string, string> { { "Main_Who_Name", "Bob " + t }, { "Main_Who_Age", "30" }, { "Main_Who_Size", Size(t, "Large") } });
             b.Click("btnCancel");
             b.PostBack(CanvasTests.RowLink(b, "Bob " + t, "lnkEdit"));
             Assert.Equal("30", b.Value("Main_Who_Age"));
             b.PostBack(CanvasTests.RowLink(b, "Bob " + t, "lnkSaveRow"), "", new Dictionary<string, string> { { "Main_Who_Age", "31" } });
             Assert.Equal(31, Convert.ToInt32(Db.Scalar("SELECT d.surfaceFieldValueNum FROM pal_SurfaceFieldData d JOIN pal_SurfaceField f ON f.recId=d.surfaceFieldID JOIN pal_Surface s ON s.recId=f.surfaceId WHERE s.name=@0 AND f.surfaceFieldName='Main_Who_Age'", "People" + t)));
+            Assert.Equal(Size(t, "Large"), Db.Scalar("SELECT d.surfaceFieldLookupID FROM pal_SurfaceFieldData d JOIN pal_SurfaceField f ON f.recId=d.surfaceFieldID JOIN pal_Surface s ON s.recId=f.surfaceId WHERE s.name=@0 AND f.surfaceFieldName='Main_Who_Size'", "People" + t).ToString());
+        }
+
+        [Fact]
+        public void PicklistBoundToTheMedicalSchemesSavesAndKeepsTheChosenSchemeByItsCode()
+        {
+            string t = Tag();
+            xData.SaveTyped("recId", typeof(oMedicalScheme), new oMedicalScheme { code = "GE" + t, name = "Gems " + t });
+            string page = SurfaceCanvas(t, false, 1);
+            Browser b = AdminSignInTests.SetupAdmin();
+            b.Get("/Admin_Surface.aspx");
+            b.PostBack(CanvasTests.RowLink(b, "People " + t, "lnkEdit"));
+            AddField(b, "6", "Scheme", new Dictionary<string, string> { { "ddParentFields", FieldId("Main_Who") }, { "ddModuleLookup", "oMedicalScheme" } });
+
+            Browser staff = Staff();
+            staff.Get(page);
+            staff.Click("btnNew");
+            staff.PostBack("Main_Who_Scheme", "", new Dictionary<string, string> { { "Main_Who_Scheme", "GE" + t } });
+            staff.Click("btnSave", new Dictionary<string, string> { { "Main_Who_Name", "Gus " + t } });
+            Assert.Equal("GE" + t, Db.Scalar("SELECT d.surfaceFieldValueChar FROM pal_SurfaceFieldData d JOIN pal_SurfaceField f ON f.recId=d.surfaceFieldID JOIN pal_Surface s ON s.recId=f.surfaceId WHERE s.name=@0 AND f.surfaceFieldName='Main_Who_Scheme'", "People" + t));
+            staff.Click("btnCancel");
+            staff.PostBack(CanvasTests.RowLink(staff, "Gus " + t, "lnkEdit"));
+            Assert.Contains("selected=\"selected\" value=\"GE" + t + "\">Gems " + t + "<", staff.Html);
         }
 
         [Fact]

@@ -1032,7 +1032,7 @@ public partial class controls_surface_surface : framework_business.ISurfaceBase
 
                                 if (editMode)
                                 {
-                                    ddl.SelectedItem.Text = lbl.Text;
+                                    ddl.SelectedIndex = ddl.Items.IndexOf(ddl.Items.FindByText(lbl.Text));
                                     ddl.RemoveCssClass("noShow");
                                 }
                                 else
