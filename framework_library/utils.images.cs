@@ -11,7 +11,9 @@ namespace framework_library
         /// <summary>saves the image to folder/fileName no wider than maxWidth; deleteSource removes the original after</summary>
         public static bool ResizeImage(string source, string folder, string fileName, int maxWidth, bool deleteSource)
         {
-            using (Image image = Image.FromFile(source))
+            Image image = Open(source);
+            if (image == null) return KeepFile(source, folder, fileName);
+            using (image)
             {
                 int width = Math.Min(maxWidth, image.Width);
                 int height = (int)Math.Round(image.Height * (double)width / image.Width);
@@ -24,7 +26,9 @@ namespace framework_library
         /// <summary>saves the image to folder/fileName at exactly width x height, cropped around its centre to keep its proportions</summary>
         public static bool ResizeCropImagePrecise(string source, string folder, string fileName, int width, int height, bool deleteSource)
         {
-            using (Image image = Image.FromFile(source))
+            Image image = Open(source);
+            if (image == null) return false; // a document has no thumbnail
+            using (image)
             {
                 double scale = Math.Min((double)image.Width / width, (double)image.Height / height);
                 int cropWidth = (int)(width * scale), cropHeight = (int)(height * scale);
@@ -33,6 +37,25 @@ namespace framework_library
             }
             if (deleteSource) File.Delete(source);
             return true;
+        }
+
+        /// <summary>the file as an image; null for a file that is not one, or is not there (a document that ResizeImage kept)</summary>
+        private static Image Open(string source)
+        {
+            try { return File.Exists(source) ? Image.FromFile(source) : null; }
+            catch (OutOfMemoryException) { return null; } // GDI+ says "Not enough memory" for a file it cannot read as an image
+        }
+
+        /// <summary>
+        /// a document is kept as it is: left where it was uploaded (the note lists link it in temp/) and copied to the file/
+        /// folder beside the image folder (the task file lists link it there)
+        /// </summary>
+        private static bool KeepFile(string source, string folder, string fileName)
+        {
+            string files = Path.Combine(Path.GetDirectoryName(folder.TrimEnd('/', '\\')), "file");
+            validateFolder(files);
+            File.Copy(source, Path.Combine(files, fileName), true);
+            return false;
         }
 
         private static void SaveScaled(Image image, Rectangle crop, int width, int height, string folder, string fileName)

@@ -119,9 +119,17 @@ namespace palette.tests
             Assert.Contains(">pipe" + t + "</a>", b.Html);
             string file = Db.Scalar("SELECT CONCAT(a.folderName,'/image/',a.fileName) FROM pal_Attachment a JOIN pal_TaskHistory h ON h.recId=a.entityId WHERE a.moduleId=19 AND h.taskId=@0", task).ToString();
             Assert.True(System.IO.File.Exists(MediaAndUsersTests.WebPath("upload", file)));
+            byte[] pdf = System.Text.Encoding.ASCII.GetBytes("%PDF-1.4\n%%EOF\n");
+            b.PostBack("btnvAddFile");
+            b.Upload("btnCloseFileModal", new Dictionary<string, string>(), "radUpload", "invoice" + t + ".pdf", pdf);
+            Browser doc = new Browser();
+            doc.Get(System.Text.RegularExpressions.Regex.Match(b.Html, "href='([^']*)'>invoice" + t + "</a>").Groups[1].Value);
+            Assert.Equal(pdf, doc.Body);
+            doc.Get(System.Text.RegularExpressions.Regex.Match(b.Html, "src=\"(/images/doc.png)\"").Groups[1].Value);
+            Assert.Equal("image/png", doc.ContentType);
 
             b.PostBack("btnvAddNotes");
-            b.Upload("btnSaveNote", Form("txtNewNote", "Plumber booked " + t), "radUploadNotes", "quote" + t + ".png", MediaAndUsersTests.Png(400, 300));
+            b.Upload("btnSaveNote", Form("txtNewNote", "Plumber booked " + t), "radUploadNotes", "quote" + t + ".pdf", pdf);
             Assert.Contains("Plumber booked " + t, b.Html);
             Assert.Contains(">quote" + t + "</a>", b.Html);
             Assert.NotNull(Mail.To(me.email, "Leak " + t));
@@ -137,6 +145,26 @@ namespace palette.tests
             b.Get("/pages/tasks~" + t);
             b.PostBack("ddFilterProject", "", Filter(project));
             Assert.Contains("Leak " + t, b.Html);
+        }
+
+        [Fact]
+        public void SupportDeskGivesACustomerWithoutAProjectProject1()
+        {
+            Db.Scalar("UPDATE pal_Project SET isActive=0 WHERE customerCode='PALETTE-1'");
+            Browser b = AdminSignInTests.SignIn(NewUser("Pia" + Tag(), pNums.UserType.Administrator).email, "pw");
+            b.Get("/Admin_Support.aspx");
+            Assert.Contains(">Project 1</option>", b.Html);
+        }
+
+        [Fact]
+        public void TaskFormNamesTheFieldsItsValidatorsFindEmpty()
+        {
+            Browser b = AdminSignInTests.SignIn(NewUser("Eli" + Tag(), pNums.UserType.Administrator).email, "pw");
+            b.Get("/Admin_Tasks.aspx");
+            b.PostBack("btnNew");
+            b.Click("btnSaveTask", Form("txtTaskName", "", "txtTaskDescription", "No subject"));
+            Assert.Contains("Enter a subject.", b.Html);
+            Assert.DoesNotContain("Enter a description.", b.Html);
         }
 
         /// <summary>what the page's CaptureSnapshot script sends: the picture as base64 PNG to the Canvas page method</summary>
