@@ -86,6 +86,7 @@ namespace framework_business
         /// <summary>reverses a claim by its log id: the reversal is logged and the invoice's lines can be claimed again</summary>
         public string ReverseClaim(string claimLogId)
         {
+            if (!isOnline()) return "The switch is offline.";
             foreach (oMSClaimLog claim in xData.GetTypedByCriteriaSpecific("recId", typeof(oMSClaimLog), "recId", claimLogId, "", "pal_", false))
             {
                 string request = "H|REVERSAL|" + DateTime.Now.ToString("yyyyMMddHHmm") + "\nC|" + claim.invoiceNo + "\nE|0";

@@ -78,6 +78,8 @@ namespace palette.tests
                 b.Click("btnNewClaim");
                 Assert.Matches("name=\"[^\"]*btnSubmitClaims\"[^>]*disabled", b.Html);
                 Assert.Contains("Mediswitch Offline", b.Html);
+                b.PostBack("btnClaimReverse");
+                Assert.EndsWith("/pages/enquiry", b.Url);
             }
             finally { File.WriteAllText(Switch, setting); }
         }
