@@ -227,6 +227,8 @@ namespace palette.tests
             Product("Old pad " + t, cat, 5m, description: "Cool " + word, active: false);
 
             Browser b = new Browser();
+            b.Get("/home");
+            Assert.Contains("<a href=\"/search\">", b.Html);
             b.Get("/search");
             b.Click("btnSearch", new Dictionary<string, string> { { "txbSearch", word } });
             Assert.Contains("Search Results for: " + word, b.Html);
