@@ -68,6 +68,16 @@ namespace palette.tests
             Assert.False(xData.VerifyExists("recId", typeof(oCanvas), "display", "Group " + t, "", "pal_"));
         }
 
+        /// <summary>the composite controls that canvases generate are output, git-ignored: the repository holds only the template</summary>
+        [Fact]
+        public void RepositoryHoldsOnlyTheCompositeTemplate()
+        {
+            System.Diagnostics.ProcessStartInfo git = new System.Diagnostics.ProcessStartInfo("git", "ls-files controls/composite")
+                { WorkingDirectory = MediaAndUsersTests.WebPath(""), RedirectStandardOutput = true, UseShellExecute = false };
+            using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(git))
+                Assert.Equal("controls/composite/composite.ascx", p.StandardOutput.ReadToEnd().Trim());
+        }
+
         [Fact]
         public void CanvasPageShowsContentWithSeoAndSendsUnknownNamesHome()
         {
