@@ -53,6 +53,7 @@ namespace palette.tests
 
         private static string Decode(string text)
         {
+            if (text.IndexOf("transfer-encoding: quoted-printable", System.StringComparison.OrdinalIgnoreCase) < 0) return text; // "q=B3..." is no escape
             text = text.Replace("=\r\n", "").Replace("=\n", "");
             return System.Text.RegularExpressions.Regex.Replace(text, "=([0-9A-F]{2})", m => ((char)System.Convert.ToInt32(m.Groups[1].Value, 16)).ToString());
         }
