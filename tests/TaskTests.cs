@@ -199,7 +199,9 @@ namespace palette.tests
 
             string picture = b.Name("imgOverlay");
             b.Post(Form(picture + ".x", "120", picture + ".y", "80"));
-            b.Click("btnSaveTask", Form("txtTaskName", "Logo " + t, "txtTaskDescription", "Logo too small"));
+            // as the browser posts it: the task window refreshes inside itself and stays open over the picture
+            b.Async("upTask", "btnSaveTask", Form("txtTaskName", "Logo " + t, "txtTaskDescription", "Logo too small"));
+            Assert.DoesNotContain(b.Panels, id => id.EndsWith("_upCanvasTask"));
             Assert.Contains("The task has been saved.", b.Html);
             Assert.Equal(canvas + "," + v1 + ",120,80", Db.Scalar("SELECT CONCAT_WS(',', canvasId, taskSnapshotId, taskSnapshotPosX, taskSnapshotPosY) FROM pal_Task WHERE name=@0", "Logo " + t));
             int task = Convert.ToInt32(Db.Scalar("SELECT recId FROM pal_Task WHERE name=@0", "Logo " + t));
