@@ -3,7 +3,7 @@
 <div id="divPanelPrimary" runat="server" class="panel panel-primary">
     <div id="divPanelHeading" runat="server" class="panel-heading"><asp:Label ID="lblAttachmentsFor" runat="server" Text="Attachments for: " /><asp:Label ID="lblEntityName" runat="server" /></div>
     <div id="divPanelBody" runat="server" class="panel-body">
-        <asp:UpdatePanel ID="upAttachments" runat="server"><ContentTemplate>
+        <asp:UpdatePanel ID="upAttachments" runat="server" UpdateMode="Conditional"><ContentTemplate>
             <asp:Panel ID="pnlResult" runat="server" Visible="false" CssClass="alert alert-info"><asp:Label ID="lblResult" runat="server" /></asp:Panel>
             <asp:Panel ID="pnlAttachmentList" runat="server">
                 <asp:Button ID="btnNewAttachment" runat="server" Text="New attachment" CssClass="btn btn-primary" OnClick="btnNewAttachment_Click" />

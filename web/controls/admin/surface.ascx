@@ -3,10 +3,10 @@
 <%@ Register Src="~/controls/admin/surfaceLookups.ascx" TagName="surfaceLookups" TagPrefix="uc" %>
 <%@ Register Src="~/controls/admin/surfaceLookupCategories.ascx" TagName="surfaceLookupCategories" TagPrefix="uc" %>
 <%@ Register Src="~/controls/admin/surfaceGrids.ascx" TagName="surfaceGrids" TagPrefix="uc" %>
+<%-- the list and the surface's form are two panels side by side: Mono drops a nested panel that refreshes without its parent
+     (and lists one in a hidden Panel that the page lacks), so each refreshes when the other's buttons change it --%>
 <asp:UpdatePanel ID="upSurface" runat="server" UpdateMode="Conditional">
-<Triggers>
-    <asp:PostBackTrigger ControlID="lnkExportTemplate" /><asp:PostBackTrigger ControlID="lnkExport" /><asp:PostBackTrigger ControlID="lnkUpload" />
-</Triggers>
+<Triggers><asp:AsyncPostBackTrigger ControlID="btnSave" /><asp:AsyncPostBackTrigger ControlID="btnCancel" /></Triggers>
 <ContentTemplate>
 <asp:Panel ID="pnlResult" runat="server" Visible="false" CssClass="alert alert-info"><asp:Label ID="lblResult" runat="server" /></asp:Panel>
 <asp:Panel ID="pnlSurfaceList" runat="server">
@@ -19,6 +19,14 @@
         </ItemTemplate></asp:Repeater>
     </table>
 </asp:Panel>
+</ContentTemplate>
+</asp:UpdatePanel>
+<asp:UpdatePanel ID="upSurfaceFields" runat="server" UpdateMode="Conditional">
+<Triggers>
+    <asp:AsyncPostBackTrigger ControlID="rptSurfaceList" />
+    <asp:PostBackTrigger ControlID="lnkExportTemplate" /><asp:PostBackTrigger ControlID="lnkExport" /><asp:PostBackTrigger ControlID="lnkUpload" />
+</Triggers>
+<ContentTemplate>
 <asp:Panel ID="pnlSurfaceApp" runat="server" Visible="false">
     <asp:ValidationSummary ID="ValidationSummary6" runat="server" ValidationGroup="surface" />
     <input type="text" id="txtSurface" runat="server" class="form-control" placeholder="Surface name" />
@@ -34,7 +42,6 @@
     <asp:Label ID="lblExportData" runat="server" Text="|" /> <asp:LinkButton ID="lnkExport" runat="server" CausesValidation="false" OnClick="lnkExport_Click">data</asp:LinkButton>
     <asp:Label ID="lblImport" runat="server" Text="Import:" /> <telerik:RadAsyncUpload ID="radDataUpload" runat="server" OnFileUploaded="radDataUpload_FileUploaded" />
     <asp:LinkButton ID="lnkUpload" runat="server" CausesValidation="false" OnClick="lnkUpload_Click">Import</asp:LinkButton>
-    <asp:UpdatePanel ID="upSurfaceFields" runat="server" UpdateMode="Conditional"><ContentTemplate>
         <asp:Panel ID="pnlSurfaceFields" runat="server">
             <asp:Button ID="btnNewField" runat="server" Text="New field" CssClass="btn btn-default" CausesValidation="false" OnClick="btnNewField_Click" />
             <asp:Label ID="lblPipe" runat="server" Text="|" />
@@ -82,20 +89,20 @@
             <asp:Button ID="btnSaveSurfaceField" runat="server" Text="Save field" CssClass="btn btn-primary" ValidationGroup="field" OnClick="btnSaveSurfaceField_Click" />
             <asp:Button ID="btnCancelSurfaceField" runat="server" Text="Cancel" CssClass="btn btn-default" CausesValidation="false" OnClick="btnCancelSurfaceField_Click" />
         </asp:Panel>
-    </ContentTemplate></asp:UpdatePanel>
 </asp:Panel>
 </ContentTemplate>
 </asp:UpdatePanel>
+<%-- each window's own panel (refreshed on every partial postback) sits inside it, so the window stays open; Close posts the page --%>
 <div class="modal fade" id="modLoookups" tabindex="-1" role="dialog"><div class="modal-dialog modal-lg"><div class="modal-content"><div class="modal-body">
     <uc:surfaceLookups ID="surfaceLookups1" runat="server" />
     <asp:Button ID="btnClosePicklist" runat="server" Text="Close" CssClass="btn btn-default" CausesValidation="false" OnClick="btnClosePicklist_Click" />
 </div></div></div></div>
 <div class="modal fade" id="modLookupCategories" tabindex="-1" role="dialog"><div class="modal-dialog"><div class="modal-content"><div class="modal-body">
-    <uc:surfaceLookupCategories ID="surfaceLookupCategories1" runat="server" />
+    <asp:UpdatePanel ID="upLookupCategories" runat="server"><ContentTemplate><uc:surfaceLookupCategories ID="surfaceLookupCategories1" runat="server" /></ContentTemplate></asp:UpdatePanel>
     <asp:Button ID="btnCloseCategory" runat="server" Text="Close" CssClass="btn btn-default" CausesValidation="false" OnClick="btnCloseCategory_Click" />
 </div></div></div></div>
 <div class="modal fade" id="modGridOptions" tabindex="-1" role="dialog"><div class="modal-dialog modal-lg"><div class="modal-content"><div class="modal-body">
-    <uc:surfaceGrids ID="surfaceGrids1" runat="server" />
+    <asp:UpdatePanel ID="upGridOptions" runat="server"><ContentTemplate><uc:surfaceGrids ID="surfaceGrids1" runat="server" /></ContentTemplate></asp:UpdatePanel>
     <asp:Button ID="btnCloseGridOptions" runat="server" Text="Close" CssClass="btn btn-default" CausesValidation="false" OnClick="btnCloseGridOptions_Click" />
     <asp:Button ID="btnClose" runat="server" Text="Done" CssClass="btn btn-default" CausesValidation="false" OnClick="btnClose_Click" />
 </div></div></div></div>
