@@ -104,6 +104,8 @@ namespace palette.tests
                 i += head[0].Length + head[1].Length + head[2].Length + 3 + length + 1;
                 if (head[1] == "updatePanel") { Panels.Add(head[2]); Html = Replace(Html, head[2], content); }
                 else if (head[1] == "hiddenField") Html = Regex.Replace(Html, "(<input[^>]*name=\"" + Regex.Escape(head[2]) + "\"[^>]*value=\")[^\"]*", m => m.Groups[1].Value + WebUtility.HtmlEncode(content));
+                else if (head[1] == "panelsToRefreshIDs" && content.Split(',').FirstOrDefault(id => id != "" && !page.Contains("id=\"" + id.Replace('$', '_') + "\"")) is string missing)
+                    throw new InvalidOperationException("Could not find UpdatePanel with ID '" + missing.Replace('$', '_') + "'");
                 else if (head[1] == "pageRedirect") return Get(WebUtility.UrlDecode(content));
             }
             return Html;
@@ -112,12 +114,13 @@ namespace palette.tests
         /// <summary>the page with the inner HTML of the element of the given id replaced</summary>
         private static string Replace(string html, string id, string content)
         {
-            Match open = Regex.Match(html, "<div[^>]*\\sid=\"" + Regex.Escape(id) + "\"[^>]*>");
+            Match open = Regex.Match(html, "<(div|span)[^>]*\\sid=\"" + Regex.Escape(id) + "\"[^>]*>");
             if (!open.Success) throw new InvalidOperationException("Could not find UpdatePanel with ID '" + id + "'");
             int start = open.Index + open.Length, depth = 1;
-            Match tag = Regex.Match(html.Substring(start), "<div[\\s>]|</div>");
+            string name = open.Groups[1].Value;
+            Match tag = Regex.Match(html.Substring(start), "<" + name + "[\\s>]|</" + name + ">");
             for (; tag.Success; tag = tag.NextMatch())
-                if ((depth += tag.Value == "</div>" ? -1 : 1) == 0) break;
+                if ((depth += tag.Value.StartsWith("</") ? -1 : 1) == 0) break;
             return html.Substring(0, start) + content + html.Substring(start + tag.Index);
         }
 
@@ -172,7 +175,7 @@ namespace palette.tests
                 form[name] = Attr(tag, "value") == "" && type == "checkbox" ? "on" : Attr(tag, "value");
             }
             foreach (Match area in Regex.Matches(Html, "<textarea[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
-                form[area.Groups[1].Value] = WebUtility.HtmlDecode(area.Groups[2].Value);
+                form[area.Groups[1].Value] = WebUtility.HtmlDecode(Regex.Replace(area.Groups[2].Value, "^\r?\n", "")); // a browser drops the newline after <textarea>
             foreach (Match select in Regex.Matches(Html, "<select[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
             {
                 Match option = Regex.Match(select.Groups[2].Value, "<option[^>]*selected[^>]*value=\"([^\"]*)\"|<option selected=\"selected\" value=\"([^\"]*)\"");

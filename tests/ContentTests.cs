@@ -28,6 +28,7 @@ namespace palette.tests
             Assert.Contains("&lt;h1&gt;Layout " + t, b.Html);
             b.Click("btnSave", new Dictionary<string, string> { { "edContent", "<p>Second " + t + "</p>" } });
             Assert.Contains("your changes were updated successfully.", b.Html);
+            b.Click("btnSave");
             Assert.Equal("<p>Second " + t + "</p>", Db.Scalar("SELECT contentHTML FROM pal_Content WHERE title=@0", "About " + t));
 
             b.Click("btnCancel");

@@ -121,7 +121,9 @@ namespace palette.tests
             b.Click("attachments$btnNewAttachment");
             b.PostBack("attachments$ddAttachmentType", "", new Dictionary<string, string> { { "attachments$ddAttachmentType", "1" } });
             b.Upload("attachments$btnSave", new Dictionary<string, string> { { "attachments$chkActive", "on" } }, "radImageUpload", "front.png", MediaAndUsersTests.Png(800, 600));
-            b.Click("attachments$btnNewAttachment");
+            Assert.Contains("$('#ctl00_cphMain_products1_attachments_divPanelPrimary').closest('.modal').modal('show');", b.Html);
+            b.Async("upAttachments", "attachments$btnNewAttachment");
+            Assert.Contains("ctl00_cphMain_products1_attachments_upAttachments", b.Panels);
             b.PostBack("attachments$ddAttachmentType", "", new Dictionary<string, string> { { "attachments$ddAttachmentType", "2" } });
             b.Upload("attachments$btnSave", new Dictionary<string, string> { { "attachments$chkActive", "on" } }, "radDocUpload", "sizes.pdf", new byte[] { 37, 80, 68, 70 });
             string image = (string)Db.Scalar("SELECT fileName FROM pal_Attachment WHERE moduleId=4 AND entityId=@0 AND typeId=1", saved.recId);
@@ -171,7 +173,10 @@ namespace palette.tests
             Assert.Contains("Wrist wrap " + t, b.Html);
             b.PostBack(LinkAfter(b, "", "lnkViewProduct"));
             Assert.Contains("lblProductDisplay\">Wrist wrap " + t, b.Html);
-            b.PostBack("lnkBack");
+            b.Async("upProduct", "lnkBack");
+            Assert.DoesNotContain("|error|", b.Delta);
+            Assert.Matches("upProducts\"[^>]*>.*Wrist wrap " + t, b.Html.Replace("\n", " "));
+            Assert.DoesNotContain("Ankle brace " + t, b.Html);
             b.Click("btnFilter", new Dictionary<string, string> { { "ddBrands", "0" }, { "txtKeyword", "neoprene" } });
             Assert.Contains("Ankle brace " + t, b.Html);
             Assert.DoesNotContain("Wrist wrap " + t, b.Html);
@@ -201,8 +206,9 @@ namespace palette.tests
 
             b.Get("/my-cart");
             Assert.Contains(">12.50<", b.Html);
-            b.Click("btnUpdate", new Dictionary<string, string> { { "txbQty", "3" } });
+            b.Async("upCart", "btnUpdate", new Dictionary<string, string> { { "txbQty", "3" } });
             Assert.Contains(">32.50<", b.Html);
+            Assert.Equal("4", CartCount(b));
             b.PostBack(CanvasTests.RowLink(b, "Scissors " + t, "lnkRemove"));
             Assert.Contains(">30.00<", b.Html);
             Assert.DoesNotContain("Scissors " + t, b.Html);
@@ -211,6 +217,7 @@ namespace palette.tests
             b.PostBack("chkTerms", "", form);
             b.Click("btnSubmit", form);
             Assert.Contains("your quote request was sent", b.Html);
+            Assert.Equal("0", CartCount(b));
             Assert.NotNull(Mail.To(email, "Tape roll " + t));
             Assert.NotNull(Mail.To("admin@palette.example", "Quinn Uote" + t));
             Assert.Equal(1, Id("SELECT o.orderSent FROM pal_Order o JOIN pal_User u ON u.recId=o.userId WHERE u.email=@0", email));

@@ -14,12 +14,13 @@ namespace palette.tests
 
         private static void AddField(Browser b, string type, string display, Dictionary<string, string> extra = null)
         {
-            b.Click("btnNewField");
+            b.Async("upSurfaceFields", "btnNewField");
             Dictionary<string, string> form = new Dictionary<string, string> { { "ddFieldTypes", type }, { "txtDisplay", display }, { "chkActiveField", "on" } };
-            b.PostBack("ddFieldTypes", "", form);
+            b.Async("upSurfaceFields", "ddFieldTypes", form);
             if (extra != null) foreach (KeyValuePair<string, string> e in extra) form[e.Key] = e.Value;
-            b.Click("btnSaveSurfaceField", form);
-            b.Click("btnCancelSurfaceField");
+            b.Async("upSurfaceFields", "btnSaveSurfaceField", form);
+            Assert.DoesNotContain("|error|", b.Delta);
+            b.Async("upSurfaceFields", "btnCancelSurfaceField");
         }
 
         private static string FieldId(string name)
@@ -43,16 +44,18 @@ namespace palette.tests
             b.PostBack("btnNewSurface");
             b.Click("btnSave", new Dictionary<string, string> { { "txtSurface", "Kids " + t }, { "chkActive", "on" } });
             AddField(b, "1", "Kid");
-            AddField(b, "3", "Kid Name", new Dictionary<string, string> { { "ddParentFields", FieldId("Kid") }, { "chkGridActive", "on" } });
+            AddField(b, "2", "About", new Dictionary<string, string> { { "ddParentFields", FieldId("Kid") } });
+            AddField(b, "3", "Kid Name", new Dictionary<string, string> { { "ddParentFields", FieldId("Kid_About") }, { "chkGridActive", "on" } });
 
             b.Get("/Admin_Surface.aspx");
-            b.PostBack("btnNewSurface");
-            b.Click("btnSave", new Dictionary<string, string> { { "txtSurface", "Clients " + t }, { "chkActive", "on" } });
+            b.Async("upSurface", "btnNewSurface");
+            b.Async("upSurfaceFields", "btnSave", new Dictionary<string, string> { { "txtSurface", "Clients " + t }, { "chkActive", "on" } });
             Assert.Contains("your surface app was created successfully.", b.Html);
 
-            b.Click("btnLookCat");
-            b.Click("btnNewCategory");
-            b.Click("surfaceLookupCategories1$btnSave", new Dictionary<string, string> { { "surfaceLookupCategories1$txtCategory", "Colours " + t }, { "surfaceLookupCategories1$chkActiveCategory", "on" } });
+            b.Async("upSurfaceFields", "btnLookCat");
+            b.Async("upLookupCategories", "btnNewCategory");
+            b.Async("upLookupCategories", "surfaceLookupCategories1$btnSave", new Dictionary<string, string> { { "surfaceLookupCategories1$txtCategory", "Colours " + t }, { "surfaceLookupCategories1$chkActiveCategory", "on" } });
+            Assert.Contains("ctl00_cphMain_surface1_upLookupCategories", b.Panels);
             string category = Db.Scalar("SELECT recId FROM pal_SurfaceLookupCategory WHERE lookupCategory=@0", "Colours " + t).ToString();
             b.Click("btnCloseCategory");
             b.PostBack("ddCategorySelect", "", new Dictionary<string, string> { { "ddCategorySelect", category } });
@@ -81,12 +84,15 @@ namespace palette.tests
             Assert.Contains(">RadioButtonList<", b.Html);
             Assert.Equal(12L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_SurfaceField f JOIN pal_Surface s ON s.recId=f.surfaceId WHERE s.surface=@0", "Clients " + t)));
 
-            b.Click("btnGrid");
-            b.PostBack("surfaceGrids1$chkIsTabbed", "", new Dictionary<string, string> { { "surfaceGrids1$chkIsTabbed", "on" } });
-            b.Click("surfaceGrids1$btnSave");
+            b.Async("upSurfaceFields", "btnGrid");
+            Assert.Matches("upGridOptions.*<th>Full Name</th>", b.Html.Replace("\n", " "));
+            b.Async("upGridOptions", "surfaceGrids1$chkIsTabbed", new Dictionary<string, string> { { "surfaceGrids1$chkIsTabbed", "on" } });
+            b.Async("upGridOptions", "surfaceGrids1$btnSave");
+            Assert.Equal(new[] { "ctl00_cphMain_surface1_upGridOptions" }, b.Panels.Where(p => p.Contains("upGridOptions") || p.Contains("upSurface")));
             Assert.True(Convert.ToBoolean(Db.Scalar("SELECT isTabbed FROM pal_SurfaceGridOptions o JOIN pal_Surface s ON s.recId=o.surfaceId WHERE s.surface=@0", "Clients " + t)));
 
-            b.PostBack("lnkPreview");
+            b.Async("upSurfaceFields", "lnkPreview");
+            Assert.DoesNotContain("|error|", b.Delta);
             Assert.Matches("upPreview.*pnlSurfaceGrid", b.Html.Replace("\n", " "));
             string markup = System.IO.File.ReadAllText(MediaAndUsersTests.WebPath("controls", "surface", "Clients" + t + ".ascx"));
             Assert.Contains("<asp:ListItem Value=\"" + Db.Scalar("SELECT recId FROM pal_SurfaceLookup WHERE categoryId=@0 AND display='Blue'", category) + "\">Blue</asp:ListItem>", markup);

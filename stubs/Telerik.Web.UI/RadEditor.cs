@@ -26,9 +26,9 @@ namespace Telerik.Web.UI
 
         protected override void RenderContents(HtmlTextWriter writer)
         {
-            // A browser drops one newline straight after <textarea>, so write one to keep a leading newline of Content.
-            writer.WriteLine();
-            writer.Write(HttpUtility.HtmlEncode(Content));
+            // A browser drops one newline straight after <textarea>, so write one to keep a leading newline of Content;
+            // written with the content, as WriteLine would have the writer indent what follows.
+            writer.Write(writer.NewLine + HttpUtility.HtmlEncode(Content));
         }
 
         public bool LoadPostData(string postDataKey, NameValueCollection postCollection)

@@ -1,6 +1,7 @@
 <%@ Control Language="C#" Inherits="controls_module_products" %>
-<asp:Panel ID="pnlProducts" runat="server">
-    <asp:UpdatePanel ID="upProducts" runat="server"><ContentTemplate>
+<%-- the panels hold the Panels that switch (rather than sit in them), so that both are on the page when Back refreshes them --%>
+<asp:UpdatePanel ID="upProducts" runat="server"><ContentTemplate>
+    <asp:Panel ID="pnlProducts" runat="server">
         <h2><asp:Label ID="lblCatHeading" runat="server" /></h2>
         <div class="form-inline">
             <asp:DropDownList ID="ddCategories" runat="server" CssClass="form-control" />
@@ -18,10 +19,10 @@
                 </div>
             </ItemTemplate></asp:Repeater>
         </div>
-    </ContentTemplate></asp:UpdatePanel>
-</asp:Panel>
-<asp:Panel ID="pnlProduct" runat="server" Visible="false">
-    <asp:UpdatePanel ID="upProduct" runat="server"><ContentTemplate>
+    </asp:Panel>
+</ContentTemplate></asp:UpdatePanel>
+<asp:UpdatePanel ID="upProduct" runat="server"><ContentTemplate>
+    <asp:Panel ID="pnlProduct" runat="server" Visible="false">
         <asp:LinkButton ID="lnkBack" runat="server" OnClick="lnkBack_Click"><span class="glyphicon glyphicon-arrow-left"></span> Back</asp:LinkButton>
         <h2><asp:Label ID="lblProductDisplay" runat="server" /></h2>
         <div class="row">
@@ -38,8 +39,8 @@
             </div>
         </div>
         <div class="row"><asp:Label ID="lblThumbnailGallery" runat="server" /></div>
-    </ContentTemplate></asp:UpdatePanel>
-</asp:Panel>
+    </asp:Panel>
+</ContentTemplate></asp:UpdatePanel>
 <div class="modal fade" id="image-gallery" tabindex="-1" role="dialog"><div class="modal-dialog"><div class="modal-content">
     <div class="modal-header"><h4 class="modal-title" id="image-gallery-title"></h4></div>
     <div class="modal-body"><img id="image-gallery-image" class="img-responsive" src="" alt="" /><p id="image-gallery-caption"></p></div>

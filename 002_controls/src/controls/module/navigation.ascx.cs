@@ -45,15 +45,18 @@ public class controls_module_navigation : System.Web.UI.UserControl, IControlBas
         }
     }
 
+    /// <summary>the count is taken after the page's events, so that it shows what the cart holds after each request</summary>
+    protected void Page_PreRender(object sender, EventArgs e)
+    {
+        ReloadControl();
+    }
+
     protected void Page_Load(object sender, EventArgs e)
     {
         try
         {
             if (!Page.IsPostBack)
-            {
                 BindNavigation();
-                BindCartCount();
-            }
         }
         catch (Exception ex)
         {
