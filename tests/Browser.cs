@@ -113,6 +113,8 @@ namespace palette.tests
                     Group list = Controls().Groups[Array.IndexOf(Lists, head[1]) + 1];
                     Html = Html.Substring(0, list.Index) + string.Join(",", content.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(id => "'" + id + "'")) + Html.Substring(list.Index + list.Length);
                 }
+                else if (head[1] == "panelsToRefreshIDs" && content.Split(',').FirstOrDefault(id => id != "" && !page.Contains("id=\"" + id.Replace('$', '_') + "\"")) is string missing)
+                    throw new InvalidOperationException("Could not find UpdatePanel with ID '" + missing.Replace('$', '_') + "'");
                 else if (head[1] == "pageRedirect") return Get(WebUtility.UrlDecode(content));
             }
             return Html;
@@ -190,7 +192,7 @@ namespace palette.tests
                 form[name] = Attr(tag, "value") == "" && type == "checkbox" ? "on" : Attr(tag, "value");
             }
             foreach (Match area in Regex.Matches(Html, "<textarea[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
-                form[area.Groups[1].Value] = WebUtility.HtmlDecode(area.Groups[2].Value);
+                form[area.Groups[1].Value] = WebUtility.HtmlDecode(Regex.Replace(area.Groups[2].Value, "^\r?\n", "")); // a browser drops the newline after <textarea>
             foreach (Match select in Regex.Matches(Html, "<select[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
             {
                 Match option = Regex.Match(select.Groups[2].Value, "<option[^>]*selected[^>]*value=\"([^\"]*)\"|<option selected=\"selected\" value=\"([^\"]*)\"");
