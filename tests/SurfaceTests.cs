@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using framework_business;
 using Xunit;
@@ -277,6 +278,8 @@ namespace palette.tests
             object note = Db.Scalar("SELECT recId FROM pal_Note WHERE moduleId=2 AND entityId=@0 AND title=@1", item, "Call " + t);
             Assert.NotNull(note);
             Assert.Equal("letter", Db.Scalar("SELECT display FROM pal_Attachment WHERE moduleId=5 AND entityId=@0", note));
+            b.Async("upNotes", CanvasTests.RowLink(b, "Call " + t, "lnkAttachments"));
+            Assert.Contains("letter", b.Html.Substring(b.Html.IndexOf("id=\"modAttachments\"")));
 
             b.Async("upNotes", CanvasTests.RowLink(b, "Call " + t, "lnkEdit"));
             b.Click("notes$btnSave", new Dictionary<string, string> { { "notes$txtCaption", "Phoned twice." } });

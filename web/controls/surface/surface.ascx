@@ -45,7 +45,7 @@
     <asp:UpdatePanel ID="upNotesWindow" runat="server"><ContentTemplate><uc:notes ID="notes" runat="server" /></ContentTemplate></asp:UpdatePanel>
 </div></div></div></div>
 <div class="modal fade" id="modAttachments" tabindex="-1" role="dialog"><div class="modal-dialog modal-lg"><div class="modal-content"><div class="modal-body">
-    <uc:attachments ID="attachments" runat="server" />
+    <asp:UpdatePanel ID="upAttachmentsWindow" runat="server"><ContentTemplate><uc:attachments ID="attachments" runat="server" /></ContentTemplate></asp:UpdatePanel>
 </div></div></div></div>
 <div class="modal fade" id="modCompleteReg" tabindex="-1" role="dialog"><div class="modal-dialog"><div class="modal-content"><div class="modal-body">
     <p>Thank you, your details were saved.</p>
