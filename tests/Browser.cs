@@ -42,6 +42,12 @@ namespace palette.tests
             Dictionary<string, string> form = FormValues();
             foreach (KeyValuePair<string, string> f in fields)
                 form[Name(f.Key)] = f.Value;
+            // a form the page did not write as multipart posts the file's name only, as the browser does
+            if (file != null && !Regex.Match(Html, "<form[^>]*>").Value.Contains("multipart/form-data"))
+            {
+                form[Name(file.Item1)] = file.Item2;
+                file = null;
+            }
             Match action = Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"");
             string target = action.Success ? new Uri(new Uri(Url), WebUtility.HtmlDecode(action.Groups[1].Value)).ToString() : Url;
             if (file == null)

@@ -325,7 +325,7 @@ namespace palette.tests
 
             b = AdminSignInTests.SetupAdmin();
             b.Get("/Admin_Surface.aspx");
-            b.PostBack(CanvasTests.RowLink(b, "People " + t, "lnkEdit"));
+            b.Async("upSurface", CanvasTests.RowLink(b, "People " + t, "lnkEdit"));
             b.Post(new Dictionary<string, string> { { "__EVENTTARGET", b.Target("lnkUpload") } }, Tuple.Create("radDataUpload", "people.xlsx", System.IO.File.ReadAllBytes(file)));
             Assert.Contains("Data imported sucessfully.", b.Html);
             staff.Get(page);

@@ -20,13 +20,19 @@ namespace Telerik.Web.UI
 
         public event FileUploadedEventHandler FileUploaded;
 
+        // The form tag is written only on a full page load, so it posts files even where the upload appears later, in a panel.
+        protected override void OnLoad(System.EventArgs e)
+        {
+            base.OnLoad(e);
+            if (Page != null && Page.Form != null) Page.Form.Enctype = "multipart/form-data";
+        }
+
         protected override void OnPreRender(System.EventArgs e)
         {
             base.OnPreRender(e);
             if (Page == null) return;
             // Files are not in Request.Form, so ask to be called on the next postback whatever it carries.
             Page.RegisterRequiresPostBack(this);
-            if (Page.Form != null) Page.Form.Enctype = "multipart/form-data";
         }
 
         protected override void AddAttributesToRender(HtmlTextWriter writer)
