@@ -37,7 +37,6 @@
         </ContentTemplate><Triggers><asp:PostBackTrigger ControlID="btnSave" /></Triggers></asp:UpdatePanel>
     </div>
 </div>
-<script>$(function () { $('form').attr('enctype', 'multipart/form-data'); });</script>
 <%-- Save posts the whole page for its file (the upload's stand-in cannot send it in the background): the window that the
      attachments sit in opens again with the updated list, as it stays open with the real upload --%>
 <% if (Request.Form[btnSave.UniqueID] != null) { %><script>$(function () { $('#<%= divPanelPrimary.ClientID %>').closest('.modal').modal('show'); });</script><% } %>
