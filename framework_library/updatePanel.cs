@@ -25,6 +25,21 @@ namespace framework_library
             get { return base.RequiresUpdate || (Page.Request.Form[ScriptManager.GetCurrent(Page).UniqueID] ?? "").Split('|')[0] == UniqueID; }
         }
 
+        /// <summary>
+        /// a panel that the page's script names inside one that refreshes is written within it: Mono would look for the
+        /// refreshing panel only just above it, and fail when a panel between them does not refresh
+        /// </summary>
+        protected override void RenderChildren(HtmlTextWriter writer)
+        {
+            for (Control parent = Parent; IsInPartialRendering && parent != null; parent = parent.Parent)
+                if (parent is updatePanel && ((updatePanel)parent).IsInPartialRendering)
+                {
+                    foreach (Control child in Controls) child.RenderControl(writer);
+                    return;
+                }
+            base.RenderChildren(writer);
+        }
+
         /// <summary>Mono writes a refreshing child within its parent's HTML when the parent takes its children as triggers, else on its own</summary>
         protected override void Render(HtmlTextWriter writer)
         {

@@ -12,7 +12,7 @@ namespace framework_library
         public static bool ResizeImage(string source, string folder, string fileName, int maxWidth, bool deleteSource)
         {
             Image image = Open(source);
-            if (image == null) return KeepFile(source, folder, fileName);
+            if (image == null) return false; // a document stays where it was uploaded (the task and note lists link it in temp/)
             using (image)
             {
                 int width = Math.Min(maxWidth, image.Width);
@@ -39,23 +39,11 @@ namespace framework_library
             return true;
         }
 
-        /// <summary>the file as an image; null for a file that is not one, or is not there (a document that ResizeImage kept)</summary>
+        /// <summary>the file as an image; null for a file that is not one, or is not there (a document that ResizeImage left in place)</summary>
         private static Image Open(string source)
         {
             try { return File.Exists(source) ? Image.FromFile(source) : null; }
             catch (OutOfMemoryException) { return null; } // GDI+ says "Not enough memory" for a file it cannot read as an image
-        }
-
-        /// <summary>
-        /// a document is kept as it is: left where it was uploaded (the note lists link it in temp/) and copied to the file/
-        /// folder beside the image folder (the task file lists link it there)
-        /// </summary>
-        private static bool KeepFile(string source, string folder, string fileName)
-        {
-            string files = Path.Combine(Path.GetDirectoryName(folder.TrimEnd('/', '\\')), "file");
-            validateFolder(files);
-            File.Copy(source, Path.Combine(files, fileName), true);
-            return false;
         }
 
         private static void SaveScaled(Image image, Rectangle crop, int width, int height, string folder, string fileName)

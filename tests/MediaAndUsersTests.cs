@@ -59,6 +59,13 @@ namespace palette.tests
             b.Click("btnCancel");
             b.PostBack(CanvasTests.RowLink(b, "Spring " + t, "lnkRemove"));
             Assert.Contains("the selected Banner was deleted successfully.", b.Html);
+
+            // a banner saved without a picture has no file name
+            b.Click("btnNewBanner");
+            b.Click("btnSave", new Dictionary<string, string> { { "txtBanner", "Plain " + t }, { "ddBannerTypes", "1" } });
+            Assert.Equal("", Db.Scalar("SELECT fileName FROM pal_Banner WHERE title=@0", "Plain " + t));
+            b.Click("btnCancel");
+            b.PostBack(CanvasTests.RowLink(b, "Plain " + t, "lnkRemove"));
         }
 
         [Fact]
@@ -88,6 +95,7 @@ namespace palette.tests
             b.Click("btnNewGallery");
             b.Upload("btnSave", new Dictionary<string, string> { { "txtTitle", "Notes " + t }, { "ddGalleryTypes", "2" } }, "fuGallery", "notes.txt", new byte[] { 65, 66 });
             Assert.EndsWith("/error", b.Url);
+            Assert.Null(Db.Scalar("SELECT recId FROM pal_Gallery WHERE title=@0", "Notes " + t));
         }
 
         [Fact]

@@ -53,6 +53,13 @@ namespace palette.tests
             b.Click("btnSave", new Dictionary<string, string> { { "txtBrand", "Acme Pro " + t } });
             Assert.Contains("your changes were updated successfully.", b.Html);
             Assert.Equal(3, Id("SELECT sequence FROM pal_ProductBrand WHERE brand=@0", "Acme Pro " + t));
+            // a new brand starts at sequence 0, not at the one last edited
+            b.Click("btnCancel");
+            b.PostBack("btnNewBrand");
+            b.Click("btnSave", new Dictionary<string, string> { { "txtBrand", "Beta " + t } });
+            Assert.Equal(0, Id("SELECT sequence FROM pal_ProductBrand WHERE brand=@0", "Beta " + t));
+            b.Click("btnCancel");
+            b.PostBack(CanvasTests.RowLink(b, "Beta " + t, "lnkRemove"));
 
             b.Click("btnCancel");
             b.PostBack(CanvasTests.RowLink(b, "Acme Pro " + t, "lnkRemove"));
@@ -147,6 +154,15 @@ namespace palette.tests
             b.Click("products1$btnCancel");
             b.PostBack(CanvasTests.RowLink(b, "Ankle" + t, "lnkRemove"));
             Assert.Contains("the selected Product was deleted successfully.", b.Html);
+
+            // a name is stored without its spaces, and a second product of the same name is refused
+            b.PostBack("btnNewProduct");
+            b.Click("products1$btnSave", new Dictionary<string, string> { { "txtName", "Ankle Pro " + t } });
+            b.Click("products1$btnCancel");
+            b.PostBack("btnNewProduct");
+            b.Click("products1$btnSave", new Dictionary<string, string> { { "txtName", "Ankle Pro " + t } });
+            Assert.Contains("A Product with this name already exists on the system", b.Html);
+            Assert.Equal(1, Id("SELECT COUNT(*) FROM pal_Product WHERE display=@0", "Ankle Pro " + t));
         }
 
         [Fact]

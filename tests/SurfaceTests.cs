@@ -72,7 +72,7 @@ namespace palette.tests
             AddField(b, "2", "Person", new Dictionary<string, string> { { "ddParentFields", FieldId("Details") } });
             string group = FieldId("Details_Person");
             AddField(b, "3", "Full Name", new Dictionary<string, string> { { "ddParentFields", group }, { "chkGridActive", "on" }, { "chkRequired", "on" }, { "chkUnique", "on" } });
-            AddField(b, "4", "Age", new Dictionary<string, string> { { "ddParentFields", group }, { "chkGridActive", "on" } });
+            AddField(b, "4", "Age", new Dictionary<string, string> { { "ddParentFields", group }, { "chkGridActive", "on" }, { "ddSequence", "5" } });
             AddField(b, "5", "Weight", new Dictionary<string, string> { { "ddParentFields", group } });
             AddField(b, "7", "Born", new Dictionary<string, string> { { "ddParentFields", group }, { "chkDefaultCurrent", "on" } });
             AddField(b, "8", "Member", new Dictionary<string, string> { { "ddParentFields", group }, { "chkGridActive", "on" } });
@@ -83,6 +83,13 @@ namespace palette.tests
             AddField(b, "11", "Children", new Dictionary<string, string> { { "ddParentFields", group }, { "ddSurfaceApps", "Kids" + t } });
             Assert.Contains(">RadioButtonList<", b.Html);
             Assert.Equal(12L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_SurfaceField f JOIN pal_Surface s ON s.recId=f.surfaceId WHERE s.surface=@0", "Clients " + t)));
+            // a field opens at its own sequence, and the list of sequences keeps its numbers
+            b.Async("upSurfaceFields", CanvasTests.RowLink(b, ">Age<", "lnkEditField"));
+            Assert.Contains("<option selected=\"selected\" value=\"5\">5</option>", b.Html);
+            b.Async("upSurfaceFields", "btnCancelSurfaceField");
+            b.Async("upSurfaceFields", CanvasTests.RowLink(b, ">Weight<", "lnkEditField"));
+            Assert.Contains("<option selected=\"selected\" value=\"0\">0</option>", b.Html);
+            b.Async("upSurfaceFields", "btnCancelSurfaceField");
 
             b.Async("upSurfaceFields", "btnGrid");
             Assert.Matches("upGridOptions.*<th>Full Name</th>", b.Html.Replace("\n", " "));
@@ -102,6 +109,12 @@ namespace palette.tests
             b.PostBack(CanvasTests.RowLink(b, "Clients " + t, "lnkRemove"));
             Assert.Contains("the selected Surface was deleted successfully.", b.Html);
             Assert.False(System.IO.File.Exists(MediaAndUsersTests.WebPath("controls", "surface", "Clients" + t + ".ascx")));
+
+            // a field is saved before the surface has a group to put it in
+            b.Async("upSurface", "btnNewSurface");
+            b.Async("upSurfaceFields", "btnSave", new Dictionary<string, string> { { "txtSurface", "Loose " + t }, { "chkActive", "on" } });
+            AddField(b, "3", "Note");
+            Assert.Equal("__Note", Db.Scalar("SELECT f.surfaceFieldName FROM pal_SurfaceField f JOIN pal_Surface s ON s.recId=f.surfaceId WHERE s.surface=@0", "Loose " + t));
         }
 
         /// <summary>a surface of a tab, a group and four grid fields on a canvas page, made as the designer stores them</summary>
@@ -272,18 +285,32 @@ namespace palette.tests
             b.Async("upNotes", "btnNewNote");
             // Save posts the whole page for its file: the window opens again, and the page's start-up scripts run one after another
             b.Upload("notes$btnSave", new Dictionary<string, string> { { "notes$txtTitle", "Call " + t }, { "notes$txtCaption", "Phoned the client." }, { "notes$ddNoteType", "1" }, { "notes$chkActive", "on" } },
-                "radUploadNotes", "letter.txt", System.Text.Encoding.UTF8.GetBytes("Dear client"));
+                "radUploadNotes", "letter & co.txt", System.Text.Encoding.UTF8.GetBytes("Dear client"));
             Assert.Matches("\\$\\('#[^']*upNotes'\\).closest\\('.modal'\\).modal\\('show'\\)", b.Html);
             Assert.Contains(".tab('show');", b.Html);
             object note = Db.Scalar("SELECT recId FROM pal_Note WHERE moduleId=2 AND entityId=@0 AND title=@1", item, "Call " + t);
             Assert.NotNull(note);
-            Assert.Equal("letter", Db.Scalar("SELECT display FROM pal_Attachment WHERE moduleId=5 AND entityId=@0", note));
+            Assert.Equal("letter & co", Db.Scalar("SELECT display FROM pal_Attachment WHERE moduleId=5 AND entityId=@0", note));
             b.Async("upNotes", CanvasTests.RowLink(b, "Call " + t, "lnkAttachments"));
             Assert.Contains("letter", b.Html.Substring(b.Html.IndexOf("id=\"modAttachments\"")));
 
             b.Async("upNotes", CanvasTests.RowLink(b, "Call " + t, "lnkEdit"));
+            Assert.Contains(">letter &amp; co</a>", b.Html);
             b.Click("notes$btnSave", new Dictionary<string, string> { { "notes$txtCaption", "Phoned twice." } });
             Assert.Equal("Phoned twice.", Db.Scalar("SELECT caption FROM pal_Note WHERE recId=@0", note));
+
+            // the item's Files: a picture goes on a note of the item's history, in the note's folder, and is listed
+            b.Async("upNotes", "btnAttachments");
+            b.Async("noteAttachments$upAttachments", "noteAttachments$btnNewAttachment");
+            b.Async("noteAttachments$upAttachments", "noteAttachments$ddAttachmentType", new Dictionary<string, string> { { "notes$noteAttachments$ddAttachmentType", "1" } });
+            b.Upload("noteAttachments$btnSave", new Dictionary<string, string> { { "notes$noteAttachments$chkActive", "on" } }, "radImageUpload", "scan.png", MediaAndUsersTests.Png(500, 400));
+            object files = Db.Scalar("SELECT recId FROM pal_Note WHERE moduleId=2 AND entityId=@0 AND title='File(s) added'", item);
+            Assert.NotNull(files);
+            string scan = (string)Db.Scalar("SELECT CONCAT(folderName, '/image/', fileName) FROM pal_Attachment WHERE moduleId=5 AND entityId=@0", files);
+            Assert.StartsWith("note/" + files + "/image/", scan);
+            Assert.True(System.IO.File.Exists(MediaAndUsersTests.WebPath("upload", scan)));
+            Assert.Contains("<td>scan</td>", b.Html);
+            b.Async("noteAttachments$upAttachments", "noteAttachments$btnBackToNotes");
 
             b.Async("upNotes", CanvasTests.RowLink(b, "Call " + t, "lnkRemove"));
             Assert.DoesNotContain(b.Panels, p => p.EndsWith("_upCanvasSurface"));

@@ -129,16 +129,18 @@ namespace palette.tests
             Assert.Equal("image/png", doc.ContentType);
 
             b.PostBack("btnvAddNotes");
-            b.Upload("btnSaveNote", Form("txtNewNote", "Plumber booked " + t), "radUploadNotes", "quote" + t + ".pdf", pdf);
-            Assert.Contains("Plumber booked " + t, b.Html);
-            Assert.Contains(">quote" + t + "</a>", b.Html);
+            b.Upload("btnSaveNote", Form("txtNewNote", "Plumber & Sons booked " + t), "radUploadNotes", "quote & terms" + t + ".pdf", pdf);
+            Assert.Contains("Sons booked " + t, b.Html);
+            Assert.Contains(" terms" + t + "</a>", b.Html);
             Assert.NotNull(Mail.To(me.email, "Leak " + t));
 
             b.Get("/Admin_Support.aspx");
             b.PostBack("ddFilterProject", "", Filter(project));
             b.PostBack(CanvasTests.RowLink(b, "Leak " + t, "lnkView"));
             Assert.Contains(">pipe" + t + "</a>", b.Html);
-            Assert.Contains("Plumber booked " + t, b.Html);
+            // the note's text and the file's name are shown as written
+            Assert.Contains("Plumber &amp; Sons booked " + t, b.Html);
+            Assert.Contains(">quote &amp; terms" + t + "</a>", b.Html);
 
             int canvas = xData.SaveTyped("recId", typeof(oCanvas), new oCanvas { name = "tasks~" + t, display = "Tasks " + t, isActive = true });
             xData.SaveTyped("recId", typeof(oCanvasMetaData), new oCanvasMetaData { canvasId = canvas, moduleId = (int)pNums.Module.Tasks, isActive = true, sequence = 1 });
@@ -219,6 +221,15 @@ namespace palette.tests
 
             b.Click("btnClose");
             Assert.EndsWith("/pages/snap~" + t, b.Url);
+
+            // the support desk lists the task and shows it on its snapshot with its name as written
+            Db.Scalar("UPDATE pal_Task SET name=@0 WHERE recId=@1", "Logo & icon " + t, task);
+            b.Get("/Admin_Support.aspx");
+            Assert.Contains("<td>Logo &amp; icon " + t + "</td>", b.Html);
+            b.PostBack(CanvasTests.RowLink(b, "icon " + t, "lnkView"));
+            b.PostBack("btnvTaskSnapshot");
+            Assert.Contains("Subject:&lt;/b> Logo &amp;amp; icon " + t, b.Html);
+            b.Get("/pages/snap~" + t);
             Assert.Contains("Body " + t, b.Html);
 
             Browser home = new Browser();

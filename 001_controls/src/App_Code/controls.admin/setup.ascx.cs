@@ -268,7 +268,7 @@ public partial class controls_admin_setup : System.Web.UI.UserControl
                             foreach (var fileUp in dir.GetFiles("*.sql"))
                             {
                                 string strScript = utils.ConvertHTMLFiletoString(fileUp.FullName);
-                                if (!xData.RunCustomQuery(strScript.Replace("GO", ""), false))
+                                if (!xData.RunCustomQuery(System.Text.RegularExpressions.Regex.Replace(strScript, @"^\s*GO\s*$", "", System.Text.RegularExpressions.RegexOptions.Multiline), false))
                                 {
                                     isSuccessful = false;
                                     mapError.Attachments.Add(fileUp.FullName);

@@ -276,7 +276,7 @@ public partial class controls_admin_projects : System.Web.UI.UserControl
                 numberForCustomerAndPrefix.lastNumberUsed = numberForCustomerAndPrefix.lastNumberUsed + 1;
                 numberForCustomerAndPrefix.custCode = theProject.customerCode;
                 theProject.projectCode = numberForCustomerAndPrefix.prefix + "-" + numberForCustomerAndPrefix.lastNumberUsed;
-                if (!xData.VerifyExists("recId", typeof(oProject), "custCode,projectCode", theProject.customerCode +","+ theProject.projectCode,"","pal_",true))
+                if (!xData.VerifyExists("recId", typeof(oProject), "customerCode,projectCode", theProject.customerCode +","+ theProject.projectCode,"","pal_",true))
 				{
                     if(numberForCustomerAndPrefix.recId > 0)
                         xData.UpdateTyped("recId",numberForCustomerAndPrefix.recId.ToString(),typeof(oProjectNumber),numberForCustomerAndPrefix,"pal_",true);

@@ -388,7 +388,7 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
 
                 Response.AppendHeader("Content-Disposition", "attachment; filename=" + temp.fileName);
                 if (temp.sourcePath != String.Empty)
-                    Response.TransmitFile(temp.sourcePath + "/upload/" + temp.folderName + "/" + temp.fileName);
+                    Response.TransmitFile(Server.MapPath("~/upload/" + temp.folderName + "/" + temp.fileName));
                 else
                     Response.TransmitFile(Server.MapPath("~/upload/" + temp.folderName + "/" + temp.fileName));
                 Response.Flush();
@@ -517,7 +517,7 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
                 {
                     bool status = false;
                     if (module == pNums.Module.Task.GetHashCode())
-                        status = xData.DeleteTyped("recId", a.recId.ToString(), typeof(oAttachment), "pal", true);
+                        status = xData.DeleteTyped("recId", a.recId.ToString(), typeof(oAttachment), "pal_", true);
                     else
                         status = xData.DeleteTyped("recId", a.recId.ToString(), typeof(oAttachment), "pal_", false);
 
@@ -665,7 +665,7 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
                         theNote.dateSaved = DateTime.Now;
                         theNote.entityId = HistorySurfaceItemId;
                         theNote.isActive = true;
-                        theNote.moduleId = moduleId;
+                        theNote.moduleId = pNums.Module.Surface.GetHashCode();
                         theNote.title = "File(s) added";
                         theNote.typeId = 1;
                         theNote.userIdSaved = u.recId;
@@ -720,7 +720,7 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
 
                         break;
                     case pNums.Module.Note:
-                        if (!framework_library.utils.verifySession("note"))
+                        if (framework_library.utils.verifySession("note"))
                         {
                             string nfolderName = "note/";
                             nfolderName += ((oNote)Session["note"]).recId.ToString();
@@ -728,7 +728,7 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
                         }
                         break;
                     case pNums.Module.Task:
-                        if (!framework_library.utils.verifySession("task"))
+                        if (framework_library.utils.verifySession("task"))
                         {
                             string tfolderName = "task/";
                             tfolderName += ((oTask)Session["task"]).recId.ToString();
@@ -817,7 +817,7 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
                         theNote.dateSaved = DateTime.Now;
                         theNote.entityId = HistorySurfaceItemId;
                         theNote.isActive = true;
-                        theNote.moduleId = moduleId;
+                        theNote.moduleId = pNums.Module.Surface.GetHashCode();
                         theNote.title = "File(s) added";
                         theNote.typeId = 1;
                         theNote.userIdSaved = u.recId;
@@ -869,7 +869,7 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
 
                         break;
                     case pNums.Module.Note:
-                        if (!framework_library.utils.verifySession("note"))
+                        if (framework_library.utils.verifySession("note"))
                         {
                             string nfolderName = "note/";
                             nfolderName += ((oNote)Session["note"]).recId.ToString();
@@ -877,7 +877,7 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
                         }
                         break;
                     case pNums.Module.Task:
-                        if (!framework_library.utils.verifySession("task"))
+                        if (framework_library.utils.verifySession("task"))
                         {
                             string tfolderName = "task/";
                             tfolderName += ((oTask)Session["task"]).recId.ToString();

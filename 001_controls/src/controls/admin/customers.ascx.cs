@@ -210,7 +210,7 @@ public partial class controls_admin_customers : System.Web.UI.UserControl {
                 _CC.lastNumberUsed += 1;
                 _Customer.code = _CC.prefix + "-" + _CC.lastNumberUsed;
 
-                if (!xData.VerifyExists("recId", typeof(oCustomer), "email,code", _Customer.email + "," + _Customer.code, "", "pal_", true)) {
+                if (!xData.VerifyExists("recId", typeof(oCustomer), "email", _Customer.email, "", "pal_", true)) {
 
                     if (_CC.recId > 0)
                         xData.UpdateTyped("recId", _CC.recId.ToString(), typeof(oCustomerCode), _CC, "pal_", true);

@@ -332,7 +332,7 @@ public class controls_admin_notes : System.Web.UI.UserControl, framework_busines
                 fileLocation = "upload/" + item.folderName + "/image/" + item.fileName;
 
             string icon = "<img height=\"20px\" width=\"20px\" src=\"" + GetFileTypeImage(fileLocation) + "\" />&nbsp;&nbsp;";
-            string fileUrl = "<a target='_blank' href='../" + fileLocation + "'>" + item.display + "</a>";
+            string fileUrl = "<a target='_blank' href='../" + fileLocation + "'>" + HttpUtility.HtmlEncode(item.display) + "</a>";
 
             sb.Append("<li>" + icon + fileUrl + "</li>");
         }

@@ -169,7 +169,7 @@ public partial class controls_admin_users : System.Web.UI.UserControl {
         }
         catch (Exception _Error) {
             exception.HandleException("Users:", System.Reflection.MethodBase.GetCurrentMethod().Name, _Error.Message, 0);
-            Response.Redirect("/error", false);
+            throw;
         }
     }
     private void TogglePanels(string panelName) {

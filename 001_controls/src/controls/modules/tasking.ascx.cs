@@ -774,7 +774,7 @@ public class controls_module_tasking : System.Web.UI.UserControl
                 {
                     string srcPath = "";
                     if (attachment.typeId == (int)framework_business.pNums.AttachmentType.File)
-                        srcPath = attachment.sourcePath + "/upload/" + attachment.folderName + "/file/" + attachment.fileName;
+                        srcPath = attachment.sourcePath + "/upload/" + attachment.folderName + "/temp/" + attachment.fileName;
                     else
                         srcPath = attachment.sourcePath + "/upload/" + attachment.folderName + "/image/" + attachment.fileName;
 
@@ -788,7 +788,7 @@ public class controls_module_tasking : System.Web.UI.UserControl
 
                     string UploadedBy = "&nbsp;&nbsp;(" + userName + " - " + framework_library.utils.fixDate(attachment.dateSaved) + ")";
 
-                    string fileDescription = "<img height=\"20px\" width=\"20px\" src=\"" + GetFileTypeImage(srcPath) + "\" />&nbsp;&nbsp;<a target='_blank' href='" + srcPath + "'>" + attachment.display + "</a>" + UploadedBy + "<br/>";
+                    string fileDescription = "<img height=\"20px\" width=\"20px\" src=\"" + GetFileTypeImage(srcPath) + "\" />&nbsp;&nbsp;<a target='_blank' href='" + srcPath + "'>" + HttpUtility.HtmlEncode(attachment.display) + "</a>" + UploadedBy + "<br/>";
 
                     if (isFirstItem)
                     {
@@ -871,7 +871,7 @@ public class controls_module_tasking : System.Web.UI.UserControl
                 sbHTML.AppendLine("<div class=\"col-md-12\">");
                 sbHTML.AppendLine("<div class=\"form-horizontal\">");
                 sbHTML.AppendLine("<div class=\"row\">");
-                sbHTML.AppendLine("<div style=\"padding:0px 0px 0px 10px\">" + nt.caption + "</div>");
+                sbHTML.AppendLine("<div style=\"padding:0px 0px 0px 10px\">" + HttpUtility.HtmlEncode(nt.caption) + "</div>");
 
                 bool isFirst = true;
                 foreach (oAttachment attachment in framework_business.xData.GetTypedByCriteriaSpecific(
@@ -893,7 +893,7 @@ public class controls_module_tasking : System.Web.UI.UserControl
                     else
                         srcPath = attachment.sourcePath + "/upload/" + attachment.folderName + "/image/" + attachment.fileName;
 
-                    string fileDescription = "<img height=\"20px\" width=\"20px\" src=\""+GetFileTypeImage(srcPath)+"\" />&nbsp;&nbsp;<a target='_blank' href='" + srcPath + "'>" + attachment.display + "</a><br/>";
+                    string fileDescription = "<img height=\"20px\" width=\"20px\" src=\""+GetFileTypeImage(srcPath)+"\" />&nbsp;&nbsp;<a target='_blank' href='" + srcPath + "'>" + HttpUtility.HtmlEncode(attachment.display) + "</a><br/>";
                     
                     sbHTML.Append("<div style=\"padding:0px 0px 0px 10px\">" + fileDescription + "</div>");
                 }
@@ -1146,7 +1146,7 @@ public class controls_module_tasking : System.Web.UI.UserControl
             if (ddTaskType.Items.FindByValue(task.taskTypeId.ToString()) != null)
                 lblvTaskType.Text = ddTaskType.Items.FindByValue(task.taskTypeId.ToString()).Text;
 
-            lblvTaskName.Text = task.name;
+            lblvTaskName.Text = HttpUtility.HtmlEncode(task.name);
 
             if (ddTaskProject.Items.FindByValue(task.projectCode.ToString()) != null)
                 lblvTaskProject.Text = ddTaskProject.Items.FindByValue(task.projectCode.ToString()).Text;
@@ -1168,7 +1168,7 @@ public class controls_module_tasking : System.Web.UI.UserControl
                 else
                     lblvTaskDueDate.Text = "";
             
-            lblvTaskDescription.Text = task.description;
+            lblvTaskDescription.Text = HttpUtility.HtmlEncode(task.description);
             lblvTaskNumber.Text = task.taskNumber;
             if (ddTaskPriority.Items.FindByValue(task.taskPriorityId.ToString()) != null)
                 lblvTaskPriority.Text = ddTaskPriority.Items.FindByValue(task.taskPriorityId.ToString()).Text;
@@ -1299,7 +1299,7 @@ public class controls_module_tasking : System.Web.UI.UserControl
         catch (Exception _exc)
         {
             framework_library.exception.HandleException("Task:", System.Reflection.MethodBase.GetCurrentMethod().Name, _exc.Message, Session["user"]);
-            Response.Redirect("/error", false);
+            throw;
         }
     }
     #endregion
@@ -1556,7 +1556,7 @@ public class controls_module_tasking : System.Web.UI.UserControl
             divTaskPoint.Attributes.Add("data-html", "true");
             divTaskPoint.Attributes.Add("data-container", "#" + divOverlayWrapper.ClientID);
             divTaskPoint.Attributes.Add("data-placement", "auto top");
-            divTaskPoint.Attributes.Add("title", "<b>Subject:</b> " + t.name + "<br/><b>Assignee:</b> " + assignee + "<br/><b>Status:</b> " + status);
+            divTaskPoint.Attributes.Add("title", "<b>Subject:</b> " + HttpUtility.HtmlEncode(t.name) + "<br/><b>Assignee:</b> " + HttpUtility.HtmlEncode(assignee) + "<br/><b>Status:</b> " + HttpUtility.HtmlEncode(status));
             divTaskPoint.InnerHtml = (t.taskNumber == "" ? "NONE" : t.taskNumber);
             divOverlayWrapper.Controls.Add(divTaskPoint);
         }

@@ -222,7 +222,7 @@ using System.Web.UI.HtmlControls;
                     }
                     else
                     {
-                        if (!framework_business.xData.VerifyExists("recId", typeof(oProduct), "name", txtName.Value, "","pal_",false))
+                        if (!framework_business.xData.VerifyExists("recId", typeof(oProduct), "name", framework_library.utils.stripCharacters(txtName.Value).Replace(" ", "~"), "","pal_",false))
                         {
                             _Product.isActive = true;
                             SavePageFormValues(ref _Product);

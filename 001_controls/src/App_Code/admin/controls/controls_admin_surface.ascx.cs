@@ -410,8 +410,7 @@ public class controls_admin_surface : System.Web.UI.UserControl
 
             BindParentFields();
 
-            if (_SurfaceField.sequence > 0)
-                ddSequence.SelectedItem.Text = _SurfaceField.sequence.ToString();
+            ddSequence.SelectedValue = _SurfaceField.sequence.ToString();
 
             ddLookupCategory.SelectedValue = _SurfaceField.lookupCategory.ToString();
             if (_SurfaceField.relationalObject.ToString().Length > 0)
@@ -491,7 +490,7 @@ public class controls_admin_surface : System.Web.UI.UserControl
                     {
                         int iParentId = 0;
                         string tabDisplay = string.Empty;
-                        if (ddParentFields.SelectedValue != null)
+                        if (ddParentFields.SelectedValue != string.Empty)
                         {
                             iParentId = int.Parse(ddParentFields.SelectedValue);
                             foreach (oSurfaceField oSurfaceField in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "recId", iParentId.ToString(), "", "pal_"))
@@ -500,11 +499,11 @@ public class controls_admin_surface : System.Web.UI.UserControl
                                     tabDisplay = oTab.surfaceFieldDisplay;
                             }
                         }
-                        _SurfaceField.surfaceFieldName = utils.stripCharacters(tabDisplay).Replace(" ", "") + "_" + utils.stripCharacters(ddParentFields.SelectedItem.Text).Replace(" ", "") + "_" + utils.stripCharacters(txtDisplay.Value).Replace(" ", "");
+                        _SurfaceField.surfaceFieldName = utils.stripCharacters(tabDisplay).Replace(" ", "") + "_" + utils.stripCharacters(ddParentFields.SelectedItem?.Text).Replace(" ", "") + "_" + utils.stripCharacters(txtDisplay.Value).Replace(" ", "");
                     }
                     else
                     {
-                        _SurfaceField.surfaceFieldName = utils.stripCharacters(ddParentFields.SelectedItem.Text).Replace(" ", "") + "_" + utils.stripCharacters(txtDisplay.Value).Replace(" ", "");
+                        _SurfaceField.surfaceFieldName = utils.stripCharacters(ddParentFields.SelectedItem?.Text).Replace(" ", "") + "_" + utils.stripCharacters(txtDisplay.Value).Replace(" ", "");
                     }
                 }
                 else

@@ -342,7 +342,7 @@ public partial class controls_admin_banners : System.Web.UI.UserControl
                     break;
                 }
             }
-            else
+            else if (lblCurrentBanner.Text != "Current: none")
                  _banner.fileName = lblCurrentBanner.Text;
         }
         catch (Exception ex)

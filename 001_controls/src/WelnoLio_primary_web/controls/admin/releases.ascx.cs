@@ -289,7 +289,7 @@ public partial class controls_admin_releases : System.Web.UI.UserControl
         byte[] fileData = null;
         try
         {
-            DirectoryInfo dir = new DirectoryInfo(Server.MapPath("~/upload/release/" + txtVersionNo.Value + "/"));
+            DirectoryInfo dir = new DirectoryInfo(Server.MapPath("~/upload/release/" + Path.GetFileName(txtVersionNo.Value).Trim('.') + "/"));
             if (dir.Exists)
             {
 
@@ -325,16 +325,16 @@ public partial class controls_admin_releases : System.Web.UI.UserControl
         {
             if (txtVersionNo.Value != string.Empty)
             {
-                String destinationDirectory = Server.MapPath("~/upload/release/" + txtVersionNo.Value + "/");
+                String destinationDirectory = Server.MapPath("~/upload/release/" + Path.GetFileName(txtVersionNo.Value).Trim('.') + "/");
                 Boolean isReady = utils.validateFolder(destinationDirectory);
 
                 //if file exists, delete it, because we want to replace it now
-                if (File.Exists(destinationDirectory + e.File.FileName))
+                if (File.Exists(destinationDirectory + Path.GetFileName(e.File.FileName)))
                 {
-                    File.Delete(destinationDirectory + e.File.FileName);
+                    File.Delete(destinationDirectory + Path.GetFileName(e.File.FileName));
                 }
 
-                e.File.SaveAs(destinationDirectory + e.File.FileName, true);
+                e.File.SaveAs(destinationDirectory + Path.GetFileName(e.File.FileName), true);
             }
         }
         catch (Exception ex)

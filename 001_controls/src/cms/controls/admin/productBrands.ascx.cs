@@ -47,7 +47,7 @@ public partial class controls_admin_productBrands : System.Web.UI.UserControl
         try
         {
             txtBrand.Value = _Brand.brand;
-            if (_Brand.sequence > 0) ddSequence.SelectedValue = _Brand.sequence.ToString();
+            ddSequence.SelectedValue = _Brand.sequence.ToString();
         }
         catch (Exception ex)
         {

@@ -155,7 +155,7 @@ public partial class controls_admin_gallery : System.Web.UI.UserControl
         catch (Exception ex)
         {
             exception.HandleException("Galleries:", MethodBase.GetCurrentMethod().Name, ex.Message, 0);
-            Response.Redirect("/error", false);
+            throw;
         }
     }
     /* control toggling ------------------------ */

@@ -602,7 +602,7 @@ public partial class controls_module_task : System.Web.UI.UserControl
                 {
                     string fileLocation = "";
                     if (attach.typeId == 2)
-                        fileLocation = attach.sourcePath + "/upload/" + attach.folderName + "/file/" + attach.fileName;
+                        fileLocation = attach.sourcePath + "/upload/" + attach.folderName + "/temp/" + attach.fileName;
                     else
                         fileLocation = attach.sourcePath + "/upload/" + attach.folderName + "/image/" + attach.fileName;
 
@@ -904,7 +904,7 @@ public partial class controls_module_task : System.Web.UI.UserControl
                 lblvTaskCategory.Text = ddTaskCategory.Items.FindByValue(task.taskCategoryId.ToString()).Text;
             if (ddTaskType.Items.FindByValue(task.taskTypeId.ToString()) != null)
                 lblvTaskType.Text = ddTaskType.Items.FindByValue(task.taskTypeId.ToString()).Text;
-            lblvTaskName.Text = task.name;
+            lblvTaskName.Text = HttpUtility.HtmlEncode(task.name);
             if (ddTaskProject.Items.FindByValue(task.projectCode.ToString()) != null)
                 lblvTaskProject.Text = ddTaskProject.Items.FindByValue(task.projectCode.ToString()).Text;
             lblvTaskCreatedDate.Text = task.createdDate.ToString("dd/MM/yyyy");
@@ -920,7 +920,7 @@ public partial class controls_module_task : System.Web.UI.UserControl
                 lblvTaskDueDate.Text = task.dueDate.ToString("dd/MM/yyyy");
             else
                 lblvTaskDueDate.Text = "";
-            lblvTaskDescription.Text = task.description;
+            lblvTaskDescription.Text = HttpUtility.HtmlEncode(task.description);
             lblvTaskNumber.Text = task.taskNumber;
             if (ddTaskPriority.Items.FindByValue(task.taskPriorityId.ToString()) != null)
                 lblvTaskPriority.Text = ddTaskPriority.Items.FindByValue(task.taskPriorityId.ToString()).Text;
