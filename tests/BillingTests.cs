@@ -184,6 +184,11 @@ namespace palette.tests
             b.Click("btnFinaliseBill");
             Assert.Equal("A:100.00:0005,C:60.00:0005", Q("SELECT GROUP_CONCAT(CONCAT(LEFT(procedureCode,1),':',amount,':',modifier4) ORDER BY sequence) FROM pal_Account WHERE surfaceItemId=@0 AND placeOfService=11", p.item));
             Assert.Equal(2L, Convert.ToInt64(Q("SELECT COUNT(DISTINCT invoiceNo) FROM pal_Account WHERE surfaceItemId=@0", p.item)));
+
+            // an edit keeps the multiple-procedure modifier
+            b.PostBack(CanvasTests.RowLink(b, ">60.00<", "lnkEditFinal"));
+            b.Click("btnSaveEdit");
+            Assert.Equal("0005", Q("SELECT modifier4 FROM pal_Account WHERE surfaceItemId=@0 AND placeOfService=11 AND procedureCode=@1", p.item, "C" + t));
         }
 
         [Fact]
@@ -272,6 +277,17 @@ namespace palette.tests
 
             // 300 + 100 + 80 - 80 credited - 120 paid - 30 + 30 reversed + 40 debited - 50 paid; the assistant's lines are not the patient's
             Assert.Equal(270m, Balance(p));
+
+            // a line paid in part and then credited keeps its credit note when the payment is reversed
+            int d = Line(p, "TI", "C" + t, 60, 4);
+            b.Get("/pages/enquiry");
+            b.PostBack("lnkNewPayment");
+            b.Click("btnTakePayment", F("ddPaymentMethod", "CASH", "txtPaymentAmount", "20", "lstBillings", d.ToString()));
+            b.PostBack(CanvasTests.RowLink(b, ">60.00<", "lnkCreditNote"));
+            string note = Convert.ToString(Q("SELECT recId FROM pal_Account WHERE procedureType='CN' AND allocatedReference=@0", d.ToString()));
+            b.PostBack(CanvasTests.RowLink(b, ">-20.00<", "lnkReversal"));
+            Assert.Contains("The Reversal was successfully applied.", b.Html);
+            Assert.Equal(note, Q("SELECT allocatedReference FROM pal_Account WHERE recId=@0", d));
         }
 
         [Fact]
@@ -280,7 +296,8 @@ namespace palette.tests
             Patient p = Open();
             Browser b = p.b;
             Line(p, "TI", "A" + p.t, 300, 1);
-            Line(p, "PM", "EFT", -100, 2);
+            int payment = Line(p, "PM", "EFT", -100, 2);
+            Line(p, "PA", "EFT", -50, 3);
             b.Get("/pages/enquiry");
 
             b.Click("btnCreateStatement");
@@ -297,7 +314,28 @@ namespace palette.tests
             Assert.Contains("Subject: Medical Statement", mail);
             Assert.Contains("Please settle " + p.t, mail);
             Assert.Contains("Statement_" + p.item + "_", mail);
+            Assert.Equal("payer" + p.t + "@palette.example", Regex.Match(mail, "^To: (.*?)\\r?$", RegexOptions.Multiline).Groups[1].Value);
             Assert.Equal(2L, Convert.ToInt64(Q("SELECT COUNT(*) FROM pal_Note n JOIN pal_Attachment a ON a.entityId=n.recId AND a.moduleId=5 WHERE n.moduleId=10 AND n.entityId=@0", p.item)));
+
+            // every line before the days brought forward: one row of their balance, the assistant's payment not among them
+            Q("UPDATE pal_Account SET dateOfService=@0 WHERE surfaceItemId=@1", DateTime.Today.AddDays(-40), p.item);
+            b.Get("/pages/enquiry");
+            b.Click("btnCreateStatement", F("txtBBF", "30"));
+            Assert.Contains("Balance brought forward 200.00", PdfText(b.Body));
+            // a line after them: the balance brought forward comes first, then the line
+            Q("UPDATE pal_Account SET dateOfService=@0 WHERE recId=@1", DateTime.Today, payment);
+            b.Get("/pages/enquiry");
+            b.Click("btnCreateStatement", F("txtBBF", "30"));
+            string text = PdfText(b.Body);
+            Assert.Contains("Balance brought forward 300.00", text);
+            Assert.True(text.IndexOf("Balance brought forward") < text.IndexOf("PM line EFT"));
+        }
+
+        /// <summary>the text of a PDF, its words in reading order</summary>
+        private static string PdfText(byte[] pdf)
+        {
+            using (UglyToad.PdfPig.PdfDocument doc = UglyToad.PdfPig.PdfDocument.Open(pdf))
+                return string.Join(" ", doc.GetPages().SelectMany(page => page.GetWords()).Select(w => w.Text));
         }
 
         [Fact]

@@ -130,8 +130,9 @@ namespace palette.tests
 
             b.PostBack("btnvAddNotes");
             b.Upload("btnSaveNote", Form("txtNewNote", "Plumber & Sons booked " + t), "radUploadNotes", "quote & terms" + t + ".pdf", pdf);
-            Assert.Contains("Sons booked " + t, b.Html);
-            Assert.Contains(" terms" + t + "</a>", b.Html);
+            // the note's text and the file's name are shown as written
+            Assert.Contains("Plumber &amp; Sons booked " + t, b.Html);
+            Assert.Contains(">quote &amp; terms" + t + "</a>", b.Html);
             Assert.NotNull(Mail.To(me.email, "Leak " + t));
 
             b.Get("/Admin_Support.aspx");
@@ -222,13 +223,16 @@ namespace palette.tests
             b.Click("btnClose");
             Assert.EndsWith("/pages/snap~" + t, b.Url);
 
-            // the support desk lists the task and shows it on its snapshot with its name as written
+            // the support desk and the tasks page list the task and show it on its snapshot with its name as written
             Db.Scalar("UPDATE pal_Task SET name=@0 WHERE recId=@1", "Logo & icon " + t, task);
-            b.Get("/Admin_Support.aspx");
-            Assert.Contains("<td>Logo &amp; icon " + t + "</td>", b.Html);
-            b.PostBack(CanvasTests.RowLink(b, "icon " + t, "lnkView"));
-            b.PostBack("btnvTaskSnapshot");
-            Assert.Contains("Subject:&lt;/b> Logo &amp;amp; icon " + t, b.Html);
+            foreach (string desk in new[] { "/Admin_Support.aspx", "/Admin_Tasks.aspx" })
+            {
+                b.Get(desk);
+                Assert.Contains("<td>Logo &amp; icon " + t + "</td>", b.Html);
+                b.PostBack(CanvasTests.RowLink(b, "icon " + t, "lnkView"));
+                b.PostBack("btnvTaskSnapshot");
+                Assert.Contains("Subject:&lt;/b> Logo &amp;amp; icon " + t, b.Html);
+            }
             b.Get("/pages/snap~" + t);
             Assert.Contains("Body " + t, b.Html);
 

@@ -186,8 +186,8 @@ public abstract class debtorsListControl<T> : System.Web.UI.UserControl where T 
 			int id = RecId(record);
 			string previousCode = CodeOf(record);
 			string code = FormCode().Trim();
-			// ensure that a new record's code doesn't already exist
-			if (id == 0 && code != "" && xData.VerifyExists("recId", typeof(T), CodeField, code, "", "pal_"))
+			// ensure that a new record's code, or an edited record's new code, doesn't already exist
+			if ((id == 0 || code != previousCode) && code != "" && xData.VerifyExists("recId", typeof(T), CodeField, code, "", "pal_"))
 				ShowResult("The " + CodeName + " " + code + " already exists on the system");
 			else
 			{

@@ -183,7 +183,7 @@ public partial class controls_module_enquiry : framework_business.ICanvasBase, f
                 email.Attachments.Add(filePath + fileName);
                 email.Subject = "Medical Statement";
                 email.fromAddress = ConfigurationManager.AppSettings["from"];
-                email.toAddress = ConfigurationManager.AppSettings["admin"];
+                email.toAddress = string.Empty;
 
                 if (chkEmailMedicalAid.Checked)
                 {

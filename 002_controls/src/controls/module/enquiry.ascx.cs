@@ -303,6 +303,8 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
                                                 else if (builder == string.Empty) builder = id;
                                                 else builder = builder + "," + id;
                                             }
+                                            else if (builder == string.Empty) builder = id;
+                                            else builder = builder + "," + id;
                                         a.allocatedReference = builder;
                                         xData.UpdateTyped("recId", a.recId.ToString(), typeof(oAccount), a, "pal_", false);
                                     }

@@ -432,8 +432,8 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
                         {
                             int paymentLine = 0; if (allAR.Contains(":")) { int.TryParse(allAR.Substring(0, allAR.IndexOf(":")), out paymentLine); } else { int.TryParse(allAR, out paymentLine); }
                             if (paymentLine > 0 && paymentLine != billing.recId)
-                                if (pmtLine.allocatedReference == string.Empty) pmtLine.allocatedReference = paymentLine.ToString();
-                                else pmtLine.allocatedReference = pmtLine.allocatedReference + "," + paymentLine.ToString();
+                                if (pmtLine.allocatedReference == string.Empty) pmtLine.allocatedReference = allAR;
+                                else pmtLine.allocatedReference = pmtLine.allocatedReference + "," + allAR;
                         }
                         xData.UpdateTyped("recId", pmtLine.recId.ToString(), typeof(oAccount), pmtLine, "pal_", false);
                     }

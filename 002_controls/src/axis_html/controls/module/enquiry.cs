@@ -250,7 +250,7 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
                 }
             }
             if (_Account.placeOfService > 0) ddEditLineServiceSite.SelectedValue = _Account.placeOfService.ToString();
-            ddEditLineModifier.SelectedValue = _Account.modifier1;
+            ddEditLineModifier.SelectedValue = _Account.modifier1 == string.Empty ? _Account.modifier4 : _Account.modifier1;
             switch (_Account.modifier1)
             {
                 case "0011":
@@ -590,6 +590,7 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
                 account.modifier1 = modCode;
                 account.modifier2 = Height;
                 account.modifier3 = Weight;
+                amount = 0;
                 foreach (oProcedure _procedure in xData.GetTypedByCriteriaSpecific("recId", typeof(oProcedure), "code", modCode))
                     if (_procedure.modifier > 0)
                         amount = accBilling.amount * ((_procedure.modifier - 100) / 100);
@@ -626,6 +627,7 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
                 account.modifier1 = modCode;
                 account.modifier2 = registration;
                 account.modifier3 = surname;
+                amount = 0;
                 foreach (oProcedure _procedure in xData.GetTypedByCriteriaSpecific("recId", typeof(oProcedure), "code", modCode))
                     if (_procedure.modifier > 0)
                         amount = runningAmount * ((_procedure.modifier - 100) / 100);
@@ -661,6 +663,7 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
                 account.modifier1 = modCode;
                 account.modifier2 = registration;
                 account.modifier3 = surname;
+                amount = 0;
                 foreach (oProcedure _procedure in xData.GetTypedByCriteriaSpecific("recId", typeof(oProcedure), "code", modCode))
                     if (_procedure.modifier > 0)
                         amount = runningAmount * ((_procedure.modifier - 100) / 100);

@@ -10,6 +10,7 @@ using System.Web.UI.HtmlControls;
 using System.Reflection;
 using System.Text;
 using System.Collections.Generic;
+using System.Linq;
 
 using System.Xml.XPath;
 using System.Xml.Xsl;
@@ -126,9 +127,7 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
                 {
                     if (sl)
                     {
-                        actLine++;
-
-                        if (actLine == 1)
+                        if (actLine == 0)
                             bbfDate = statementDate.AddDays(-bbfAmt);
 
                         // check the account line is more than BBF date
@@ -137,7 +136,7 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
                             runBal = act.runningBal;
                             sl = false;
                             // last line and balance not zero
-                            if (actCnt == accountList.Count
+                            if (actCnt == accountList.Cast<oAccount>().Count(a => a.procedureType != "PA" && a.procedureType != "CA")
                                 && Decimal.Round(runBal, 2) != 0)
                             {
                                 sbLines.AppendLine("<tr>");
@@ -215,15 +214,15 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
                         sbLines.AppendLine("<td>" + act.dateOfService.ToString("dd-MMM-yy") + "</td>");
                     //patientCode
                     patNam = string.Empty;
-                    patNam = Account.patientName;
+                    patNam = act.patientName;
                     if (act.patientTitle != string.Empty)
-                        patNam = Account.patientTitle + " " + patNam;
+                        patNam = act.patientTitle + " " + patNam;
                     if (act.patientCode != string.Empty)
-                        patNam = Account.patientCode + " " + patNam;
+                        patNam = act.patientCode + " " + patNam;
                     if (act.patientSurname != string.Empty)
-                        patNam = patNam + " " + Account.patientSurname;
+                        patNam = patNam + " " + act.patientSurname;
                     if (act.birthDate.Year > 1901)
-                        patNam = patNam + " (D.O.B: " + Account.birthDate.ToString("dd/MM/yyyy") + ")";
+                        patNam = patNam + " (D.O.B: " + act.birthDate.ToString("dd/MM/yyyy") + ")";
                     sbLines.AppendLine("<td>" + patNam + "</td>");
 
 

@@ -25,7 +25,8 @@ public partial class controls_module_mediswitchMSV : System.Web.UI.UserControl
     {
         try
         {
-            BindMedicalAids();
+            if (!IsPostBack)
+                BindMedicalAids();
             mediswitch = new MediSwitch();
             if (mediswitch.isOnline())
             {

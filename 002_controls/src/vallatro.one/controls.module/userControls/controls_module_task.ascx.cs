@@ -617,7 +617,7 @@ public partial class controls_module_task : System.Web.UI.UserControl
                     }
 
                     string postString = "&nbsp;&nbsp;(" + userName + " - " + utils.fixDate(attach.dateSaved) + ")";
-                    string fileHTML = "<img height=\"20px\" width=\"20px\" src=\"" + GetFileTypeImage(fileLocation) + "\" />&nbsp;&nbsp;<a target='_blank' href='" + fileLocation + "'>" + attach.display + "</a>" + postString + "<br/>";
+                    string fileHTML = "<img height=\"20px\" width=\"20px\" src=\"" + GetFileTypeImage(fileLocation) + "\" />&nbsp;&nbsp;<a target='_blank' href='" + fileLocation + "'>" + HttpUtility.HtmlEncode(attach.display) + "</a>" + postString + "<br/>";
                     if (first)
                     {
                         topHtml.AppendLine("<div><br/>" + fileHTML + "</div>");
@@ -682,7 +682,7 @@ public partial class controls_module_task : System.Web.UI.UserControl
                 sbHTML.AppendLine("<div class=\"col-md-12\">");
                 sbHTML.AppendLine("<div class=\"form-horizontal\">");
                 sbHTML.AppendLine("<div class=\"row\">");
-                sbHTML.AppendLine("<div style=\"padding:0px 0px 0px 10px\">" + note.caption + "</div>");
+                sbHTML.AppendLine("<div style=\"padding:0px 0px 0px 10px\">" + HttpUtility.HtmlEncode(note.caption) + "</div>");
                 bool first2 = true;
                 foreach (oAttachment attach in xData.GetTypedByCriteriaSpecific("recId", typeof(oAttachment), "moduleId,entityId", (17 + "," + note.recId.ToString()), "", "pal_", true))
                 {
@@ -696,7 +696,7 @@ public partial class controls_module_task : System.Web.UI.UserControl
                         fileLocation = attach.sourcePath + "/upload/" + attach.folderName + "/temp/" + attach.fileName;
                     else
                         fileLocation = attach.sourcePath + "/upload/" + attach.folderName + "/image/" + attach.fileName;
-                    string fileHTML = "<img height=\"20px\" width=\"20px\" src=\"" + GetFileTypeImage(fileLocation) + "\" />&nbsp;&nbsp;<a target='_blank' href='" + fileLocation + "'>" + attach.display + "</a><br/>";
+                    string fileHTML = "<img height=\"20px\" width=\"20px\" src=\"" + GetFileTypeImage(fileLocation) + "\" />&nbsp;&nbsp;<a target='_blank' href='" + fileLocation + "'>" + HttpUtility.HtmlEncode(attach.display) + "</a><br/>";
                     sbHTML.Append("<div style=\"padding:0px 0px 0px 10px\">" + fileHTML + "</div>");
                 }
                 sbHTML.AppendLine("</div>");
@@ -1041,7 +1041,7 @@ public partial class controls_module_task : System.Web.UI.UserControl
         catch (Exception ex)
         {
             exception.HandleException("Task:", System.Reflection.MethodBase.GetCurrentMethod().Name, ex.Message, Session["user"]);
-            Response.Redirect("/error", false);
+            throw;
         }
     }
     /// <summary>
@@ -1257,9 +1257,9 @@ public partial class controls_module_task : System.Web.UI.UserControl
             divfControl.Attributes.Add("data-html", "true");
             divfControl.Attributes.Add("data-container", "#" + divOverlayWrapper.ClientID);
             divfControl.Attributes.Add("data-placement", "auto top");
-            divfControl.Attributes.Add("title", "<b>Subject:</b> " + task.name + "<br/>"
-                + "<b>Assignee:</b> " + assignee + "<br/>"
-                + "<b>Status:</b> " + status);
+            divfControl.Attributes.Add("title", "<b>Subject:</b> " + HttpUtility.HtmlEncode(task.name) + "<br/>"
+                + "<b>Assignee:</b> " + HttpUtility.HtmlEncode(assignee) + "<br/>"
+                + "<b>Status:</b> " + HttpUtility.HtmlEncode(status));
             divfControl.InnerHtml = (task.taskNumber == "" ? "NONE" : task.taskNumber);
             divOverlayWrapper.Controls.Add(divfControl);
         }

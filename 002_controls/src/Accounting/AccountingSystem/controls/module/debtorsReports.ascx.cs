@@ -64,7 +64,7 @@ public partial class controls_module_debtorsReports : System.Web.UI.UserControl
         } catch (Exception Ex)
         {
             exception.HandleException("debtors Reports:", MethodBase.GetCurrentMethod().Name, Ex.Message, 0);
-            Response.Redirect("/error", false);
+            throw;
         }
         return oDataTable;
     }
@@ -103,7 +103,7 @@ public partial class controls_module_debtorsReports : System.Web.UI.UserControl
         catch (Exception Ex)
         {
             exception.HandleException("debtors Reports:", MethodBase.GetCurrentMethod().Name, Ex.Message, 0);
-            Response.Redirect("/error", false);
+            throw;
         }
         return oDataTable;
     }
@@ -111,7 +111,7 @@ public partial class controls_module_debtorsReports : System.Web.UI.UserControl
     {
         try
         {
-            string newReport = "DebtorsAgeReport_" + DateTime.Now.ToString("yyyy-MM-dd-hh-mm") + ".xlsx";
+            string newReport = "DebtorsAgeReport_" + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss-fff") + ".xlsx";
             string fileName = Server.MapPath("~/upload/documents/" + newReport);
             utils.ExportDataTabletoExcel(CreateDebtorsReport(), fileName);
 
@@ -315,7 +315,7 @@ public partial class controls_module_debtorsReports : System.Web.UI.UserControl
     {
         try
         {
-            string newReport = "ReceiptListings_" + DateTime.Now.ToString("yyyy-MM-dd-hh-mm") + ".xlsx";
+            string newReport = "ReceiptListings_" + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss-fff") + ".xlsx";
             string fileName = Server.MapPath("~/upload/documents/" + newReport);
             utils.ExportDataTabletoExcel(GetReceiptListings(), fileName);
 
@@ -338,7 +338,7 @@ public partial class controls_module_debtorsReports : System.Web.UI.UserControl
     {
         try
         {
-            string newReport = "Recon_" + DateTime.Now.ToString("yyyy-MM-dd-hh-mm") + ".xlsx";
+            string newReport = "Recon_" + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss-fff") + ".xlsx";
             string fileName = Server.MapPath("~/upload/documents/" + newReport);
             utils.ExportDataTabletoExcel(GetRecon(), fileName);
 
@@ -361,7 +361,7 @@ public partial class controls_module_debtorsReports : System.Web.UI.UserControl
     {
         try
         {
-            string newReport = "CreditNoteListings_" + DateTime.Now.ToString("yyyy-MM-dd-hh-mm") + ".xlsx";
+            string newReport = "CreditNoteListings_" + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss-fff") + ".xlsx";
             string fileName = Server.MapPath("~/upload/documents/" + newReport);
             utils.ExportDataTabletoExcel(GetCreditListings(), fileName);
 
@@ -384,7 +384,7 @@ public partial class controls_module_debtorsReports : System.Web.UI.UserControl
     {
         try
         {
-            string newReport = "DebitNoteListings_" + DateTime.Now.ToString("yyyy-MM-dd-hh-mm") + ".xlsx";
+            string newReport = "DebitNoteListings_" + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss-fff") + ".xlsx";
             string fileName = Server.MapPath("~/upload/documents/" + newReport);
             utils.ExportDataTabletoExcel(GetDebitListings(), fileName);
 
@@ -407,7 +407,7 @@ public partial class controls_module_debtorsReports : System.Web.UI.UserControl
     {
         try
         {
-            string newReport = "InvoiceListings_" + DateTime.Now.ToString("yyyy-MM-dd-hh-mm") + ".xlsx";
+            string newReport = "InvoiceListings_" + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss-fff") + ".xlsx";
             string fileName = Server.MapPath("~/upload/documents/" + newReport);
             utils.ExportDataTabletoExcel(GetInvoiceListings(), fileName);
 
@@ -445,7 +445,7 @@ public partial class controls_module_debtorsReports : System.Web.UI.UserControl
     {
         try
         {
-            string newReport = "DebtorsAssistedReport_" + DateTime.Now.ToString("yyyy-MM-dd-hh-mm") + ".xlsx";
+            string newReport = "DebtorsAssistedReport_" + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss-fff") + ".xlsx";
             string fileName = Server.MapPath("~/upload/documents/" + newReport);
             utils.ExportDataTabletoExcel(CreateAssistedReport(), fileName);
             Response.Clear();

@@ -309,7 +309,7 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
                         if (ddPaymentMethod.SelectedValue == "CRED")
                             newAccount.procedureType = "CJ";
 
-                        newAccount.amount = (Math.Abs(newAccount.amount) - remainingAmount) * (-1);
+                        newAccount.amount = (Math.Abs(newAccount.amount) - remainingAmount) * (newAccount.procedureType == "DJ" ? 1 : -1);
 
                         if (xData.UpdateTyped("recId", newAccount.recId.ToString(), typeof(oAccount), newAccount, "pal_", false))
                         {
@@ -318,8 +318,8 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
 
                             newAccountRemainder.recId = 0;
                             newAccountRemainder.allocatedReference = "";
-                            newAccountRemainder.amount = remainingAmount * (-1);
-                            newAccount.sequence += 1;
+                            newAccountRemainder.amount = remainingAmount * (newAccount.procedureType == "DJ" ? 1 : -1);
+                            newAccountRemainder.sequence += 1;
 
                             newAccountRemainder.recId = xData.SaveTyped("recId", typeof(oAccount), newAccountRemainder, "pal_", false);
 
@@ -542,7 +542,7 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
                             newAccountRemainder.recId = 0;
                             newAccountRemainder.allocatedAssistReference = "";
                             newAccountRemainder.amount = remainingAmount * (-1);
-                            newAccount.sequence += 1;
+                            newAccountRemainder.sequence += 1;
 
                             newAccountRemainder.recId = xData.SaveTyped("recId", typeof(oAccount), newAccountRemainder, "pal_", false);
                         }

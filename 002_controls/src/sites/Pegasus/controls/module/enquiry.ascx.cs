@@ -179,7 +179,7 @@ public partial class controls_module_enquiry : ICanvasBase, IControlBase
 
         LinkButton lnkMod = (LinkButton)sender;
         string modToRemove = lnkMod.CommandArgument;
-        string theMod = mods.Single(x => x.Contains(modToRemove));
+        string theMod = mods.Single(x => x.StartsWith(modToRemove));
 
         mods.Remove(theMod);
         Session["modList"] = mods;
