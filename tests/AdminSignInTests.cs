@@ -47,6 +47,16 @@ namespace palette.tests
             b.Get("/Admin.aspx");
             Assert.EndsWith("/admin", b.Url);
 
+            // the redirect ends the request: the page is not sent with it
+            foreach (string page in new[] { "/Admin_Canvas.aspx", "/Admin_Customers.aspx", "/Admin_Users.aspx" })
+            {
+                System.Net.HttpWebRequest get = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(Browser.Site + page);
+                get.AllowAutoRedirect = false;
+                using (System.Net.HttpWebResponse answer = (System.Net.HttpWebResponse)get.GetResponse())
+                using (System.IO.StreamReader body = new System.IO.StreamReader(answer.GetResponseStream()))
+                    Assert.DoesNotContain("<form", body.ReadToEnd());
+            }
+
             b = SetupAdmin();
             b.PostBack("lnkLogOut");
             Assert.EndsWith("/admin", b.Url);
@@ -81,6 +91,20 @@ namespace palette.tests
             Assert.DoesNotContain("Admin_Setup.aspx", b.Html);
 
             Assert.EndsWith("/admin", SignIn(email, "other").Url);
+
+            // a page whose module is withdrawn while it is open takes no more postbacks
+            foreach (string[] page in new[] { new[] { "13", "Admin_Gallery.aspx", "btnNewGallery" }, new[] { "15", "Admin_ProductBrands.aspx", "btnNewBrand" },
+                new[] { "16", "Admin_ProductCategories.aspx", "btnNewCategory" }, new[] { "4", "Admin_Products.aspx", "btnNewProduct" } })
+            {
+                Db.Scalar("UPDATE pal_User SET modules=@0 WHERE email=@1", page[0], email);
+                b = SignIn(email, "s3cret!");
+                b.Get("/" + page[1]);
+                Assert.EndsWith("/" + page[1], b.Url);
+                Db.Scalar("UPDATE pal_Module SET isActive=0 WHERE recId=@0", page[0]);
+                try { b.PostBack(page[2]); }
+                finally { Db.Scalar("UPDATE pal_Module SET isActive=1 WHERE recId=@0", page[0]); }
+                Assert.EndsWith("/Admin.aspx", b.Url);
+            }
         }
     }
 }

@@ -82,6 +82,13 @@ namespace palette.tests
             Assert.Contains("Update My Details", b.Html);
             b.Click("btnRegister", new Dictionary<string, string> { { "txbRegName", "Patricia" }, { "txbRegPassword", "pw-one" } });
             Assert.Equal("Patricia", Db.Scalar("SELECT name FROM pal_User WHERE email=@0", email));
+
+            // a practitioner's update keeps the practitioner; a deactivated user is refused
+            Db.Scalar("UPDATE pal_User SET userType=@0 WHERE email=@1", (int)pNums.UserType.Practitioner, email);
+            LogIn(email, "pw-one").Click("btnRegister", new Dictionary<string, string> { { "txbRegName", "Pat" }, { "txbRegPassword", "pw-one" } });
+            Assert.Equal("Pat/2", Db.Scalar("SELECT CONCAT(name, '/', userType) FROM pal_User WHERE email=@0", email));
+            Db.Scalar("UPDATE pal_User SET isActive=0 WHERE email=@0", email);
+            Assert.Contains("Email or password is incorrect...", LogIn(email, "pw-one").Html);
         }
 
         [Fact]

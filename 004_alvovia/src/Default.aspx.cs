@@ -120,7 +120,7 @@ public partial class Canvas : System.Web.UI.Page
 
                     foreach (oComposite composite in xData.GetTypedByCriteriaSpecific("recId", typeof(oComposite), "canvasId", canvas.recId.ToString(), "", "pal_", false))
                     {
-                        if (!File.Exists(Server.MapPath(surfacePath + composite.name + ".ascx.cs")))
+                        if (!File.Exists(Server.MapPath(compositePath + composite.name + ".ascx")))
                             compositeHandler.BuildCompositeTemplate(composite, "~/controls/composite/composite.ascx", compositePath, true);
 
                         plcComposite.Controls.Clear();

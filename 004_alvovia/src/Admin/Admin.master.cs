@@ -11,8 +11,9 @@ public partial class Administration : System.Web.UI.MasterPage
         try
         {
             if (!utils.verifySession("admin"))
-                Response.Redirect("/admin", false);
+                Response.Redirect("/admin");
         }
+        catch (System.Threading.ThreadAbortException) { throw; }
         catch (Exception ex)
         {
             exception.HandleException("Master:",

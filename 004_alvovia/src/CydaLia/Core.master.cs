@@ -180,7 +180,7 @@ public partial class Core : System.Web.UI.MasterPage
                 _user = (oUser)Session["user"];
 
             _user.customerCode = _cust.code;
-            _user.userType = (int)framework_business.pNums.UserType.Patient;
+            if (_user.recId == 0) _user.userType = (int)framework_business.pNums.UserType.Patient;
             _user.isActive = true;
             _user.name = txbRegName.Text;
             _user.surname = txbRegLastName.Text;
@@ -303,7 +303,7 @@ public partial class Core : System.Web.UI.MasterPage
             int userType = 0;
             string password = enc.encryptValue(txbLoginPassword.Text);
             string email = txbLoginEmail.Text;
-            foreach (oUser _user in xData.GetTypedByCriteriaSpecific("recId", typeof(oUser), "email,password", email + "," + password, "", "pal_", true))
+            foreach (oUser _user in xData.GetTypedByCriteriaSpecific("recId", typeof(oUser), "email,password,isActive", email + "," + password + ",1", "", "pal_", true))
             {
                 if (_user.customerCode == _cust.code)
                     valid = true;

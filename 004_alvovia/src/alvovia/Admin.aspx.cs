@@ -14,7 +14,7 @@ public partial class Admin : System.Web.UI.Page, IRequiresSessionState
     protected void Page_Load(object sender, EventArgs e)
     {
         if (!utils.verifySession("admin"))
-            Response.Redirect("/admin", false);
+            Response.Redirect("/admin");
     }
     /// <summary>
     /// Gets the default profile.

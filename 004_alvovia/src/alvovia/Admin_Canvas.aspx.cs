@@ -15,18 +15,15 @@ public partial class Admin_Canvas : System.Web.UI.Page, IRequiresSessionState
     {
         if (!utils.verifySession("admin"))
         {
-            Response.Redirect("/admin", false);
+            Response.Redirect("/admin");
             return;
         }
         else
         {
-            if (!Page.IsPostBack)
+            //check permission / urls
+            if (!handler.ValidatePermission(Page.AppRelativeVirtualPath))
             {
-                //check permission / urls
-                if (!handler.ValidatePermission(Page.AppRelativeVirtualPath))
-                {
-                    Response.Redirect("Admin.aspx");
-                }
+                Response.Redirect("Admin.aspx");
             }
         }
     }

@@ -18,21 +18,19 @@ public partial class Admin_ProductBrands : System.Web.UI.Page, IRequiresSessionS
         {
             if (!utils.verifySession("admin"))
             {
-                Response.Redirect("/admin", false);
+                Response.Redirect("/admin");
                 return;
             }
             else
             {
 
-                if (!Page.IsPostBack)
+                if (!handler.ValidatePermission(Page.AppRelativeVirtualPath))
                 {
-                    if (!handler.ValidatePermission(Page.AppRelativeVirtualPath))
-                    {
-                        Response.Redirect("Admin.aspx");
-                    }
+                    Response.Redirect("Admin.aspx");
                 }
             }
         }
+        catch (System.Threading.ThreadAbortException) { throw; }
         catch (Exception ex)
         {
             exception.HandleException("Admin_ProductBrands:", MethodBase.GetCurrentMethod().Name, ex.Message, Session["admin"]);

@@ -16,7 +16,7 @@ public partial class Admin_Projects : System.Web.UI.Page, IRequiresSessionState
         try
         {
             if (!utils.verifySession("admin"))
-                Response.Redirect("/admin", false);
+                Response.Redirect("/admin");
             else
             {
                 oUser user = (oUser)Session["admin"];
@@ -39,9 +39,10 @@ public partial class Admin_Projects : System.Web.UI.Page, IRequiresSessionState
                     }
                 }
                 else
-                    Response.Redirect("/admin", false);
+                    Response.Redirect("/admin");
             }
         }
+        catch (System.Threading.ThreadAbortException) { throw; }
         catch (Exception ex)
         {
             exception.HandleException("Admin_Content:", MethodBase.GetCurrentMethod().Name, ex.Message, Session["admin"]);

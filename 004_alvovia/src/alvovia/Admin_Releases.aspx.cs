@@ -16,7 +16,7 @@ public partial class Admin_Releases : System.Web.UI.Page, IRequiresSessionState
         try
         {
             if (!utils.verifySession("admin"))
-                Response.Redirect("/admin", false);
+                Response.Redirect("/admin");
             else
             {
                 oUser user = (oUser)Session["admin"];
@@ -40,9 +40,10 @@ public partial class Admin_Releases : System.Web.UI.Page, IRequiresSessionState
                     }
                 }
                 else
-                    Response.Redirect("/admin", false);
+                    Response.Redirect("/admin");
             }
         }
+        catch (System.Threading.ThreadAbortException) { throw; }
         catch (Exception ex)
         {
             exception.HandleException("Admin_Content:", MethodBase.GetCurrentMethod().Name, ex.Message, Session["admin"]);

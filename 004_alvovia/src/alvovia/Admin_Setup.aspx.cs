@@ -16,19 +16,17 @@ public partial class Admin_Setup : System.Web.UI.Page, IRequiresSessionState
         try
         {
             if (!utils.verifySession("admin"))
-                Response.Redirect("/admin", false);
+                Response.Redirect("/admin");
             else
             {
-                if (!Page.IsPostBack)
-                {
-                    //non setup lands here without setup
-                    oUser user = (oUser)Session["admin"];
+                //non setup lands here without setup
+                oUser user = (oUser)Session["admin"];
 
-                    if (!user.isSetup)
-                        Response.Redirect("/admin", false);
-                }
+                if (!user.isSetup)
+                    Response.Redirect("/admin");
             }
         }
+        catch (System.Threading.ThreadAbortException) { throw; }
         catch (Exception ex)
         {
             exception.HandleException("Admin_Content:", MethodBase.GetCurrentMethod().Name, ex.Message, Session["admin"]);

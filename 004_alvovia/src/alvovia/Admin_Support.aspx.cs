@@ -16,13 +16,14 @@ public partial class Admin_Support : System.Web.UI.Page, IRequiresSessionState
         try
         {
             if (!utils.verifySession("admin"))
-                Response.Redirect("/admin", false);
+                Response.Redirect("/admin");
             else
             {
                 oUser user = (oUser)Session["admin"];
                 oSetup setup = new oSetup();
             }
         }
+        catch (System.Threading.ThreadAbortException) { throw; }
         catch (Exception ex)
         {
             exception.HandleException("Admin_Content:", MethodBase.GetCurrentMethod().Name, ex.Message, Session["admin"]);

@@ -17,18 +17,15 @@ public partial class Debtors_MedAdmins : System.Web.UI.Page, IRequiresSessionSta
     {
         if (!utils.verifySession("admin"))
         {
-            Response.Redirect("/admin", false);
+            Response.Redirect("/admin");
             return;
         }
         else
         {
-            if (!Page.IsPostBack)
+            //check permission / urls
+            if (!handler.ValidatePermission(Page.AppRelativeVirtualPath))
             {
-                //check permission / urls
-                if (!handler.ValidatePermission(Page.AppRelativeVirtualPath))
-                {
-                    Response.Redirect("Admin.aspx");
-                }
+                Response.Redirect("Admin.aspx");
             }
         }
     }

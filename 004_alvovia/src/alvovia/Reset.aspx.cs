@@ -98,7 +98,7 @@ public partial class Reset : System.Web.UI.Page, IRequiresSessionState
     {
         try
         {
-            if (utils.verifySession("userRST"))
+            if (utils.verifySession("userRST") && Page.IsValid)
             {
                 bool blnUpdated = false;
                 oUser userR = (oUser)Session["userRST"];

@@ -20,21 +20,19 @@ public partial class Debtors_ICD10 : System.Web.UI.Page, IRequiresSessionState
         {
             if (!utils.verifySession("admin"))
             {
-                Response.Redirect("/admin", false);
+                Response.Redirect("/admin");
                 return;
             } else
             {
 
                 //check permission / urls
-                if (!Page.IsPostBack)
+                if (!handler.ValidatePermission(Page.AppRelativeVirtualPath))
                 {
-                    if (!handler.ValidatePermission(Page.AppRelativeVirtualPath))
-                    {
-                        Response.Redirect("Admin.aspx");
-                    }
+                    Response.Redirect("Admin.aspx");
                 }
             }
         }
+        catch (System.Threading.ThreadAbortException) { throw; }
         catch (Exception ex)
         {
             exception.HandleException("Debtors_ICD10:", MethodBase.GetCurrentMethod().Name, ex.Message, Session["admin"]);

@@ -20,20 +20,18 @@ public partial class Debtors_Practices : System.Web.UI.Page, IRequiresSessionSta
         {
             if (!utils.verifySession("admin"))
             {
-                Response.Redirect("/admin", false);
+                Response.Redirect("/admin");
                 return;
             } else
             {
 
-                if (!Page.IsPostBack)
+                if (!handler.ValidatePermission(Page.AppRelativeVirtualPath))
                 {
-                    if (!handler.ValidatePermission(Page.AppRelativeVirtualPath))
-                    {
-                        Response.Redirect("Admin.aspx");
-                    }
+                    Response.Redirect("Admin.aspx");
                 }
             }
         }
+        catch (System.Threading.ThreadAbortException) { throw; }
         catch (Exception ex)
         {
             exception.HandleException("Admin_Content:", MethodBase.GetCurrentMethod().Name, ex.Message, Session["admin"]);

@@ -11,14 +11,11 @@ public partial class Debtors_Procedures : System.Web.UI.Page
         try
         {
             if (!utils.verifySession("admin"))
-                Response.Redirect("/admin", false);
-            else
-                if (!Page.IsPostBack)
-            {
-                if (!handler.ValidatePermission(Page.AppRelativeVirtualPath))
-                    Response.Redirect("Admin.aspx");
-            }
+                Response.Redirect("/admin");
+            else if (!handler.ValidatePermission(Page.AppRelativeVirtualPath))
+                Response.Redirect("Admin.aspx");
         }
+        catch (System.Threading.ThreadAbortException) { throw; }
         catch (Exception ex)
         {
             exception.HandleException("Admin_Content:", MethodInfo.GetCurrentMethod().Name, ex.Message, Session["admin"]);
