@@ -28,7 +28,7 @@ namespace palette.tests
         private static object Q(string sql, params object[] args) { return Db.Scalar(sql, args); }
 
         /// <summary>procedures A (surgical, default ICD Y), B and C priced by the plan (out of / in hospital), the modifiers, ICD-10 codes X (external cause) and Y</summary>
-        internal static Patient Open(string member = null)
+        internal static Patient Open(string member = null, params string[] blank)
         {
             Patient p = new Patient { t = Guid.NewGuid().ToString("N").Substring(0, 8) };
             string t = p.t;
@@ -62,6 +62,7 @@ namespace palette.tests
                 { "PatientInformation_PersonResponsibleforAccountPaymentMainMemberofMedicalAid_Title", "Mr" },
                 { "PatientInformation_PersonResponsibleforAccountPaymentMainMemberofMedicalAid_EmailAddress", "payer" + t + "@palette.example" },
                 { "PatientInformation_MedicalAidIfapplicable_MedicalAidSchemeName", "MS" + t }, { "PatientInformation_MedicalAidIfapplicable_MembershipNumber", member ?? "M" + t } };
+            foreach (string name in blank) values[name] = "";
             Dictionary<string, int> groups = new Dictionary<string, int>();
             p.item = xData.SaveTyped("recId", typeof(oSurfaceItem), new oSurfaceItem { surfaceId = surface, isActive = true, dateCreated = DateTime.Now });
             foreach (KeyValuePair<string, string> v in values)
@@ -95,6 +96,14 @@ namespace palette.tests
         private static decimal Dec(string sql, params object[] args) { return Convert.ToDecimal(Q(sql, args)); }
 
         private static decimal Balance(Patient p) { return xData.GetAccountBalance(p.item, false); }
+
+        [Fact]
+        public void AnAccountIsOpenedForAPatientWhoseNamesBirthDateAndNumberAreBlank()
+        {
+            Patient p = Open(null, "PatientInformation_PatientDetails_FirstNames", "PatientInformation_PersonResponsibleforAccountPaymentMainMemberofMedicalAid_FirstNames",
+                "PatientInformation_PatientDetails_DateofBirth", "PatientInformation_PatientDetails_PatientNumber");
+            Assert.Contains("Nkosi" + p.t, p.b.Html);
+        }
 
         [Fact]
         public void LedgerNumbersSequencesAndBalance()

@@ -2337,7 +2337,7 @@ public partial class controls_surface_surface : framework_business.ISurfaceBase
             RequiredFieldValidator val = (RequiredFieldValidator)pnlSurfaceForm.FindControl("req" + fieldName);
             string seledValue = ddl.SelectedItem.Value;
 
-            
+            if (tbxReason != null)
             foreach (oSurfaceLookup lookup in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceLookup), 
                 "recId", seledValue, "", "pal_", false))
             {
@@ -2855,7 +2855,7 @@ public partial class controls_surface_surface : framework_business.ISurfaceBase
             accItem.surname = row.Table.Columns.Contains("PatientInformation_PersonResponsibleforAccountPaymentMainMemberofMedicalAid_Surname") ? row["PatientInformation_PersonResponsibleforAccountPaymentMainMemberofMedicalAid_Surname"].ToString() : string.Empty;
             if (accItem.surname.Length > 1) accItem.surname = accItem.surname.Substring(0, 1).ToUpper() + accItem.surname.Substring(1).ToLower();
 
-            accItem.initials = row.Table.Columns.Contains("PatientInformation_PersonResponsibleforAccountPaymentMainMemberofMedicalAid_FirstNames") ? row["PatientInformation_PersonResponsibleforAccountPaymentMainMemberofMedicalAid_FirstNames"].ToString().Substring(0, 1).ToUpper() : string.Empty;
+            accItem.initials = row.Table.Columns.Contains("PatientInformation_PersonResponsibleforAccountPaymentMainMemberofMedicalAid_FirstNames") && row["PatientInformation_PersonResponsibleforAccountPaymentMainMemberofMedicalAid_FirstNames"].ToString() != string.Empty ? row["PatientInformation_PersonResponsibleforAccountPaymentMainMemberofMedicalAid_FirstNames"].ToString().Substring(0, 1).ToUpper() : string.Empty;
 
             accItem.idNumber = row.Table.Columns.Contains("PatientInformation_PersonResponsibleforAccountPaymentMainMemberofMedicalAid_IDPassportNumber") ? row["PatientInformation_PersonResponsibleforAccountPaymentMainMemberofMedicalAid_IDPassportNumber"].ToString() : string.Empty;
 
@@ -2863,12 +2863,12 @@ public partial class controls_surface_surface : framework_business.ISurfaceBase
 
             accItem.postalAddress = row.Table.Columns.Contains("PatientInformation_PersonResponsibleforAccountPaymentMainMemberofMedicalAid_PostalAddress") ? row["PatientInformation_PersonResponsibleforAccountPaymentMainMemberofMedicalAid_PostalAddress"].ToString() : string.Empty;
 
-            DateTime birthDate = row.Table.Columns.Contains("PatientInformation_PatientDetails_DateofBirth") ? DateTime.Parse(row["PatientInformation_PatientDetails_DateofBirth"].ToString()) : DateTime.MinValue;
+            DateTime birthDate = row.Table.Columns.Contains("PatientInformation_PatientDetails_DateofBirth") && row["PatientInformation_PatientDetails_DateofBirth"].ToString() != string.Empty ? DateTime.Parse(row["PatientInformation_PatientDetails_DateofBirth"].ToString()) : DateTime.MinValue;
 
             accItem.birthDate = birthDate;
             accItem.email = row.Table.Columns.Contains("PatientInformation_PersonResponsibleforAccountPaymentMainMemberofMedicalAid_EmailAddress") ? row["PatientInformation_PersonResponsibleforAccountPaymentMainMemberofMedicalAid_EmailAddress"].ToString() : string.Empty;
 
-            accItem.patientNumber = row.Table.Columns.Contains("PatientInformation_PatientDetails_PatientNumber") ? int.Parse(row["PatientInformation_PatientDetails_PatientNumber"].ToString()) : 0;
+            accItem.patientNumber = row.Table.Columns.Contains("PatientInformation_PatientDetails_PatientNumber") && row["PatientInformation_PatientDetails_PatientNumber"].ToString() != string.Empty ? int.Parse(row["PatientInformation_PatientDetails_PatientNumber"].ToString()) : 0;
                                                                                      
             accItem.patientTitle = row.Table.Columns.Contains("PatientInformation_PatientDetails_Title") ? row["PatientInformation_PatientDetails_Title"].ToString().ToUpper() : string.Empty;
             if (accItem.patientTitle.Length > 1) accItem.patientTitle = accItem.patientTitle.Substring(0, 1).ToUpper() + accItem.patientTitle.Substring(1).ToLower();
@@ -2879,7 +2879,7 @@ public partial class controls_surface_surface : framework_business.ISurfaceBase
             accItem.patientSurname = row.Table.Columns.Contains("PatientInformation_PatientDetails_Surname") ? row["PatientInformation_PatientDetails_Surname"].ToString() : string.Empty;
             if (accItem.patientSurname.Length > 1) accItem.patientSurname = accItem.patientSurname.Substring(0, 1).ToUpper() + accItem.patientSurname.Substring(1).ToLower();
 
-            accItem.patientInitials = row.Table.Columns.Contains("PatientInformation_PatientDetails_FirstNames") ? row["PatientInformation_PatientDetails_FirstNames"].ToString().Substring(0, 1).ToUpper() : string.Empty;
+            accItem.patientInitials = row.Table.Columns.Contains("PatientInformation_PatientDetails_FirstNames") && row["PatientInformation_PatientDetails_FirstNames"].ToString() != string.Empty ? row["PatientInformation_PatientDetails_FirstNames"].ToString().Substring(0, 1).ToUpper() : string.Empty;
 
             accItem.medAidNumber = row.Table.Columns.Contains("PatientInformation_MedicalAidIfapplicable_MembershipNumber") ? row["PatientInformation_MedicalAidIfapplicable_MembershipNumber"].ToString() : string.Empty;
             accItem.patientCode = row.Table.Columns.Contains("PatientInformation_MedicalAidIfapplicable_DependantCode") ? row["PatientInformation_MedicalAidIfapplicable_DependantCode"].ToString() : string.Empty;
