@@ -44,7 +44,7 @@ namespace framework_business
         }
 
         /// <summary>
-        /// claims the invoice of an account line: its visible lines are sent, marked sent, and the answer is kept.
+        /// claims the invoice of an account line: its visible lines are sent (again only when resubmit is set), marked sent, and the answer is kept.
         /// Returns the switch's answer (records holding "|"), or the reason nothing was claimed.
         /// </summary>
         public string ClaimPatientDataSingle(oAccount line, bool resubmit)
@@ -52,6 +52,7 @@ namespace framework_business
             if (!isOnline()) return "The switch is offline.";
             ArrayList lines = xData.GetTypedByCriteriaSpecific("recId", typeof(oAccount), "invoiceNo,isVisible,procedureType", line.invoiceNo + ",1,TI", "sequence", "pal_", false);
             if (lines.Count == 0) return "The invoice has no lines to claim.";
+            if (!resubmit && lines.Cast<oAccount>().Any(l => l.claimSent)) return "The invoice was claimed already.";
             oAccount first = (oAccount)lines[0];
             string destination = "";
             foreach (oMedicalScheme scheme in xData.GetTypedByCriteriaSpecific("recId", typeof(oMedicalScheme), "code", first.medCode, "", "pal_", false))

@@ -182,8 +182,8 @@ namespace framework_business
             r.Append("<th runat=\"server\" id=\"thEdit\">Edit</th><th runat=\"server\" id=\"thDelete\">Delete</th><th></th></tr></HeaderTemplate>\n<ItemTemplate><tr>");
             foreach (oSurfaceField f in gridFields)
             {
-                string id = f.surfaceFieldName, value = "<%# Eval(\"" + id + "\") %>";
-                r.Append("<td><asp:Label ID=\"lbl" + id + "\" runat=\"server\" Text='" + value + "' /><asp:Label ID=\"lblToSort" + id + "\" runat=\"server\" CssClass=\"noShow\" Text='" + value + "' />");
+                string id = f.surfaceFieldName, value = "<%# Eval(\"" + id + "\") %>", shown = "<%# Server.HtmlEncode(Convert.ToString(Eval(\"" + id + "\"))) %>";
+                r.Append("<td><asp:Label ID=\"lbl" + id + "\" runat=\"server\" Text='" + shown + "' /><asp:Label ID=\"lblToSort" + id + "\" runat=\"server\" CssClass=\"noShow\" Text='" + shown + "' />");
                 switch ((pNums.FieldType)f.surfaceFieldTypeId)
                 {
                     case pNums.FieldType.picklist:
@@ -196,7 +196,7 @@ namespace framework_business
                         r.Append("<asp:CheckBox ID=\"" + id + "\" runat=\"server\" CssClass=\"noShow\" />");
                         break;
                     case pNums.FieldType.note:
-                        r.Append("<textarea id=\"" + id + "\" runat=\"server\" class=\"noShow\">" + value + "</textarea>");
+                        r.Append("<textarea id=\"" + id + "\" runat=\"server\" class=\"noShow\">" + shown + "</textarea>");
                         break;
                     default:
                         r.Append("<asp:TextBox ID=\"" + id + "\" runat=\"server\" CssClass=\"noShow\" Text='" + value + "' />");

@@ -133,9 +133,11 @@ namespace framework_business
         {
             DataTable report;
             lock (debtorsReports)
+            {
                 if (!debtorsReports.TryGetValue(central, out report))
                     report = CreateDebtorsAgeReport(DateTime.Now, 4, central);
-            return new DataView(report, filter, "", DataViewRowState.CurrentRows).ToTable(report.TableName, false, columns);
+                return new DataView(report, filter, "", DataViewRowState.CurrentRows).ToTable(report.TableName, false, columns);
+            }
         }
 
         /// <summary>the amount allocated to a line less the entries of its reference from credits dated after the day</summary>

@@ -70,7 +70,7 @@ namespace framework_business
             {
                 case pNums.FieldType.number: return v.surfaceFieldValueNum.ToString();
                 case pNums.FieldType.decimal_number: return v.surfaceFieldValueDecimal.ToString("0.00", CultureInfo.InvariantCulture);
-                case pNums.FieldType.date: return v.surfaceFieldValueDate == DateTime.MinValue ? "" : v.surfaceFieldValueDate.ToString(display ? "dd/MM/yyyy" : "yyyy-MM-dd");
+                case pNums.FieldType.date: return v.surfaceFieldValueDate == DateTime.MinValue ? "" : v.surfaceFieldValueDate.ToString(display ? "dd/MM/yyyy" : "yyyy-MM-dd", CultureInfo.InvariantCulture);
                 case pNums.FieldType.boolean: return display ? (v.surfaceFieldValueBool ? "Yes" : "No") : (v.surfaceFieldValueBool ? "1" : "0");
                 case pNums.FieldType.picklist:
                 case pNums.FieldType.radioButtonList:

@@ -86,10 +86,10 @@ namespace framework_library
                 };
                 using (Process process = Process.Start(start))
                 {
-                    string errors = process.StandardError.ReadToEnd();
-                    process.StandardOutput.ReadToEnd();
+                    var errors = process.StandardError.ReadToEndAsync();
+                    process.StandardOutput.ReadToEndAsync();
                     if (!process.WaitForExit(120000)) { process.Kill(); throw new TimeoutException("weasyprint took too long"); }
-                    if (process.ExitCode != 0) throw new InvalidOperationException("weasyprint: " + errors.Trim());
+                    if (process.ExitCode != 0) throw new InvalidOperationException("weasyprint: " + errors.Result.Trim());
                 }
                 return File.Exists(pdfPath) && new FileInfo(pdfPath).Length > 0;
             }

@@ -198,6 +198,12 @@ namespace palette.tests
             b.PostBack(CanvasTests.RowLink(b, "Ann " + t, "lnkRemove"));
             Assert.Contains("the selected item was deleted successfully.", b.Html);
             Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM pal_SurfaceFieldData WHERE surfaceItemId=@0", item)));
+
+            // the grid shows a value as written
+            b.Click("btnNew");
+            b.Click("btnSave", new Dictionary<string, string> { { "Main_Who_Name", "Tom & Jerry " + t } });
+            b.Click("btnCancel");
+            Assert.Contains(">Tom &amp; Jerry " + t + "</span>", b.Html);
         }
 
         [Theory]
