@@ -80,7 +80,7 @@ namespace framework_business
         {
             if (string.IsNullOrEmpty(fields) || fields.Trim() == "") return "";
             string[] f = fields.Split(',');
-            string[] v = (values ?? "").Split(',');
+            string[] v = (values ?? "").Split(new[] { ',' }, f.Length); // the last field takes the rest, commas and all
             List<string> parts = new List<string>();
             for (int i = 0; i < f.Length; i++)
             {

@@ -133,6 +133,8 @@ public partial class controls_admin_productCategories : System.Web.UI.UserContro
 
             if (_category.sequence > 0)
                 ddSequence.SelectedValue = _category.sequence.ToString();
+            else
+                ddSequence.ClearSelection();
         }
         catch (Exception ex)
         {

@@ -65,6 +65,8 @@ public partial class controls_admin_content : System.Web.UI.UserControl
 			chkActive.Checked = _Content.isActive;
 			if (_Content.sequence > 0)
 				ddSequence.SelectedValue = _Content.sequence.ToString();
+			else
+				ddSequence.ClearSelection();
 			edContent.Content = _Content.contentHTML;
 		}
 		catch (Exception ex)

@@ -743,8 +743,8 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
                 }
 
 
-                n.display = e.File.FileName.Remove(e.File.FileName.LastIndexOf("."));
-                n.fileName = n.entityId + "_" + framework_library.utils.RandomString(9, true) + e.File.FileName.Substring(e.File.FileName.LastIndexOf("."));
+                n.display = System.IO.Path.GetFileNameWithoutExtension(e.File.FileName);
+                n.fileName = n.entityId + "_" + framework_library.utils.RandomString(9, true) + System.IO.Path.GetExtension(e.File.FileName);
 
                 string pathImage = Server.MapPath("~/upload/" + n.folderName + "/image/");
                 string pathThumb = Server.MapPath("~/upload/" + n.folderName + "/thumb/");
@@ -891,8 +891,8 @@ public partial class controls_admin_attachments : System.Web.UI.UserControl, ICo
                         break;
                 }
 
-                n.display = e.File.FileName.Remove(e.File.FileName.LastIndexOf("."));
-                n.fileName = n.entityId + "_" + framework_library.utils.RandomString(9, true) + e.File.FileName.Substring(e.File.FileName.LastIndexOf("."));
+                n.display = System.IO.Path.GetFileNameWithoutExtension(e.File.FileName);
+                n.fileName = n.entityId + "_" + framework_library.utils.RandomString(9, true) + System.IO.Path.GetExtension(e.File.FileName);
 
                 string path = Server.MapPath("~/upload/" + n.folderName + "/");
 

@@ -168,6 +168,8 @@ public partial class controls_admin_canvas : System.Web.UI.UserControl
 
             if (_canvas.sequence > 0)
                 ddSequence.SelectedValue = _canvas.sequence.ToString();
+            else
+                ddSequence.ClearSelection();
 
             var metaList = xData.GetTypedByCriteriaSpecific("recId", typeof(oCanvasMetaData), "canvasId,isActive", _canvas.recId + ",1", "sequence", "pal_", false);
             foreach (oCanvasMetaData meta in metaList)

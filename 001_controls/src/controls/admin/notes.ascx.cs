@@ -713,8 +713,8 @@ public class controls_admin_notes : System.Web.UI.UserControl, framework_busines
 
             _attachment.folderName = "note/";
             _attachment.folderName += _note.recId.ToString();
-            _attachment.display = e.File.FileName.Remove(e.File.FileName.LastIndexOf("."));
-            _attachment.fileName = _attachment.entityId + "_" + utils.RandomString(9, true) + e.File.FileName.Substring(e.File.FileName.LastIndexOf("."));
+            _attachment.display = System.IO.Path.GetFileNameWithoutExtension(e.File.FileName);
+            _attachment.fileName = _attachment.entityId + "_" + utils.RandomString(9, true) + System.IO.Path.GetExtension(e.File.FileName);
 
             if (_attachment.typeId == (int)pNums.AttachmentType.File)
             {

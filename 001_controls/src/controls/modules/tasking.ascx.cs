@@ -1972,8 +1972,8 @@ public class controls_module_tasking : System.Web.UI.UserControl
                 att.dateSaved = DateTime.Now;
             }
 
-            att.display = e.File.FileName.Remove(e.File.FileName.LastIndexOf("."));
-            att.fileName = att.entityId + "_" + framework_library.utils.RandomString(9, true) + e.File.FileName.Substring(e.File.FileName.LastIndexOf("."));
+            att.display = System.IO.Path.GetFileNameWithoutExtension(e.File.FileName);
+            att.fileName = att.entityId + "_" + framework_library.utils.RandomString(9, true) + System.IO.Path.GetExtension(e.File.FileName);
 
             string photoDirectory = Server.MapPath("~/upload/" + att.folderName + "/image/");
             string thumbDirectory = Server.MapPath("~/upload/" + att.folderName + "/thumb/");
@@ -2087,8 +2087,8 @@ public class controls_module_tasking : System.Web.UI.UserControl
                 att.dateSaved = DateTime.Now;
             }
 
-            att.display = e.File.FileName.Remove(e.File.FileName.LastIndexOf("."));
-            att.fileName = att.entityId + "_" + framework_library.utils.RandomString(9, true) + e.File.FileName.Substring(e.File.FileName.LastIndexOf("."));
+            att.display = System.IO.Path.GetFileNameWithoutExtension(e.File.FileName);
+            att.fileName = att.entityId + "_" + framework_library.utils.RandomString(9, true) + System.IO.Path.GetExtension(e.File.FileName);
 
             string photoDirectory = Server.MapPath("~/upload/" + att.folderName + "/image/");
             string thumbDirectory = Server.MapPath("~/upload/" + att.folderName + "/thumb/");

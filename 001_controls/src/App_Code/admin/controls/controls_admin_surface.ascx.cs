@@ -309,6 +309,7 @@ public class controls_admin_surface : System.Web.UI.UserControl
             //Modules
             DataTable oModules;
             oModules = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oModule), "isActive,isPicklist", "1,1", "module", "pal_");
+            ddModuleLookup.Items.Clear();
 
             foreach (DataRow row in oModules.Rows)
             {

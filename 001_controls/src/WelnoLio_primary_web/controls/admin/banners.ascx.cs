@@ -277,6 +277,8 @@ public partial class controls_admin_banners : System.Web.UI.UserControl
                 txtBannerURL.Value = _banner.path;
             if (_banner.sequence > 0)
                 ddSequence.SelectedValue = _banner.sequence.ToString();
+            else
+                ddSequence.ClearSelection();
             if (_banner.bannerTypeId > 0)
                 ddBannerTypes.SelectedValue = _banner.bannerTypeId.ToString();
             chkHideTitle.Checked = _banner.hideTitle;
@@ -348,7 +350,7 @@ public partial class controls_admin_banners : System.Web.UI.UserControl
         catch (Exception ex)
         {
             exception.HandleException("Banners:", System.Reflection.MethodBase.GetCurrentMethod().Name, ex.Message, 0);
-            Response.Redirect("/error", false);
+            throw;
         }
     }
     private void TogglePanels(string panelName)

@@ -95,7 +95,7 @@ public partial class controls_admin_surfaceLookups : System.Web.UI.UserControl, 
             txtDisplay.Value = _lookup.display;
             chkActive.Checked = _lookup.isActive;
             chkWantsReason.Checked = _lookup.wantsReason;
-            if (_lookup.sequence > 0) ddSequence.SelectedValue = _lookup.sequence.ToString();
+            if (_lookup.sequence > 0) ddSequence.SelectedValue = _lookup.sequence.ToString(); else ddSequence.ClearSelection();
         }
         catch (Exception ex)
         {
@@ -266,8 +266,8 @@ public partial class controls_admin_surfaceLookups : System.Web.UI.UserControl, 
             }
             else
             {
-                if (!framework_business.xData.VerifyExists("recId", typeof(oSurfaceLookup), "display,categoryId",
-                        txtDisplay.Value + "," + ddCategory.SelectedValue, "","pal_"))                
+                if (!framework_business.xData.VerifyExists("recId", typeof(oSurfaceLookup), "categoryId,display",
+                        ddCategory.SelectedValue + "," + txtDisplay.Value, "","pal_"))                
                 {
                     SavePageFormValues(ref oLookup);
                     oLookup.recId = framework_business.xData.SaveTyped("recId", typeof(oSurfaceLookup), oLookup,"pal_");

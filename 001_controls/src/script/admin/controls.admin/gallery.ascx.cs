@@ -87,6 +87,8 @@ public partial class controls_admin_gallery : System.Web.UI.UserControl
 
             if (_gallery.sequence > 0)
                 ddSequence.SelectedValue = _gallery.sequence.ToString();
+            else
+                ddSequence.ClearSelection();
             if (_gallery.pictureTypeId > 0)
                 ddGalleryTypes.SelectedValue = _gallery.pictureTypeId.ToString();
             if (_gallery.catId > 0)
@@ -149,7 +151,7 @@ public partial class controls_admin_gallery : System.Web.UI.UserControl
                     break;
                 }
             }
-            else
+            else if (lblCurrentGallery.Text != "Current: none")
                 _gallery.fileName = lblCurrentGallery.Text;
         }
         catch (Exception ex)

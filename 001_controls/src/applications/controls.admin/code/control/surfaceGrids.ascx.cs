@@ -198,12 +198,13 @@ public partial class controls_admin_surfaceGrids : System.Web.UI.UserControl, IC
 				((oSurfaceGridOptions)(Session["SurfaceGridOptions"])).recId = sgOptions.recId;
 			((oSurfaceGridOptions)(Session["SurfaceGridOptions"])).surfaceId = _surface.recId;
 			((oSurfaceGridOptions)(Session["SurfaceGridOptions"])).viewIcon = ddlViewIcon.Text;
+			bool saved;
 			if (((oSurfaceGridOptions)(Session["SurfaceGridOptions"])).recId > 0)
-				xData.UpdateTyped("recId", ((oSurfaceGridOptions)(Session["SurfaceGridOptions"])).recId.ToString(), typeof(oSurfaceGridOptions), (oSurfaceGridOptions)(Session["SurfaceGridOptions"]), "pal_");
+				saved = xData.UpdateTyped("recId", ((oSurfaceGridOptions)(Session["SurfaceGridOptions"])).recId.ToString(), typeof(oSurfaceGridOptions), (oSurfaceGridOptions)(Session["SurfaceGridOptions"]), "pal_");
 			else
-				xData.SaveTyped("recId", typeof(oSurfaceGridOptions), (oSurfaceGridOptions)(Session["SurfaceGridOptions"]), "pal_");
+				saved = xData.SaveTyped("recId", typeof(oSurfaceGridOptions), (oSurfaceGridOptions)(Session["SurfaceGridOptions"]), "pal_") > 0;
 			pnlResult.Visible = true;
-			lblResult.Text = "your changes were updated successfully.";
+			lblResult.Text = saved ? "your changes were updated successfully." : "your changes were not saved.";
 			return;
 		}
 		Response.Redirect("/admin", false);
