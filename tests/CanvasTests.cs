@@ -68,14 +68,14 @@ namespace palette.tests
             Assert.False(xData.VerifyExists("recId", typeof(oCanvas), "display", "Group " + t, "", "pal_"));
         }
 
-        /// <summary>the composite controls that canvases generate are output, git-ignored: the repository holds only the template</summary>
+        /// <summary>the composite controls that canvases generate are output, git-ignored: the repository holds only the template and its code-behind</summary>
         [Fact]
         public void RepositoryHoldsOnlyTheCompositeTemplate()
         {
             System.Diagnostics.ProcessStartInfo git = new System.Diagnostics.ProcessStartInfo("git", "ls-files controls/composite")
                 { WorkingDirectory = MediaAndUsersTests.WebPath(""), RedirectStandardOutput = true, UseShellExecute = false };
             using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(git))
-                Assert.Equal("controls/composite/composite.ascx", p.StandardOutput.ReadToEnd().Trim());
+                Assert.Equal("controls/composite/composite.ascx\ncontrols/composite/composite.ascx.cs", p.StandardOutput.ReadToEnd().Trim());
         }
 
         [Fact]
