@@ -308,8 +308,7 @@ public class controls_admin_notes : System.Web.UI.UserControl, framework_busines
             String base64 = Convert.ToBase64String(image);
 
             // Return references to image with base64 data
-            string blah = string.Format("data:image/png;base64,{0}", base64);
-            return blah;
+            return string.Format("data:image/png;base64,{0}", base64);
         }
         catch (Exception ex)
         {
